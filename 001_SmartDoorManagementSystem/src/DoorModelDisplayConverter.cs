@@ -9,7 +9,7 @@ namespace SmartDoorManagementSystem
     using System;
     using System.Globalization;
     using System.Windows.Data;
-    using TestRunner;
+    using static SmartDoorManagementSystem.TestRunner;
 
     /// <summary>
     /// Class DoorModelDisplayConverter.

@@ -15,8 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using TestRunner.DesignCore;
-using TestRunner.DoorModelDesign;
 using System.Windows.Media;
 
 namespace SmartDoorManagementSystem

@@ -17,7 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Web.Script.Serialization;
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 
 namespace SmartDoorManagementSystem
 {

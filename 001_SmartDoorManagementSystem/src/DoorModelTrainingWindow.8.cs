@@ -15,7 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 
 namespace SmartDoorManagementSystem
 {

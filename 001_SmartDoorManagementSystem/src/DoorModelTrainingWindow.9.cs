@@ -20,7 +20,7 @@ namespace SmartDoorManagementSystem
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
-    using TestRunner;
+    using static SmartDoorManagementSystem.TestRunner;
     using SmartDoorManagementSystem.Services;
 
     /// <summary>

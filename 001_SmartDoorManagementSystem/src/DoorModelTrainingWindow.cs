@@ -17,7 +17,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
 using SmartDoorManagementSystem.Views;
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 
 namespace SmartDoorManagementSystem
 {

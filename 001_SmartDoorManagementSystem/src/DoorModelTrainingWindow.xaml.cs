@@ -19,7 +19,7 @@ namespace SmartDoorManagementSystem
     using MessageBox = System.Windows.MessageBox;
     using Newtonsoft.Json;
     using SmartDoorManagementSystem.Services;
-    using TestRunner;
+    using static SmartDoorManagementSystem.TestRunner;
 
     /// <summary>
     /// Class DoorModelTrainingWindow.

@@ -12,7 +12,7 @@ namespace SmartDoorManagementSystem
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using TestRunner;
+    using static SmartDoorManagementSystem.TestRunner;
 
     /// <summary>
     /// Class ModelSelectionDialog.

@@ -21,7 +21,6 @@ using System.Linq;
 using System.Dynamic;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using SmartDoorManagementSystem.Properties;
 
 namespace SmartDoorManagementSystem
 {

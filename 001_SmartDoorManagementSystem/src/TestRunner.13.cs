@@ -20,13 +20,8 @@ namespace SmartDoorManagementSystem
     /// A Window that holds only private drawing helpers. They share no state except doorCanvas and
     /// keep nothing between calls, so each call only adds new children.
     /// </summary>
-    public class TestRunner : Window
+    public partial class TestRunner : Window
     {
-        /// <summary>
-        /// Every drawing method adds to this canvas's Children. It must be assigned before any of
-        /// them runs, or the Add call throws a NullReferenceException.
-        /// </summary>
-        private Canvas doorCanvas;
 
         /// <summary>
         /// x and y are the canvas position of the leaf's top-left corner, w and h are the leaf size

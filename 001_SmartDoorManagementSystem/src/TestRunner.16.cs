@@ -20,17 +20,8 @@ namespace SmartDoorManagementSystem
     /// Window subclass whose members here are all private helpers. The two fields are read only by
     /// UpdateLaborWatermark, which does nothing if either is null.
     /// </summary>
-    public class TestRunner : Window
+    public partial class TestRunner : Window
     {
-        /// <summary>
-        /// Radio button whose checked state decides whether the labour watermark label is shown.
-        /// </summary>
-        private RadioButton rbLaborPct;
-        /// <summary>
-        /// Hint label that UpdateLaborWatermark switches between Visible and Collapsed. Collapsed
-        /// also gives up its layout space, unlike Hidden.
-        /// </summary>
-        private TextBlock lblLaborWatermark;
 
         /// <summary>
         /// Wraps content in a rounded dark card with a bold title above it and returns the card,

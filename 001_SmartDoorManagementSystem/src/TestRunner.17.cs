@@ -33,13 +33,8 @@ namespace SmartDoorManagementSystem
     /// The banner code treats the window's Content as a DockPanel and does nothing when it is
     /// anything else.
     /// </summary>
-    public class TestRunner : Window
+    public partial class TestRunner : Window
     {
-        /// <summary>
-        /// Created lazily on the first toggle and reused after that, so its PlacementTarget stays
-        /// the anchor passed on that first call; only its Child is rebuilt on later opens.
-        /// </summary>
-        private Popup _profilePopup;
 
         public void ShowOptionalUpdateBanner(string latestVersion, string downloadUrl)
         {

@@ -17,50 +17,8 @@ using Newtonsoft.Json;
 
 namespace SmartDoorManagementSystem
 {
-    public class TestRunner : Window
+    public partial class TestRunner : Window
     {
-        /// <summary>
-        /// Folder that SaveCompanyProfile combines with the fixed file name; if it is null,
-        /// Path.Combine throws and the empty catch means nothing is written.
-        /// </summary>
-        private string dbFolder;
-        /// <summary>
-        /// Read as the fallback source in SyncCanvasCheckboxesFromShopDrawing and serialized by
-        /// SaveCompanyProfile; while it is null the fallback is skipped and saving does nothing.
-        /// </summary>
-        private CompanyProfile companyProfile;
-
-        // Toolbar checkboxes that mirror Shop Drawing naming visibility controls
-        private CheckBox chkSdDoorProfileDim;
-        private CheckBox chkSdDoorProfileName;
-        private CheckBox chkSdHardwaresDim;
-        private CheckBox chkSdHardwaresName;
-        private CheckBox chkSdVisionPanelDim;
-        private CheckBox chkSdVisionPanelName;
-
-        // Canvas naming checkboxes used for Shop Drawing visibility
-        private CheckBox chkCanvasDoorProfileDim;
-        private CheckBox chkCanvasDoorProfileName;
-        private CheckBox chkCanvasHardwaresDim;
-        private CheckBox chkCanvasHardwaresName;
-        private CheckBox chkCanvasVisionPanelDim;
-        private CheckBox chkCanvasVisionPanelName;
-
-        // Guard to prevent recursive handling during programmatic sync
-        private bool isSyncingDimNaming = false;
-
-        // Reference to collapsible toolbar panel and its toggle button
-        private bool isToolbarExpanded = false;
-        /// <summary>
-        /// Panel whose Visibility is toggled; Collapsed removes it from layout, so surrounding
-        /// elements reclaim its space rather than leaving a gap.
-        /// </summary>
-        private Border toolsContentBorder;
-        /// <summary>
-        /// Only its ToolTip text changes, telling the user what the next click on the handle will
-        /// do.
-        /// </summary>
-        private Border dragHandleBorder;
 
         /// <summary>
         /// Each border is checked separately, and the flag is set even when both are null, so

@@ -21,7 +21,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using TestRunner.Utilities;
 
 namespace SmartDoorManagementSystem
 {

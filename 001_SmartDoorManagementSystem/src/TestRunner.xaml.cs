@@ -19,7 +19,6 @@ using Newtonsoft.Json.Linq;
 using System.Management;
 using Microsoft.Win32;
 using System.Windows.Documents;
-using CadCanvas;
 using SmartDoorManagementSystem.Views;
 
 namespace SmartDoorManagementSystem

@@ -20,7 +20,6 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using Microsoft.Win32;
 using SmartDoorManagementSystem.Models;
-using SmartDoorManagementSystem.Data;
 
 namespace SmartDoorManagementSystem.Services
 {

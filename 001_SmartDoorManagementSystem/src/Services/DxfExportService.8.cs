@@ -15,7 +15,6 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using SmartDoorManagementSystem.Models;
-using SmartDoorManagementSystem.Engine.CADKernel;
 
 namespace SmartDoorManagementSystem.Services
 {

@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 using Newtonsoft.Json;
 using SmartDoorManagementSystem.Services;
 using SmartDoorManagementSystem.Models;

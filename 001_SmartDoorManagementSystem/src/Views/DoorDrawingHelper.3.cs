@@ -17,7 +17,7 @@ using System.Windows.Shapes;
 using SmartDoorManagementSystem.Models;
 using SmartDoorManagementSystem.Services;
 
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 
 
 

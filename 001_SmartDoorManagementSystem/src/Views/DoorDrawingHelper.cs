@@ -14,12 +14,11 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Linq;
-using TestRunner;
+using static SmartDoorManagementSystem.TestRunner;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using SmartDoorManagementSystem.Services;
-using SmartDoorManagementSystem.Properties;
 
 namespace SmartDoorManagementSystem.Views
 {
