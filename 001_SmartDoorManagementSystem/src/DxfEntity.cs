@@ -28,15 +28,17 @@ namespace SmartDoorManagementSystem
         [JsonIgnore]
         public double InsertX { get { return CenterX; } }
 
-        // The shape drawn for this entity on a canvas, when one is drawn.
+        // The shape drawn for this entity on a canvas, when one is drawn. Kept in an object field
+        // so the class loads where WPF is missing (the tests under Mono).
         [JsonIgnore]
-        public FrameworkElement VisualElement { get; set; }
+        public FrameworkElement VisualElement { get { return (FrameworkElement)visualElement; } set { visualElement = value; } }
+        private object visualElement;
 
         public DxfEntity Clone()
         {
             DxfEntity copy = (DxfEntity)MemberwiseClone();
             copy.Points = new List<Point>(Points);
-            copy.VisualElement = null;
+            copy.visualElement = null;
             return copy;
         }
     }

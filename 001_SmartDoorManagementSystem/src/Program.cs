@@ -579,7 +579,7 @@ namespace SmartDoorManagementSystem
             previewWin.ResizeMode = ResizeMode.CanResizeWithGrip;
             // This runs after the Background is set, so whatever ApplyThemeToWindow changes on the
             // window takes effect after that assignment.
-            this.ApplyThemeToWindow(previewWin);
+            ApplyThemeToWindow(previewWin);
             DockPanel mainLayout = new DockPanel();
             Border topBar = new Border();
             topBar.Background = (isLight ? ((Brush)(new SolidColorBrush(Color.FromRgb(30, 41, 59)))) : ((Brush)(new SolidColorBrush(Color.FromRgb(255, 255, 255)))));

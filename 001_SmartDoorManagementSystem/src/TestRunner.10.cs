@@ -254,7 +254,7 @@ namespace SmartDoorManagementSystem
 
             // This is declared as null here and given its body only after the option-rebuild and
             // filter lambdas exist, because its body just calls those two in order.
-            Action refreshHwCatalogFilters = null;
+            refreshHwCatalogFilters = null;
 
             // This button toggles the filter popup and also serves as the popup's placement
             // target, so the flyout opens directly beneath it.
@@ -643,6 +643,7 @@ namespace SmartDoorManagementSystem
                 AllowsTransparency = true,
                 PopupAnimation = System.Windows.Controls.Primitives.PopupAnimation.Fade
             };
+            dockHwFilterPopup = hwFilterPopup;
 
             // The rounded corners and drop shadow on this border render without a square backdrop
             // only because the popup has AllowsTransparency set. The popup's Fade animation also

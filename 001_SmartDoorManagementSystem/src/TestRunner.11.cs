@@ -195,7 +195,7 @@ namespace SmartDoorManagementSystem
         /// Options appear in the given order, and the first is preselected before SelectionChanged
         /// is wired, so construction raises no recalculation.
         /// </summary>
-        private ComboBox AddComboField(Panel parent, string label, string[] options)
+        private ComboBox AddComboField(Panel parent, string label, params string[] options)
         {
             StackPanel sp = new StackPanel { Margin = new Thickness(5), Width = 180 };
             sp.Children.Add(new TextBlock { Text = label, Foreground = Brushes.LightGray, FontSize = 11, Margin = new Thickness(0, 0, 0, 3) });

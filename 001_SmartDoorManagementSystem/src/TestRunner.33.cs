@@ -359,6 +359,7 @@ namespace SmartDoorManagementSystem
         {
             public string Category { get; set; }
             public string Type { get; set; }
+            public string ModelName { get; set; }
             public double Height { get; set; } // Target/Ideal Height
             public double TopMaxHeight { get; set; } // Maximum allowed height (if any)
             public double ThirdHeight { get; set; } // Third hinge or variable offset height
@@ -735,8 +736,8 @@ namespace SmartDoorManagementSystem
             /// stay null.
             /// </summary>
             private StringBuilder dxfBuilder;
-            private object acadModelSpace;
-            private object acadDoc;
+            private dynamic acadModelSpace;
+            private dynamic acadDoc;
             private bool useAcad;
 
             /// <summary>

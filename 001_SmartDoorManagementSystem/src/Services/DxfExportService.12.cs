@@ -295,7 +295,9 @@ namespace SmartDoorManagementSystem.Services
             public int BottomSideLineIndex { get; set; }
             public int SideViewLeafFaceLineIndex { get; set; }
             public List<int> PartIndices { get; set; }
+            [Newtonsoft.Json.JsonProperty("TopBendingIndices")]
             public List<int> TopViewIndices { get; set; }
+            [Newtonsoft.Json.JsonProperty("SideBendingIndices")]
             public List<int> SideViewIndices { get; set; }
             public List<int> TopCutoutIndices { get; set; }
             public List<int> BottomCutoutIndices { get; set; }
@@ -405,6 +407,14 @@ namespace SmartDoorManagementSystem.Services
                 // TemplateIndex of -1 means the entity is tied to no template. The string labels
                 // stay null until set.
                 TemplateIndex = -1;
+            }
+
+            public SdEntityWrapper(DxfEntity entity, int templateIndex, string partType, string subPartType)
+            {
+                Entity = entity;
+                TemplateIndex = templateIndex;
+                PartType = partType;
+                SubPartType = subPartType;
             }
         }
 

@@ -156,7 +156,7 @@ namespace SmartDoorManagementSystem.Services
             try
             {
                 StorageService ss = new StorageService();
-                InventoryDatabase db = ss.Load();
+                var db = ss.Load();
                 if (db != null) invItems = db.HardwareItems;
             }
             catch { }

@@ -148,7 +148,7 @@ namespace SmartDoorManagementSystem.Views
                 // stretches trained geometry against. Width and Height carry the structural
                 // opening, JambWidth carries frameDepth rather than frameFace, and leaf widths are
                 // passed as given, zero included.
-                var shopItem = new ShopDrawingItem
+                var shopItem = new SmartDoorManagementSystem.Models.ShopDrawingItem
                 {
                     DoorType = doorType,
                     SkinType = skinType,
@@ -470,7 +470,7 @@ namespace SmartDoorManagementSystem.Views
                 // list always yields a match.
                 if (!stretchedOk && settings != null && settings.ShopDrawingModels != null && settings.ShopDrawingModels.Count > 0)
                 {
-                    var matched = settings.ShopDrawingModels.Find(d => string.Equals(string.IsNullOrEmpty(d.SkinType) ? "Single skin" : d.SkinType, skinType, StringComparison.OrdinalIgnoreCase) &&
+                    var matched = settings.ShopDrawingModels.Find(d => string.Equals(string.IsNullOrEmpty(d.DoorSkinType) ? "Single skin" : d.DoorSkinType, skinType, StringComparison.OrdinalIgnoreCase) &&
                                                                         string.Equals(string.IsNullOrWhiteSpace(d.CoreInfill) ? "Honeycomb" : d.CoreInfill, infill, StringComparison.OrdinalIgnoreCase) &&
                                                                         string.Equals(string.IsNullOrWhiteSpace(d.BottomType) ? "Under cut" : d.BottomType, bottomType, StringComparison.OrdinalIgnoreCase));
                     if (matched == null)
@@ -2540,6 +2540,9 @@ namespace SmartDoorManagementSystem.Views
                 // pixels.
                 double secBX = W * 0.78;
                 double secAY = H * 0.88;
+                // The trained frame's left edge (its origin X) and its top above the ground line.
+                double FRAME_LEFT = trainedFrameX;
+                double FRAME_TOP = trainedFrMaxY - trainedGroundY;
 
                 double sYb = MY(0);
                 double sYt = MY(soHeight);

@@ -335,7 +335,7 @@ namespace SmartDoorManagementSystem.Views
         /// when center is true. Otherwise x is the left edge. Empty or null text and NaN positions
         /// are ignored.
         /// </summary>
-        private static void AddCadText(Canvas c, string text, double x, double y, Brush brush, double fontSize, bool center)
+        private static void AddCadText(Canvas c, string text, double x, double y, Brush brush, double fontSize, bool center = false)
         {
             if (string.IsNullOrEmpty(text) || double.IsNaN(x) || double.IsNaN(y)) return;
 
