@@ -460,13 +460,16 @@ namespace SmartDoorManagementSystem
             Button btnQuote = CreateNavButton("📄", "Quotation", () => { tabControl.SelectedItem = tabQuotation; }, out txtQuoteBadge);
             Button btnSD = CreateNavButton("📗", "Shop Drawing", () => { tabControl.SelectedItem = tabShopDrawing; }, out txtSdBadge);
             Button btnDev = CreateNavButton("✂", "Dev Drawing", () => { tabControl.SelectedItem = tabDevDrawing; }, out txtDevBadge);
+            TextBlock txtExport;
+            Button btnExport = CreateNavButton("📤", "Export", () => { tabControl.SelectedItem = tabExport; }, out txtExport);
 
             topStack.Children.Add(btnCalc);
             topStack.Children.Add(btnInv);
             topStack.Children.Add(sepLine);
             topStack.Children.Add(btnQuote);
             topStack.Children.Add(btnSD);
-            topStack.Children.Add(btnDev);            dock.Children.Add(topStack);
+            topStack.Children.Add(btnDev);
+            topStack.Children.Add(btnExport);            dock.Children.Add(topStack);
 
             // Bottom Button (Design Logic / Admin)
             TextBlock txtAdmin;
@@ -500,6 +503,7 @@ namespace SmartDoorManagementSystem
             navButtons.Add(btnQuote);
             navButtons.Add(btnSD);
             navButtons.Add(btnDev);
+            navButtons.Add(btnExport);
             navButtons.Add(btnAdmin);
 
             // Called once at the end so the starting tab is highlighted before the strip is shown.

@@ -359,10 +359,12 @@ namespace SmartDoorManagementSystem
                         };
                         string jsonPayload = Newtonsoft.Json.JsonConvert.SerializeObject(payloadObj);
 
+                        // The server's base address comes from the DOORCAD_UNLOCK_URL environment variable when it is set.
+                        string unlockServer = Environment.GetEnvironmentVariable("DOORCAD_UNLOCK_URL") ?? "https://licensing.example";
                         string[] endpoints = new string[]
                         {
-                            "https://licensing.example/api/doorcad/verify-credentials",
-                            "https://licensing.example/api/doorcad/lock-logic"
+                            unlockServer + "/api/doorcad/verify-credentials",
+                            unlockServer + "/api/doorcad/lock-logic"
                         };
 
                         string responseJson = null;

@@ -1,6 +1,6 @@
 /*
  * Builds the main window's whole visual tree in code and wires how switching between its sections
- * behaves. Six tab pages are created with their headers collapsed, so section changes come only
+ * behaves. Seven tab pages are created with their headers collapsed, so section changes come only
  * from the side navigation strip, which receives the tab control. A header row holds the logo and
  * a title label, plus profile, theme and settings buttons that share one round-button template
  * pattern. Two SelectionChanged handlers then keep the navigation colors and header title in step
@@ -19,6 +19,8 @@ namespace SmartDoorManagementSystem
 {
     public partial class TestRunner : Window
     {
+        private TabItem tabExport;
+
         private void InitializeUI()
         {
             // Runs before any child exists; ApplyTheme at the end runs again once Content holds
@@ -45,6 +47,21 @@ namespace SmartDoorManagementSystem
             tabDevDrawing = new TabItem { Background = Brushes.Transparent, BorderThickness = new Thickness(0), Visibility = Visibility.Collapsed };
             tabDevDrawing.Content = CreateDevDrawingTabContent();
             tabControl.Items.Add(tabDevDrawing);
+
+            // The pricing-and-export screen: the calculator and export pages side by side, wired
+            // to the stored price list the way their view models expect.
+            var storage = new Services.StorageService();
+            var inventoryDb = storage.Load();
+            var calculatorVM = new ViewModels.CalculatorViewModel(inventoryDb, new ViewModels.InventoryViewModel(inventoryDb, storage));
+            Grid exportGrid = new Grid();
+            exportGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+            exportGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            UIElement exportPage = new Views.ExportPage(new ViewModels.ExportViewModel(calculatorVM));
+            Grid.SetColumn(exportPage, 1);
+            exportGrid.Children.Add(new Views.CalculatorPage(calculatorVM));
+            exportGrid.Children.Add(exportPage);
+            tabExport = new TabItem { Background = Brushes.Transparent, BorderThickness = new Thickness(0), Visibility = Visibility.Collapsed, Content = exportGrid };
+            tabControl.Items.Add(tabExport);
 
             tabDesignLogic = new TabItem { Background = Brushes.Transparent, BorderThickness = new Thickness(0), Visibility = Visibility.Collapsed };
             // Only this page's builder is handed the tab control itself, so its content can work
@@ -310,6 +327,7 @@ namespace SmartDoorManagementSystem
                     else if (tabControl.SelectedItem == tabQuotation) lblAppHeaderTitle.Text = "Quotation";
                     else if (tabControl.SelectedItem == tabShopDrawing) lblAppHeaderTitle.Text = "Shop Drawing";
                     else if (tabControl.SelectedItem == tabDevDrawing) lblAppHeaderTitle.Text = "Development Drawing";
+                    else if (tabControl.SelectedItem == tabExport) lblAppHeaderTitle.Text = "Pricing & Export";
                     else lblAppHeaderTitle.Text = "DoorCAD";
                 }
             };

@@ -1,6 +1,7 @@
 /*
  * Starts the program and holds the state of the main door-configuration window, a partial class
- * whose many control and flag fields are shared by its other methods. The first command-line
+ * whose many control and flag fields are shared by its other methods. A start without a valid
+ * licence session opens only the sign-in window. Otherwise the first command-line
  * argument decides what runs: a console-style test with no WPF application, one of two training
  * windows seeded with fixed sample models, or the normal window. Any exception that escapes is
  * written to a crash log and shown in a message box. The four size helpers read the width, height
@@ -291,9 +292,15 @@ namespace SmartDoorManagementSystem
         {
             try
             {
+                // Every start needs a valid session first. Without one only the sign-in window
+                // opens, and a sign-in then opens the main window whatever the arguments were.
+                if (!new Services.LicensingService().IsSessionValid(out _))
+                {
+                    new Application().Run(new Views.AuthWindow());
+                }
                 // Only args[0] picks the mode, and the checks are tested in order. A null or empty
                 // array, or an unknown first argument, falls through to the normal window.
-                if (args != null && args.Length > 0 && args[0] == "--cli")
+                else if (args != null && args.Length > 0 && args[0] == "--cli")
                 {
                     // The static flag is set before the window is constructed, so anything that
                     // reads it during construction already sees CLI mode.
@@ -370,7 +377,9 @@ namespace SmartDoorManagementSystem
                     // Normal start. It also covers a "--train" that is missing, since that falls
                     // here only when args[0] matches neither mode.
                     Application app = new Application();
-                    app.Run(new TestRunner());
+                    new Services.LicensingService().PerformBackgroundVerificationAsync();
+                    ShowMainWindow();
+                    app.Run();
                 }
             }
             catch (Exception ex)
@@ -385,6 +394,19 @@ namespace SmartDoorManagementSystem
                 // names the log path so the user can find it.
                 MessageBox.Show("APPLICATION CRASHED:\n\nError: " + ex.Message + "\n\nStack Trace:\n" + ex.StackTrace + "\n\nDetails saved to: " + errLog, "Fatal Startup Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// Opens a new main window and makes it the application's MainWindow, which UpdateService
+        /// needs for its banner. The update check runs once the window has been shown. Used by the
+        /// normal start and by a sign-in.
+        /// </summary>
+        public static void ShowMainWindow()
+        {
+            TestRunner runner = new TestRunner();
+            Application.Current.MainWindow = runner;
+            runner.ContentRendered += (s, e) => new Services.UpdateService().CheckAndApplyUpdatesAsync();
+            runner.Show();
         }
     }
 }

@@ -55,7 +55,7 @@ namespace SmartDoorManagementSystem.Services
 
                     // Only these two door types count as two-leaf. This decides whether a closer
                     // row gets quantity 2.
-                    bool isDoubleLeaf = string.Equals(config.DoorType, "Double Door", StringComparison.OrdinalIgnoreCase) || string.Equals(config.DoorType, "Leaf & Half", StringComparison.OrdinalIgnoreCase);
+                    bool isDoubleLeaf = string.Equals(config.DoorType, "Double", StringComparison.OrdinalIgnoreCase) || string.Equals(config.DoorType, "Leaf-and-Half", StringComparison.OrdinalIgnoreCase);
 
                     if (!string.IsNullOrEmpty(config.HingeId))
                     {
@@ -82,7 +82,7 @@ namespace SmartDoorManagementSystem.Services
                             // An item picked in the lockset slot can still be a closer: its
                             // category equals "Closers" or "Closing Device", or contains "closer"
                             // anywhere. Such a row is relabelled "Door Closer" and counted once
-                            // per leaf, so a "Double Door" gets 2. Any other item is always
+                            // per leaf, so a "Double" gets 2. Any other item is always
                             // quantity 1.
                             bool isCloser = string.Equals(lockset.Category, "Closers", StringComparison.OrdinalIgnoreCase) || string.Equals(lockset.Category, "Closing Device", StringComparison.OrdinalIgnoreCase) || (lockset.Category != null && lockset.Category.IndexOf("closer", StringComparison.OrdinalIgnoreCase) >= 0);
                             hardwareList.Add(new ShopDrawingHardware

@@ -52,8 +52,13 @@ namespace SmartDoorManagementSystem.Services
 
     public class LicensingService
     {
-        public const string RegisterUrl = "https://licensing-portal.example/enterprise-access";
-        public const string VerifyApiUrl = "https://licensing-portal.example/api/doorcad/auth";
+        /// <summary>
+        /// The server's base address: the DOORCAD_LICENSING_URL environment variable when it is set,
+        /// so that runs and tests can point it at this machine.
+        /// </summary>
+        private static string ServerUrl => Environment.GetEnvironmentVariable("DOORCAD_LICENSING_URL") ?? "https://licensing-portal.example";
+        public static string RegisterUrl => ServerUrl + "/enterprise-access";
+        public static string VerifyApiUrl => ServerUrl + "/api/doorcad/auth";
 
         /// <summary>
         /// Both files sit in the same per-user roaming AppData folder that StorageService uses.

@@ -17,7 +17,8 @@ namespace SmartDoorManagementSystem.Services
     /// </summary>
     public class UpdateService
     {
-        private const string UpdateManifestUrl = "https://updates.example/api/doorcad/version";
+        // The server's base address comes from the DOORCAD_UPDATE_URL environment variable when it is set.
+        private static string UpdateManifestUrl => (Environment.GetEnvironmentVariable("DOORCAD_UPDATE_URL") ?? "https://updates.example") + "/api/doorcad/version";
         private readonly string _folderPath;
         private readonly string _lastCheckFilePath;
 

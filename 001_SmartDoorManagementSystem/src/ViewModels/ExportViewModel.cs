@@ -91,9 +91,9 @@ namespace SmartDoorManagementSystem.ViewModels
                     Directory.CreateDirectory(dir);
                 }
 
-                // The file name uses ProjectId as entered, while the folder uses the cleaned name;
-                // with a blank ProjectId the file is Quotation_.pdf inside TEMP_PROJ.
-                string filePath = Path.Combine(dir, string.Format("Quotation_{0}.pdf", _calculatorVM.ProjectId));
+                // The file name uses the same cleaned name as the folder; with a blank ProjectId the
+                // file is Quotation_TEMP_PROJ.pdf inside TEMP_PROJ.
+                string filePath = Path.Combine(dir, string.Format("Quotation_{0}.pdf", Path.GetFileName(dir)));
                 PdfExportService.GenerateQuotation(filePath, _calculatorVM.Config, _calculatorVM.Result);
 
                 MessageBox.Show(
@@ -122,7 +122,7 @@ namespace SmartDoorManagementSystem.ViewModels
                 }
 
                 // Same steps as the quotation; only the exporter and the .dxf file name differ.
-                string filePath = Path.Combine(dir, string.Format("ShopDrawing_{0}.dxf", _calculatorVM.ProjectId));
+                string filePath = Path.Combine(dir, string.Format("ShopDrawing_{0}.dxf", Path.GetFileName(dir)));
                 DxfExportService.GenerateShopDrawing(filePath, _calculatorVM.Config, _calculatorVM.Result);
 
                 MessageBox.Show(
@@ -148,7 +148,7 @@ namespace SmartDoorManagementSystem.ViewModels
                     Directory.CreateDirectory(dir);
                 }
 
-                string filePath = Path.Combine(dir, string.Format("Fabrication_FlatPattern_{0}.dwg", _calculatorVM.ProjectId));
+                string filePath = Path.Combine(dir, string.Format("Fabrication_FlatPattern_{0}.dwg", Path.GetFileName(dir)));
                 AutoCadExportService.GenerateFlatPatternDwg(filePath, _calculatorVM.Config, _calculatorVM.Result);
 
                 MessageBox.Show(
