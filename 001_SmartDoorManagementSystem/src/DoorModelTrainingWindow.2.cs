@@ -547,6 +547,7 @@ namespace SmartDoorManagementSystem
                     RefreshAllEntityColors();
                     MessageBox.Show("Hardware training saved successfully.", "Saved", MessageBoxButton.OK, MessageBoxImage.Information);
                 };
+                panel.Children.Add(saveBtn);
                 // Hardware targets end here; the steps below are built only for door parts.
                 return;
             }

@@ -694,7 +694,7 @@ namespace SmartDoorManagementSystem
                     // Rows are rebuilt before saved selections are restored, so the new rows and
                     // their button registrations exist when restoring runs.
                     refreshRows();
-                    RestoreSavedSelections();
+                    if (dxfEntities != null) RestoreSavedSelections();
                 };
 
                 rowsContainer.Children.Add(rowGrid);
