@@ -2,7 +2,10 @@
  * Sets up the DesignLogic tab: its lock state, the lists of saved door, vision panel, transom and
  * hardware templates, a dialog for adding hardware brands, the hardware category and type pickers,
  * and a cascading set of hardware filters. SetupDesignLogicTrainingUI only attaches lambdas to
- * controls and builds local refresh actions, so it must run once, after the XAML controls exist.
+ * controls and builds local refresh actions, so it must run once, after CreateDesignLogicTabContent
+ * (TestRunner.31.cs) has built the controls; those of the earlier XAML layout that the built tab
+ * lacks (door form grid, button panel, engine parameters, lock menu item, live preview) stay
+ * null, and the filter radio button handlers are kept without buttons.
  * Each create or edit button opens a modal training window and passes it a callback. The callback
  * writes the result into a list on designLogic and calls SaveDesignLogicSettings, and the matching
  * list box is rebuilt only when the dialog returns true. The shared isUpdatingHwFilters flag stops
@@ -38,19 +41,19 @@ namespace SmartDoorManagementSystem
                 // true locks the controls and false enables them again.
                 SetControlsEnabled(gridDlDoorForm, !isLocked);
                 SetControlsEnabled(panelDlButtons, !isLocked);
-                if (btnDlLockDesign != null)
+                if (btnLockUnlock != null)
                 {
                     // The button also acts as the lock toggle, so each time the state is applied
                     // its caption and background switch between two fixed texts and two fixed hex
                     // colours, parsed through ColorConverter.
-                    btnDlLockDesign.Content = isLocked ? "Unlock DesignLogic Design" : "Lock Current Design";
-                    btnDlLockDesign.Background = isLocked ? new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#F39C12")) : new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#E74C3C"));
+                    btnLockUnlock.Content = isLocked ? "Unlock DesignLogic Design" : "Lock Current Design";
+                    btnLockUnlock.Background = isLocked ? new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#F39C12")) : new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#E74C3C"));
                 }
                 // A locked editor brings the DesignLogic tab into view; unlocking leaves the
                 // current tab as it is.
                 if (isLocked)
                 {
-                    MainTabControl.SelectedItem = tabDesignLogic;
+                    tabControl.SelectedItem = tabDesignLogic;
                 }
                 // The door model list stays enabled in both states, so saved templates can still
                 // be browsed and selected while the form is locked.
@@ -79,7 +82,7 @@ namespace SmartDoorManagementSystem
 
             // This menu item always passes false, which enables the editor controls again, and
             // then persists the settings.
-            MenuItemLockDesignLogicDoor.Click += (s, e) =>
+            if (MenuItemLockDesignLogicDoor != null) MenuItemLockDesignLogicDoor.Click += (s, e) =>
             {
                 applyLockState(false); // Unlock it directly under Design Logic tab toolbar
                 SaveDesignLogicSettings();
@@ -150,60 +153,11 @@ namespace SmartDoorManagementSystem
 
             // ---- 2. Hardware & Accessories Tab Handlers ----
 
-            Action refreshTrainedModels = () =>
-            {
-                // Returns quietly when the list box is absent; after that, a null designLogic or
-                // DoorModels just leaves the list empty.
-                if (lbDoorModels == null) return;
-                // Clearing Items also resets SelectedIndex to -1, so the check below always
-                // selects the first row after a rebuild; an earlier selection is not kept.
-                lbDoorModels.Items.Clear();
-                if (designLogic != null && designLogic.DoorModels != null)
-                {
-                    foreach (var m in designLogic.DoorModels)
-                    {
-                        // Rows are added in list order and show each model's ToString text, so a
-                        // row's index is the model's index in DoorModels; the edit handler depends
-                        // on this.
-                        lbDoorModels.Items.Add(m.ToString());
-                    }
-                    if (lbDoorModels.Items.Count > 0 && lbDoorModels.SelectedIndex == -1)
-                    {
-                        lbDoorModels.SelectedIndex = 0;
-                    }
-                }
-            };
-
-            Action refreshTrainedVPModels = () =>
-            {
-                // Rows mirror VisionPanelModels one for one, which lets the edit and delete
-                // handlers use SelectedIndex directly as a list index.
-                lbVPModels.Items.Clear();
-                foreach (var m in designLogic.VisionPanelModels)
-                {
-                    lbVPModels.Items.Add(m.ToString());
-                }
-                // As with doors, the first row is selected after every rebuild that has items.
-                if (lbVPModels.Items.Count > 0 && lbVPModels.SelectedIndex == -1)
-                {
-                    lbVPModels.SelectedIndex = 0;
-                }
-            };
-
-            Action refreshTrainedTransomModels = () =>
-            {
-                // Rows mirror TransomModels in order, so the transom edit and delete handlers can
-                // index the list by the selected row.
-                lbTransomModels.Items.Clear();
-                foreach (var m in designLogic.TransomModels)
-                {
-                    lbTransomModels.Items.Add(m.ToString());
-                }
-                if (lbTransomModels.Items.Count > 0 && lbTransomModels.SelectedIndex == -1)
-                {
-                    lbTransomModels.SelectedIndex = 0;
-                }
-            };
+            // The lists show one formatted line per model, in the order of their designLogic list
+            // (TestRunner.UI.cs), so a row's index is the model's index; the handlers below depend on this.
+            Action refreshTrainedModels = RefreshTrainedModels;
+            Action refreshTrainedVPModels = RefreshVPModels;
+            Action refreshTrainedTransomModels = RefreshTransomModels;
 
             Action refreshBrandList = () =>
             {
@@ -340,7 +294,7 @@ namespace SmartDoorManagementSystem
                 }
 
                 // The create button is enabled on both paths.
-                if (btnDlTrainHwModel != null) btnDlTrainHwModel.IsEnabled = true;
+                if (btnSaveHwModel != null) btnSaveHwModel.IsEnabled = true;
             };
 
             // Unchecking enables the pickers again, under the same rule that a type list holding
@@ -350,7 +304,7 @@ namespace SmartDoorManagementSystem
                 if (cbDlHwCategory != null) cbDlHwCategory.IsEnabled = true;
                 if (cbDlHwType != null && cbDlHwType.Items.Count > 1) cbDlHwType.IsEnabled = true;
                 if (cbDlHwBrand != null) cbDlHwBrand.IsEnabled = true;
-                if (btnDlTrainHwModel != null) btnDlTrainHwModel.IsEnabled = true;
+                if (btnSaveHwModel != null) btnSaveHwModel.IsEnabled = true;
             };
             // Rebuilds the type list for the chosen category; every set starts with "None", and a
             // category not named below gets "None" and "Template".
@@ -415,11 +369,11 @@ namespace SmartDoorManagementSystem
             {
                 // The filter option lists are rebuilt before the filter is applied, so the
                 // filtered list is built from the current options.
-                updateHwFilterOptions();
-                applyHwFilter();
+                UpdateHwFilterOptions();
+                RefreshHardwareModelList();
             };
 
-            btnDlTrainHwModel.Click += (s, e) =>
+            btnSaveHwModel.Click += (s, e) =>
             {
                 // A category must be selected; the type falls back to an empty string, and the
                 // brand is trimmed, with an empty brand stopping creation with a warning.
@@ -461,7 +415,7 @@ namespace SmartDoorManagementSystem
                 }
             };
 
-            btnDlEditHwModel.Click += (s, e) =>
+            btnEditHw.Click += (s, e) =>
             {
                 // lbHwModels rows index filteredHardwareModels, not HardwareModels, so the
                 // selection is range-checked against the filtered list.
@@ -494,7 +448,7 @@ namespace SmartDoorManagementSystem
                 }
             };
 
-            btnDlDeleteHwModel.Click += (s, e) =>
+            btnDeleteHw.Click += (s, e) =>
             {
                 if (lbHwModels.SelectedIndex < 0 || lbHwModels.SelectedIndex >= filteredHardwareModels.Count)
                 {
@@ -520,7 +474,7 @@ namespace SmartDoorManagementSystem
             cbDlVPType.SelectionChanged += (s, e) => { if (updateDesignLogicLivePreview != null) updateDesignLogicLivePreview(); };
             cbDlVPCoreInfill.SelectionChanged += (s, e) => { if (updateDesignLogicLivePreview != null) updateDesignLogicLivePreview(); };
 
-            btnDlTrainVPModel.Click += (s, e) =>
+            btnSaveVPModel.Click += (s, e) =>
             {
                 // Type and glass are read directly from their selections, while the core infill
                 // falls back to "None".
@@ -552,7 +506,7 @@ namespace SmartDoorManagementSystem
                 if (result == true) refreshTrainedVPModels();
             };
 
-            btnDlEditVPModel.Click += (s, e) =>
+            btnEditVP.Click += (s, e) =>
             {
                 // Editing relies on the row index matching the order of VisionPanelModels, as
                 // built by refreshTrainedVPModels.
@@ -583,7 +537,7 @@ namespace SmartDoorManagementSystem
                 if (result == true) refreshTrainedVPModels();
             };
 
-            btnDlDeleteVPModel.Click += (s, e) =>
+            btnDeleteVP.Click += (s, e) =>
             {
                 if (lbVPModels.SelectedIndex < 0)
                 {
@@ -605,7 +559,7 @@ namespace SmartDoorManagementSystem
             // A change to the transom type or infill redraws the live preview.
             cbDlTransomInfill.SelectionChanged += (s, e) => { if (updateDesignLogicLivePreview != null) updateDesignLogicLivePreview(); };
 
-            btnDlTrainTransomModel.Click += (s, e) =>
+            btnSaveTransomModel.Click += (s, e) =>
             {
                 // With nothing selected, the transom type falls back to "Fixed Glass" and the
                 // infill to "Single".
@@ -636,7 +590,7 @@ namespace SmartDoorManagementSystem
                 if (result == true) refreshTrainedTransomModels();
             };
 
-            btnDlEditTransomModel.Click += (s, e) =>
+            btnEditTransom.Click += (s, e) =>
             {
                 if (lbTransomModels.SelectedIndex < 0)
                 {
@@ -666,7 +620,7 @@ namespace SmartDoorManagementSystem
                 if (result == true) refreshTrainedTransomModels();
             };
 
-            btnDlDeleteTransomModel.Click += (s, e) =>
+            btnDeleteTransom.Click += (s, e) =>
             {
                 if (lbTransomModels.SelectedIndex < 0)
                 {
@@ -727,10 +681,10 @@ namespace SmartDoorManagementSystem
                 foreach (var d in doorModels) cbFilterHwDoorModel.Items.Add(d);
                 cbFilterHwDoorModel.SelectedIndex = 0;
 
-                // The flag is cleared before applyHwFilter, so later user changes are handled
+                // The flag is cleared before RefreshHardwareModelList, so later user changes are handled
                 // normally and the filter runs once for the whole rebuild.
                 isUpdatingHwFilters = false;
-                applyHwFilter();
+                RefreshHardwareModelList();
             };
             cbFilterHwType.SelectionChanged += (s, e) =>
             {
@@ -764,7 +718,7 @@ namespace SmartDoorManagementSystem
                 cbFilterHwDoorModel.SelectedIndex = 0;
 
                 isUpdatingHwFilters = false;
-                applyHwFilter();
+                RefreshHardwareModelList();
             };
             cbFilterHwModel.SelectionChanged += (s, e) =>
             {
@@ -791,15 +745,15 @@ namespace SmartDoorManagementSystem
                 cbFilterHwDoorModel.SelectedIndex = 0;
 
                 isUpdatingHwFilters = false;
-                applyHwFilter();
+                RefreshHardwareModelList();
             };
             cbFilterHwDoorModel.SelectionChanged += (s, e) =>
             {
                 // The door-model filter is last in the cascade, so it only reapplies the filter.
                 if (isUpdatingHwFilters) return;
-                applyHwFilter();
+                RefreshHardwareModelList();
             };
-            btnClearHwFilters.Click += (s, e) =>
+            btnResetHwFilter.Click += (s, e) =>
             {
                 // The flag is set before the category is reset, so the category handler returns
                 // without rebuilding; this handler rebuilds all three lists from every hardware
@@ -835,20 +789,20 @@ namespace SmartDoorManagementSystem
                 cbFilterHwDoorModel.SelectedIndex = 0;
 
                 isUpdatingHwFilters = false;
-                applyHwFilter();
+                RefreshHardwareModelList();
                 // The filter popup closes once the filters are cleared.
                 hwFilterPopup.IsOpen = false;
             };
 
             // ---- Tab selection: refresh the DesignLogic lists when its tab is opened ----
-            MainTabControl.SelectionChanged += (s, e) =>
+            tabControl.SelectionChanged += (s, e) =>
             {
                 // SelectionChanged bubbles up from combo boxes and list boxes inside the tabs, so
-                // the Source check limits this to real tab switches of MainTabControl.
-                if (e.Source == MainTabControl && MainTabControl.SelectedItem == tabDesignLogic)
+                // the Source check limits this to real tab switches of tabControl.
+                if (e.Source == tabControl && tabControl.SelectedItem == tabDesignLogic)
                 {
                     // Populate the door infill dropdown
-                    populateInfillDropdown();
+                    RefreshDlInfillList();
 
                     // The lists are rebuilt from designLogic each time the tab opens, and the
                     // stored lock state is applied last so it covers the newly filled controls.
@@ -856,12 +810,12 @@ namespace SmartDoorManagementSystem
                     refreshTrainedVPModels();
                     refreshTrainedTransomModels();
                     refreshTrainedHardwareModels();
-                    refreshTrainedSdModels();
+                    RefreshTrainedSdModels();
                     applyLockState(designLogic.IsLocked);
                 }
             };
 
-            btnDlEditModel.Click += (s, e) =>
+            btnEditModel.Click += (s, e) =>
             {
                 // The selection is checked against DoorModels.Count because the rows mirror
                 // DoorModels by index.

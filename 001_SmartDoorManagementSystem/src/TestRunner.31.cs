@@ -1,10 +1,12 @@
 /*
  * Builds the design-logic settings tab as one scrollable WPF tree and wires its behaviour through
- * closures that share the window's designLogic object. The left column holds paired cards for
+ * closures, the handlers of TestRunner.UI.cs and SetupDesignLogicTrainingUI (TestRunner.2.xaml.cs),
+ * which share the window's designLogic object. The left column holds paired cards for
  * door, vision panel, transom, hardware and shop drawing models: a training card whose selectors
  * build an entry, and a database card whose list, edit and delete buttons work on the matching
  * list in designLogic. The right column holds numeric clearance boxes and custom hardware height
- * rows. Train and brand actions write designLogic and call SaveDesignLogicSettings at once, while
+ * rows. Train and edit open the training windows, whose callbacks store the trained model; these,
+ * delete and brand actions write designLogic and call SaveDesignLogicSettings at once, while
  * clearance boxes reach designLogic only through the header Save button, and the lock state is
  * applied last so it covers everything built.
  */
@@ -101,7 +103,7 @@ namespace SmartDoorManagementSystem
             DockPanel.SetDock(rightHeaderPanel, Dock.Right);
 
             // Top-right Lock/Unlock Interface Button
-            var btnLockUnlock = new System.Windows.Controls.Button
+            btnLockUnlock = new System.Windows.Controls.Button
             {
                 Width = 125,
                 Height = 28,
@@ -174,6 +176,14 @@ namespace SmartDoorManagementSystem
                 // alternate, designLogic.IsLocked must reflect newState once SaveLockedState has
                 // run.
                 bool newState = !designLogic.IsLocked;
+                // Locking asks first. Unlocking asks for the registered email and password, which
+                // ShowDesignLogicUnlockDialog checks with the licensing server; its success callback
+                // runs before the modal dialog returns. Without either, nothing changes.
+                bool confirmed = false;
+                if (newState) confirmed = System.Windows.MessageBox.Show("Are you sure you want to lock the Design Logic page?\n\nOnce locked, your registered account Email and Password will be required to unlock and make changes.",
+                    "Lock Design Logic", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes;
+                else ShowDesignLogicUnlockDialog(() => confirmed = true);
+                if (!confirmed) return;
                 // The new state is handed to SaveLockedState before the visuals change, so the
                 // controls are only re-enabled or disabled after the state has been passed on.
                 SaveLockedState(newState);
@@ -224,7 +234,7 @@ namespace SmartDoorManagementSystem
             // Items are plain strings; the train handler stores the selected text verbatim and
             // Edit assigns it back through SelectedItem, so these strings must stay identical to
             // what existing entries hold or Edit cannot reselect them.
-            var cbDlDoorType = new ComboBox { Height = 26 };
+            cbDlDoorType = new ComboBox { Height = 26 };
             cbDlDoorType.Items.Add("Swinging Door");
             cbDlDoorType.Items.Add("Sliding door");
             // Index 0 is preselected so training always has a value; the handler's fallback
@@ -237,7 +247,7 @@ namespace SmartDoorManagementSystem
 
             var stackDlLeafType = new StackPanel { Margin = new Thickness(5, 0, 0, 10) };
             stackDlLeafType.Children.Add(new TextBlock { Text = "Door Leaf Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            var cbDlLeafType = new ComboBox { Height = 26 };
+            cbDlLeafType = new ComboBox { Height = 26 };
             cbDlLeafType.Items.Add("SINGLE");
             cbDlLeafType.Items.Add("DOUBLE");
             cbDlLeafType.Items.Add("LEAF & HALF");
@@ -250,7 +260,7 @@ namespace SmartDoorManagementSystem
             // ROW 1: Door Skin Type | Core Infill Material
             var stackDlSkinType = new StackPanel { Margin = new Thickness(0, 0, 5, 0) };
             stackDlSkinType.Children.Add(new TextBlock { Text = "Door Skin Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            var cbDlSkinType = new ComboBox { Height = 26 };
+            cbDlSkinType = new ComboBox { Height = 26 };
             cbDlSkinType.Items.Add("Double Skin");
             cbDlSkinType.Items.Add("Single Plate");
             cbDlSkinType.SelectedIndex = 0;
@@ -261,10 +271,10 @@ namespace SmartDoorManagementSystem
 
             var stackDlCoreInfill = new StackPanel { Margin = new Thickness(5, 0, 0, 0) };
             stackDlCoreInfill.Children.Add(new TextBlock { Text = "Core Infill Material", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            // Starts empty: populateInfillDropdown fills it from the Name of each entry in
-            // designLogic.MaterialLayers, once at the end of this method and again whenever the
+            // Starts empty: RefreshDlInfillList fills it with "None" and the infill types of the
+            // inventory, once at the end of this method and again whenever the
             // tab control changes tab.
-            var cbDlCoreInfill = new ComboBox { Height = 26 };
+            cbDlCoreInfill = new ComboBox { Height = 26 };
             stackDlCoreInfill.Children.Add(cbDlCoreInfill);
             Grid.SetRow(stackDlCoreInfill, 1);
             Grid.SetColumn(stackDlCoreInfill, 1);
@@ -275,7 +285,7 @@ namespace SmartDoorManagementSystem
             stackDlBottomType.Children.Add(new TextBlock { Text = "Bottom type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // Bottom type is the fifth field of a door model and takes part in the duplicate check
             // of the train handler.
-            var cbDlBottomType = new ComboBox { Height = 26 };
+            cbDlBottomType = new ComboBox { Height = 26 };
             cbDlBottomType.Items.Add("Under cut");
             cbDlBottomType.Items.Add("Bottom Frame");
             cbDlBottomType.SelectedIndex = 0;
@@ -299,8 +309,7 @@ namespace SmartDoorManagementSystem
                 Margin = new Thickness(0, 10, 0, 0)
             };
 
-            // The button's Click handler is attached much further down, after refreshTrainedModels
-            // exists, because the handler calls it.
+            // The button's Click handler is attached much further down, with the other handlers.
             stackPerimeter.Children.Add(btnDlTrainModel);
             cardPerimeter.Content = stackPerimeter;
             leftPanel.Children.Add(cardPerimeter);
@@ -312,9 +321,9 @@ namespace SmartDoorManagementSystem
             // Holds the list of trained door models and the edit and delete row beneath it.
             var stackModels = new StackPanel();
 
-            // Items are the DoorModelDesign objects from designLogic.DoorModels, added in list
+            // Items are one line per entry of designLogic.DoorModels, added in list
             // order, which is what lets the delete handler remove by SelectedIndex.
-            var lbDoorModels = new ListBox
+            lbDoorModels = new ListBox
             {
                 Height = 180,
                 Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 30)),
@@ -338,9 +347,8 @@ namespace SmartDoorManagementSystem
             gridEditControls.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             gridEditControls.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            // Edit only copies the selected entry's values into the training selectors; it keeps
-            // no link to that entry.
-            var btnEditModel = new System.Windows.Controls.Button
+            // Edit opens the selected entry in the training window again.
+            btnEditModel = new System.Windows.Controls.Button
             {
                 Content = "✏   Edit Selected Design",
                 Height = 28,
@@ -391,7 +399,7 @@ namespace SmartDoorManagementSystem
             stackVPType.Children.Add(new TextBlock { Text = "Vision Panel Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // Vision panel type, stored as VPType; one of the three fields that decide whether a
             // trained combination already exists.
-            var cbDlVPType = new ComboBox { Height = 26 };
+            cbDlVPType = new ComboBox { Height = 26 };
             cbDlVPType.Items.Add("Frame type");
             cbDlVPType.Items.Add("Flush Type");
             cbDlVPType.SelectedIndex = 0;
@@ -403,7 +411,7 @@ namespace SmartDoorManagementSystem
             var stackVPGlass = new StackPanel { Margin = new Thickness(5, 0, 0, 10) };
             stackVPGlass.Children.Add(new TextBlock { Text = "Vision Glass Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // Glass type, stored as VPGlassType.
-            var cbDlVPGlassType = new ComboBox { Height = 26 };
+            cbDlVPGlassType = new ComboBox { Height = 26 };
             cbDlVPGlassType.Items.Add("Single");
             cbDlVPGlassType.Items.Add("Air Block");
             cbDlVPGlassType.SelectedIndex = 0;
@@ -416,7 +424,7 @@ namespace SmartDoorManagementSystem
             stackVPCore.Children.Add(new TextBlock { Text = "Core Infill Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // The stored strings are taken verbatim, so Edit can only reselect an entry whose
             // CoreInfill matches one of these items exactly.
-            var cbDlVPCoreInfill = new ComboBox { Height = 26 };
+            cbDlVPCoreInfill = new ComboBox { Height = 26 };
             cbDlVPCoreInfill.Items.Add("honey comp");
             cbDlVPCoreInfill.Items.Add("Rockwool");
             cbDlVPCoreInfill.Items.Add("Polyurethene");
@@ -428,9 +436,9 @@ namespace SmartDoorManagementSystem
 
             stackVP.Children.Add(gridVP);
 
-            // Its Click handler, attached later, adds the combination to VisionPanelModels only
-            // when no identical entry exists, then saves.
-            var btnSaveVPModel = new System.Windows.Controls.Button
+            // Its Click handler, attached later, opens the training window for the combination and
+            // adds the trained model to VisionPanelModels, then saves.
+            btnSaveVPModel = new System.Windows.Controls.Button
             {
                 Content = "➕   Add / Train Vision Panel Drawing",
                 Height = 30,
@@ -451,9 +459,9 @@ namespace SmartDoorManagementSystem
             var cardVPModels = CreateCard("Trained Vision Panel Models Database");
             var stackVPModels = new StackPanel();
 
-            // Holds VisionPanelModelDesign objects in designLogic order, so index-based delete
+            // Holds one line per vision panel model in designLogic order, so index-based delete
             // removes the matching entry.
-            var lbVPModels = new ListBox
+            lbVPModels = new ListBox
             {
                 Height = 150,
                 Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 30)),
@@ -473,7 +481,7 @@ namespace SmartDoorManagementSystem
             gridVPActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             gridVPActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var btnEditVP = new System.Windows.Controls.Button
+            btnEditVP = new System.Windows.Controls.Button
             {
                 Content = "✏   Edit Selected VP Design",
                 Height = 28,
@@ -486,7 +494,7 @@ namespace SmartDoorManagementSystem
             Grid.SetColumn(btnEditVP, 0);
             gridVPActions.Children.Add(btnEditVP);
 
-            var btnDeleteVP = new System.Windows.Controls.Button
+            btnDeleteVP = new System.Windows.Controls.Button
             {
                 Content = "🗑️  Delete",
                 Height = 28,
@@ -520,7 +528,7 @@ namespace SmartDoorManagementSystem
             stackTransomType.Children.Add(new TextBlock { Text = "Transom Panel Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // Transom type, stored as TransomType and compared with string.Equals when checking
             // for an existing entry.
-            var cbDlTransomType = new ComboBox { Height = 26 };
+            cbDlTransomType = new ComboBox { Height = 26 };
             cbDlTransomType.Items.Add("Fixed Glass");
             cbDlTransomType.Items.Add("Glass Louver");
             cbDlTransomType.Items.Add("Fixed Steel");
@@ -534,7 +542,7 @@ namespace SmartDoorManagementSystem
             var stackTransomInfill = new StackPanel { Margin = new Thickness(5, 0, 0, 0) };
             stackTransomInfill.Children.Add(new TextBlock { Text = "Core / Panel Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // Core or panel type, stored as CoreInfill on the transom entry.
-            var cbDlTransomInfill = new ComboBox { Height = 26 };
+            cbDlTransomInfill = new ComboBox { Height = 26 };
             cbDlTransomInfill.Items.Add("Single");
             cbDlTransomInfill.Items.Add("Double Skin");
             cbDlTransomInfill.SelectedIndex = 0;
@@ -546,7 +554,7 @@ namespace SmartDoorManagementSystem
             stackTransomDesign.Children.Add(gridTransom);
 
             // Add / Train Button
-            var btnSaveTransomModel = new System.Windows.Controls.Button
+            btnSaveTransomModel = new System.Windows.Controls.Button
             {
                 Content = "➕   Add / Train Transom Panel Drawing",
                 Height = 30,
@@ -558,7 +566,7 @@ namespace SmartDoorManagementSystem
             };
 
             // The train button is placed below the selector grid; its handler is attached later
-            // after refreshTrainedTransomModels exists.
+            // by SetupDesignLogicTrainingUI.
             stackTransomDesign.Children.Add(btnSaveTransomModel);
             cardTransomDesign.Content = stackTransomDesign;
             leftPanel.Children.Add(cardTransomDesign);
@@ -569,9 +577,9 @@ namespace SmartDoorManagementSystem
             var cardTransomMDB = CreateCard("Trained Transom Panel Models Database");
             var stackTransomMDB = new StackPanel();
 
-            // Holds TransomPanelModelDesign objects in designLogic order, relied on by index-based
+            // Holds one line per transom model in designLogic order, relied on by index-based
             // delete.
-            var lbTransomModels = new ListBox
+            lbTransomModels = new ListBox
             {
                 Height = 150,
                 Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 30)),
@@ -589,7 +597,7 @@ namespace SmartDoorManagementSystem
             gridTransomActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             gridTransomActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var btnEditTransom = new System.Windows.Controls.Button
+            btnEditTransom = new System.Windows.Controls.Button
             {
                 Content = "✏   Edit Selected Transom Design",
                 Height = 28,
@@ -602,7 +610,7 @@ namespace SmartDoorManagementSystem
             Grid.SetColumn(btnEditTransom, 0);
             gridTransomActions.Children.Add(btnEditTransom);
 
-            var btnDeleteTransom = new System.Windows.Controls.Button
+            btnDeleteTransom = new System.Windows.Controls.Button
             {
                 Content = "🗑️  Delete",
                 Height = 28,
@@ -826,7 +834,7 @@ namespace SmartDoorManagementSystem
             stackHardwareDesign.Children.Add(gridHardwareDesign);
 
             // Add / Train button
-            var btnSaveHwModel = new System.Windows.Controls.Button
+            btnSaveHwModel = new System.Windows.Controls.Button
             {
                 Content = "➕   Add / Train Hardware Design Model",
                 Height = 30,
@@ -836,8 +844,8 @@ namespace SmartDoorManagementSystem
                 Cursor = System.Windows.Input.Cursors.Hand,
                 Margin = new Thickness(0, 10, 0, 0)
             };
-            // Its Click handler, attached later, requires a selected brand and replaces any entry
-            // with the same category, type and brand.
+            // Its Click handler, attached later, requires a selected brand and opens the hardware
+            // training window for the category, type and brand.
             stackHardwareDesign.Children.Add(btnSaveHwModel);
 
             cardHardwareDesign.Content = stackHardwareDesign;
@@ -868,7 +876,7 @@ namespace SmartDoorManagementSystem
             gridHwHeader.Children.Add(lblHwModelsHeader);
 
             // Filter Dropdown Button
-            var btnHwFilter = new System.Windows.Controls.Button
+            btnHwFilter = new System.Windows.Controls.Button
             {
                 Content = "🔍 Filter ▾",
                 Height = 24,
@@ -895,7 +903,7 @@ namespace SmartDoorManagementSystem
             var stackHwModels = new StackPanel();
 
             // Modal Popup Dropdown Panel
-            var hwFilterPopup = new System.Windows.Controls.Primitives.Popup
+            hwFilterPopup = new System.Windows.Controls.Primitives.Popup
             {
                 PlacementTarget = btnHwFilter,
                 Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom,
@@ -905,8 +913,7 @@ namespace SmartDoorManagementSystem
             };
 
             // Content of the filter popup. The popup has StaysOpen set, so clicking elsewhere does
-            // not close it; it closes only through the filter button, the ✕ button or Done, and
-            // each close runs applyHwFilter through the Closed handler.
+            // not close it; it closes only through the filter button, the ✕ button, Done or Reset.
             var popupBorder = new Border
             {
                 Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(24, 24, 36)),
@@ -931,8 +938,7 @@ namespace SmartDoorManagementSystem
             // header line.
             var popupHeaderPanel = new DockPanel { Margin = new Thickness(0, 0, 0, 8) };
             
-            // Its Click handler only closes the popup; the selected filter values stay and are
-            // applied by the Closed handler.
+            // Its Click handler only closes the popup; the selected filter values stay.
             var btnClearHwFilter = new System.Windows.Controls.Button
             {
                 Content = "✕",
@@ -956,12 +962,12 @@ namespace SmartDoorManagementSystem
             var separator = new Border { Height = 1, Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(45, 45, 65)), Margin = new Thickness(0, 0, 0, 8) };
             popupContentStack.Children.Add(separator);
 
-            // The four filter combos appear in this same order in the arrays of
-            // updateHwFilterOptions and applyHwFilter, so their positions must stay aligned.
-            var cbFilterHwCategory = new ComboBox { Height = 24 };
-            var cbFilterHwType = new ComboBox { Height = 24 };
-            var cbFilterHwModel = new ComboBox { Height = 24 };
-            var cbFilterHwDoorModel = new ComboBox { Height = 24 };
+            // The four filter combos cascade in this order: each offers only the values found
+            // under the choices above it.
+            cbFilterHwCategory = new ComboBox { Height = 24 };
+            cbFilterHwType = new ComboBox { Height = 24 };
+            cbFilterHwModel = new ComboBox { Height = 24 };
+            cbFilterHwDoorModel = new ComboBox { Height = 24 };
 
             // Small helper that wraps a label and a combo in a StackPanel with the popup's
             // spacing.
@@ -976,15 +982,15 @@ namespace SmartDoorManagementSystem
             // Category filter, compared with HardwareModelDesign.Category.
             popupContentStack.Children.Add(createFilterField("Category:", cbFilterHwCategory));
             popupContentStack.Children.Add(createFilterField("Type:", cbFilterHwType));
-            // The field labelled "Model:" is filled from and compared with the Brand property of
-            // each hardware entry.
+            // The field labelled "Model:" is filled from and compared with the ModelName property
+            // of each hardware entry.
             popupContentStack.Children.Add(createFilterField("Model:", cbFilterHwModel));
-            // Filters on the DoorModel property of hardware entries.
+            // Filters on the DoorModelName property of hardware entries.
             popupContentStack.Children.Add(createFilterField("Door Model:", cbFilterHwDoorModel));
 
             // Before any filtering the label shows the plain total; a null list counts as 0. After
-            // applyHwFilter runs it reads "Showing N of M".
-            var lblHwFilterCount = new TextBlock
+            // a filter is chosen it reads "Showing N of M".
+            lblHwFilterCount = new TextBlock
             {
                 Text = "Total " + (designLogic.HardwareModels?.Count ?? 0) + " trained models",
                 FontSize = 10,
@@ -998,12 +1004,12 @@ namespace SmartDoorManagementSystem
             popupActionGroup.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             popupActionGroup.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            // Resets all four filters to "All" and applies once.
-            var btnResetHwFilter = new System.Windows.Controls.Button { Content = "↺ Reset", Height = 24, Margin = new Thickness(0, 0, 3, 0), Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(45, 45, 60)), Foreground = Brushes.White, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, FontSize = 10.5 };
+            // Resets all four filters to their "All ..." entry, applies once and closes the popup.
+            btnResetHwFilter = new System.Windows.Controls.Button { Content = "↺ Reset", Height = 24, Margin = new Thickness(0, 0, 3, 0), Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(45, 45, 60)), Foreground = Brushes.White, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, FontSize = 10.5 };
             Grid.SetColumn(btnResetHwFilter, 0);
             popupActionGroup.Children.Add(btnResetHwFilter);
 
-            // Only closes the popup; the Closed handler then applies the filter.
+            // Only closes the popup; every choice was applied when it was made.
             var btnClosePopup = new System.Windows.Controls.Button { Content = "Done", Height = 24, Margin = new Thickness(3, 0, 0, 0), Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(79, 70, 229)), Foreground = Brushes.White, FontWeight = FontWeights.SemiBold, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, FontSize = 10.5 };
             Grid.SetColumn(btnClosePopup, 1);
             popupActionGroup.Children.Add(btnClosePopup);
@@ -1018,7 +1024,7 @@ namespace SmartDoorManagementSystem
 
             // Class field. Its items can be either every hardware model or only the filtered
             // subset, so its positions do not always match designLogic.HardwareModels, which is
-            // why delete removes by reference.
+            // why edit and delete look the entry up in filteredHardwareModels.
             lbHwModels = new ListBox
             {
                 Height = 150,
@@ -1038,7 +1044,7 @@ namespace SmartDoorManagementSystem
             gridHwActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             gridHwActions.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var btnEditHw = new System.Windows.Controls.Button
+            btnEditHw = new System.Windows.Controls.Button
             {
                 Content = "✏   Edit Selected Hardware Design",
                 Height = 28,
@@ -1053,7 +1059,7 @@ namespace SmartDoorManagementSystem
 
             // Removes the selected HardwareModelDesign object itself, not an index, so it works
             // while the list shows a filtered subset.
-            var btnDeleteHw = new System.Windows.Controls.Button
+            btnDeleteHw = new System.Windows.Controls.Button
             {
                 Content = "🗑️  Delete",
                 Height = 28,
@@ -1091,7 +1097,7 @@ namespace SmartDoorManagementSystem
             stackSdCategory.Children.Add(new TextBlock { Text = "Category", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // No initial selection here; index 0 is selected only after its SelectionChanged
             // handler and refreshTrainedSdModels have been set up.
-            var cbDlSdCategory = new ComboBox { Height = 26 };
+            cbDlSdCategory = new ComboBox { Height = 26 };
             cbDlSdCategory.Items.Add("Door Model");
             cbDlSdCategory.Items.Add("Hardware");
             cbDlSdCategory.Items.Add("Specification");
@@ -1101,11 +1107,11 @@ namespace SmartDoorManagementSystem
             gridSd.Children.Add(stackSdCategory);
 
             // Column 1: Door Type
-            var stackPanelSdDoorType = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
+            stackPanelSdDoorType = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
             // Starts collapsed, like every field but Category; the category handler shows it only
             // for "Door Model".
             stackPanelSdDoorType.Children.Add(new TextBlock { Text = "Door Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            var cbDlSdDoorType = new ComboBox { Height = 26 };
+            cbDlSdDoorType = new ComboBox { Height = 26 };
             cbDlSdDoorType.Items.Add("Swinging Door");
             cbDlSdDoorType.Items.Add("Sliding Door");
             cbDlSdDoorType.SelectedIndex = 0;
@@ -1115,23 +1121,23 @@ namespace SmartDoorManagementSystem
             gridSd.Children.Add(stackPanelSdDoorType);
 
             // Column 2: Selection
-            var stackPanelSdSel = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
+            stackPanelSdSel = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
             stackPanelSdSel.Children.Add(new TextBlock { Text = "Selection", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            // Starts empty; the category handler refills it from designLogic.HardwareCategories
+            // Starts empty; the category handler refills it from the categories of cbDlHwCategory
             // each time "Hardware" is chosen.
-            var cbDlSdSelection = new ComboBox { Height = 26 };
+            cbDlSdSelection = new ComboBox { Height = 26 };
             stackPanelSdSel.Children.Add(cbDlSdSelection);
             Grid.SetRow(stackPanelSdSel, 0);
             Grid.SetColumn(stackPanelSdSel, 2);
             gridSd.Children.Add(stackPanelSdSel);
 
             // Column 2: Core Infill (shares the column with Selection)
-            var stackPanelSdCoreInfill = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
+            stackPanelSdCoreInfill = new StackPanel { Margin = new Thickness(5, 0, 5, 10), Visibility = System.Windows.Visibility.Collapsed };
             // Placed in the same grid cell as Selection; the category handler never makes both
             // visible together.
             stackPanelSdCoreInfill.Children.Add(new TextBlock { Text = "Core Infill", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
             // The selected text is stored verbatim as CoreInfill on the shop drawing entry.
-            var cbDlSdCoreInfill = new ComboBox { Height = 26 };
+            cbDlSdCoreInfill = new ComboBox { Height = 26 };
             cbDlSdCoreInfill.Items.Add("Honey Comb");
             cbDlSdCoreInfill.Items.Add("Rockwool");
             cbDlSdCoreInfill.Items.Add("Polyurethane");
@@ -1143,10 +1149,10 @@ namespace SmartDoorManagementSystem
             gridSd.Children.Add(stackPanelSdCoreInfill);
 
             // Column 3: Skin Type
-            var stackPanelSdSkinType = new StackPanel { Margin = new Thickness(5, 0, 0, 10), Visibility = System.Windows.Visibility.Collapsed };
+            stackPanelSdSkinType = new StackPanel { Margin = new Thickness(5, 0, 0, 10), Visibility = System.Windows.Visibility.Collapsed };
             // Skin type of a shop drawing door model; only visible and only used for "Door Model".
             stackPanelSdSkinType.Children.Add(new TextBlock { Text = "Skin Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            var cbDlSdSkinType = new ComboBox { Height = 26 };
+            cbDlSdSkinType = new ComboBox { Height = 26 };
             cbDlSdSkinType.Items.Add("Single skin");
             cbDlSdSkinType.Items.Add("Double skin");
             cbDlSdSkinType.SelectedIndex = 0;
@@ -1156,11 +1162,11 @@ namespace SmartDoorManagementSystem
             gridSd.Children.Add(stackPanelSdSkinType);
 
             // Column 4: Bottom Type
-            var stackPanelSdBottomType = new StackPanel { Margin = new Thickness(5, 0, 0, 10), Visibility = System.Windows.Visibility.Collapsed };
+            stackPanelSdBottomType = new StackPanel { Margin = new Thickness(5, 0, 0, 10), Visibility = System.Windows.Visibility.Collapsed };
             // Bottom type of a shop drawing door model; only visible and only used for "Door
             // Model".
             stackPanelSdBottomType.Children.Add(new TextBlock { Text = "Bottom Type", Foreground = Brushes.LightGray, FontSize = 10, Margin = new Thickness(0, 0, 0, 3) });
-            var cbDlSdBottomType = new ComboBox { Height = 26 };
+            cbDlSdBottomType = new ComboBox { Height = 26 };
             cbDlSdBottomType.Items.Add("Under cut");
             cbDlSdBottomType.Items.Add("Bottom frame");
             cbDlSdBottomType.SelectedIndex = 0;
@@ -1182,8 +1188,8 @@ namespace SmartDoorManagementSystem
                 Cursor = System.Windows.Input.Cursors.Hand,
                 Margin = new Thickness(0, 10, 0, 0)
             };
-            // Its caption is rewritten by the category handler, and its Click handler builds and
-            // stores a ShopDrawingModelDesign.
+            // Its caption is rewritten by the category handler, and its Click handler opens the
+            // training window for the chosen category and stores the result in ShopDrawingModels.
             stackSdDesign.Children.Add(btnSaveSdModel);
 
             cardSdDesign.Content = stackSdDesign;
@@ -1195,9 +1201,9 @@ namespace SmartDoorManagementSystem
             var cardSdModels = CreateCard("Trained Shop Drawing Models Database");
             var stackSdModels = new StackPanel();
 
-            // Holds ShopDrawingModelDesign objects in designLogic order, which index-based delete
+            // Holds one line per shop drawing model in designLogic order, which index-based delete
             // depends on.
-            var lbSdModels = new ListBox
+            lbSdModels = new ListBox
             {
                 Height = 150,
                 Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 30)),
@@ -1277,11 +1283,11 @@ namespace SmartDoorManagementSystem
                     btnSaveSdModel.Content = "➕   Add / Train Shop Drawing Model";
 
                     // Cleared and rebuilt on every switch to "Hardware", so it follows the current
-                    // HardwareCategories list; a null list leaves it empty.
+                    // hardware category list of the hardware card.
                     cbDlSdSelection.Items.Clear();
-                    if (designLogic.HardwareCategories != null)
+                    if (cbDlHwCategory.Items != null)
                     {
-                        foreach (var item in designLogic.HardwareCategories)
+                        foreach (var item in cbDlHwCategory.Items)
                         {
                             cbDlSdSelection.Items.Add(item);
                         }
@@ -1313,145 +1319,12 @@ namespace SmartDoorManagementSystem
             };
 
             // --- SHOP DRAWING DESIGN MODELS FUNCTIONS ---
-            refreshTrainedSdModels = new Action(() =>
-            {
-                // Rebuilds the list from designLogic.ShopDrawingModels in stored order; a null
-                // list leaves it empty.
-                lbSdModels.Items.Clear();
-                if (designLogic.ShopDrawingModels != null)
-                {
-                    foreach (var m in designLogic.ShopDrawingModels)
-                    {
-                        lbSdModels.Items.Add(m);
-                    }
-                }
-            });
-
-            // Reads every selector, whether visible or not, and keeps only the fields that belong
-            // to the chosen category.
-            btnSaveSdModel.Click += delegate
-            {
-                // Any unselected combo becomes an empty string so the comparisons below need no
-                // null checks.
-                string cat = cbDlSdCategory.SelectedItem != null ? cbDlSdCategory.SelectedItem.ToString() : "";
-                string sel = cbDlSdSelection.SelectedItem != null ? cbDlSdSelection.SelectedItem.ToString() : "";
-                string door = cbDlSdDoorType.SelectedItem != null ? cbDlSdDoorType.SelectedItem.ToString() : "";
-                string infill = cbDlSdCoreInfill.SelectedItem != null ? cbDlSdCoreInfill.SelectedItem.ToString() : "";
-                string skin = cbDlSdSkinType.SelectedItem != null ? cbDlSdSkinType.SelectedItem.ToString() : "";
-                string bottom = cbDlSdBottomType.SelectedItem != null ? cbDlSdBottomType.SelectedItem.ToString() : "";
-
-                // The three values default to empty and are always overwritten by one of the two
-                // branches below.
-                string coreInfillVal = "";
-                string skinVal = "";
-                string bottomVal = "";
-
-                // For "Door Model" the door type takes the place of the selection, and the three
-                // door-only fields are kept.
-                if (cat == "Door Model")
-                {
-                    sel = door;
-                    coreInfillVal = infill;
-                    skinVal = skin;
-                    bottomVal = bottom;
-                }
-                else
-                {
-                    // Every other category stores "-" for the door-only fields. For "Hardware" or
-                    // "Specification" the value comes from the Selection combo, which is filled
-                    // only when "Hardware" is chosen.
-                    coreInfillVal = "-";
-                    skinVal = "-";
-                    bottomVal = "-";
-                }
-
-                // An empty selection shows a warning and stores nothing; for example choosing
-                // "Specification" while Selection has never been filled ends here.
-                if (string.IsNullOrEmpty(sel))
-                {
-                    System.Windows.MessageBox.Show("Please select a valid selection/type from the dropdown list.",
-                        "Validation Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
-                    return;
-                }
-
-                // Storing happens only when the list already exists; with a null list the handler
-                // ends without saving or showing a message.
-                if (designLogic.ShopDrawingModels != null)
-                {
-                    // Delete matching old model if it exists
-                    for (int i = designLogic.ShopDrawingModels.Count - 1; i >= 0; i--)
-                    {
-                        // Walks backwards so RemoveAt does not shift entries still to be visited;
-                        // every entry equal in all five fields (case-sensitive) is removed, so
-                        // after the Add there is exactly one. Saving "Hardware", "Hinges", "-",
-                        // "-", "-" twice leaves one entry.
-                        var m = designLogic.ShopDrawingModels[i];
-                        if (m.Category == cat && m.TypeOrSelection == sel && m.CoreInfill == coreInfillVal && m.SkinType == skinVal && m.BottomType == bottomVal)
-                        {
-                            designLogic.ShopDrawingModels.RemoveAt(i);
-                        }
-                    }
-
-                    // The new entry goes to the end of the list, so a replaced entry moves to the
-                    // bottom of the displayed list.
-                    designLogic.ShopDrawingModels.Add(new ShopDrawingModelDesign
-                    {
-                        Category = cat,
-                        TypeOrSelection = sel,
-                        CoreInfill = coreInfillVal,
-                        SkinType = skinVal,
-                        BottomType = bottomVal
-                    });
-
-                    // Saving runs before the list refresh so the displayed list reflects what was
-                    // just written.
-                    SaveDesignLogicSettings();
-                    refreshTrainedSdModels();
-                    System.Windows.MessageBox.Show("Shop Drawing Model design saved and trained successfully to database!",
-                        "Training Completed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-                }
-            };
-
-            // Loads the selected entry's values into the selectors; nothing is stored until Train
-            // is clicked.
-            btnEditSd.Click += delegate
-            {
-                if (lbSdModels.SelectedItem is ShopDrawingModelDesign selected)
-                {
-                    // Setting the category first raises its SelectionChanged handler at once,
-                    // which sets visibility and, for "Hardware", refills Selection so the Contains
-                    // check below can find the stored value.
-                    cbDlSdCategory.SelectedItem = selected.Category;
-                    if (selected.Category == "Door Model")
-                    {
-                        cbDlSdDoorType.SelectedItem = selected.TypeOrSelection;
-                        cbDlSdCoreInfill.SelectedItem = selected.CoreInfill;
-                        cbDlSdSkinType.SelectedItem = selected.SkinType;
-                        cbDlSdBottomType.SelectedItem = selected.BottomType;
-                    }
-                    else if (selected.Category == "Hardware")
-                    {
-                        // The stored value is applied only if it is still one of the current
-                        // hardware categories.
-                        if (cbDlSdSelection.Items.Contains(selected.TypeOrSelection))
-                        {
-                            cbDlSdSelection.SelectedItem = selected.TypeOrSelection;
-                        }
-                    }
-                }
-            };
-
-            // Removes by index, which relies on the list showing ShopDrawingModels in stored
-            // order; nothing is saved here, so the removal is written only by a later
-            // SaveDesignLogicSettings call.
-            btnDeleteSd.Click += delegate
-            {
-                if (lbSdModels.SelectedIndex != -1)
-                {
-                    designLogic.ShopDrawingModels.RemoveAt(lbSdModels.SelectedIndex);
-                    refreshTrainedSdModels();
-                }
-            };
+            // The list shows one formatted line per entry, in stored order, and the three buttons
+            // open the training window, or delete after a confirmation, and save.
+            refreshTrainedSdModels = RefreshTrainedSdModels;
+            btnSaveSdModel.Click += BtnSdTrainModel_Click;
+            btnEditSd.Click += BtnSdEditModel_Click;
+            btnDeleteSd.Click += BtnSdDeleteModel_Click;
 
             // Trigger initial shop drawing UI state after callbacks are defined
             cbDlSdCategory.SelectedIndex = 0;
@@ -1711,544 +1584,21 @@ namespace SmartDoorManagementSystem
             // =========================================================================
             // THE CONNECTIVITY / DATABASE LIVE ENGINE LOGIC
             // =========================================================================
-            System.Action refreshTrainedModels = delegate
-            {
-                // Rebuilds the door list from designLogic.DoorModels in stored order; a null list
-                // leaves it empty.
-                lbDoorModels.Items.Clear();
-                if (designLogic.DoorModels != null)
-                {
-                    foreach (var m in designLogic.DoorModels) lbDoorModels.Items.Add(m);
-                }
-            };
+            // Train opens the training window for the selected combination and Delete asks before
+            // removing and saving. Edit and the vision panel, transom and hardware buttons are wired
+            // by SetupDesignLogicTrainingUI below.
+            btnDlTrainModel.Click += BtnTrainDlModel_Click;
+            btnDeleteModel.Click += BtnDeleteDlModel_Click;
 
-            // Fills the door core infill selector from MaterialLayers names, which the door train
-            // handler extends, so each trained infill also becomes a choice here.
-            System.Action populateInfillDropdown = delegate
-            {
-                // Cleared first so repeated calls on tab changes do not duplicate names.
-                cbDlCoreInfill.Items.Clear();
-                if (designLogic.MaterialLayers != null)
-                {
-                    foreach (var mat in designLogic.MaterialLayers) cbDlCoreInfill.Items.Add(mat.Name);
-                }
-                // Selects the first name when any exist; with none, the train handler falls back
-                // to "Honeycomb Panel Infill".
-                if (cbDlCoreInfill.Items.Count > 0) cbDlCoreInfill.SelectedIndex = 0;
-            };
-
-            // Register event handlers and callbacks
-            btnDlTrainModel.Click += delegate
-            {
-                // Each field falls back to a fixed string when its combo has no selection, so a
-                // door model always has five non-empty fields.
-                string doorType = cbDlDoorType.SelectedItem != null ? cbDlDoorType.SelectedItem.ToString() : "Swinging Door";
-                string leafType = cbDlLeafType.SelectedItem != null ? cbDlLeafType.SelectedItem.ToString() : "SINGLE";
-                string skin = cbDlSkinType.SelectedItem != null ? cbDlSkinType.SelectedItem.ToString() : "Double Skin";
-                string infill = cbDlCoreInfill.SelectedItem != null ? cbDlCoreInfill.SelectedItem.ToString() : "Honeycomb Panel Infill";
-                string bottom = cbDlBottomType.SelectedItem != null ? cbDlBottomType.SelectedItem.ToString() : "Under cut";
-
-                // Creates the list on first use so the search and add below always have a list.
-                if (designLogic.DoorModels == null) designLogic.DoorModels = new List<DoorModelDesign>();
-
-                // Holds only the five selector values; any other data is copied in below when it
-                // replaces a "Custom Door" entry.
-                DoorModelDesign model = new DoorModelDesign
-                {
-                    DoorType = doorType,
-                    LeafType = leafType,
-                    SkinType = skin,
-                    CoreInfill = infill,
-                    BottomType = bottom
-                };
-
-                // Check if identical combination exists to prevent duplicate clutter
-                if (designLogic.DoorModels == null) designLogic.DoorModels = new List<DoorModelDesign>();
-                
-                // Finds the first entry equal in all five fields using ordinal, case-sensitive
-                // comparison; -1 means the combination is new.
-                int existingIndex = -1;
-                for (int i = 0; i < designLogic.DoorModels.Count; i++)
-                {
-                    var m = designLogic.DoorModels[i];
-                    if (string.Equals(m.DoorType, doorType) &&
-                        string.Equals(m.LeafType, leafType) &&
-                        string.Equals(m.SkinType, skin) &&
-                        string.Equals(m.CoreInfill, infill) &&
-                        string.Equals(m.BottomType, bottom))
-                    {
-                        existingIndex = i;
-                        break;
-                    }
-                }
-
-                // An identical combination is replaced in place rather than duplicated.
-                if (existingIndex != -1)
-                {
-                    var existing = designLogic.DoorModels[existingIndex];
-
-                    // Only an existing entry whose Category is exactly "Custom Door" has its file,
-                    // module, geometry, hardware, layer, dimension and row settings carried over;
-                    // any other existing entry is replaced by the bare five-field model.
-                    if (string.Equals(existing.Category, "Custom Door"))
-                    {
-                        // Preserve paths and geometric parameters if matching a custom drawn model
-                        model.Category = existing.Category;
-                        // From here on each property of the existing entry is copied one by one; a
-                        // property added to DoorModelDesign later is not carried over unless it is
-                        // added to this list.
-                        model.RequiresScaling = existing.RequiresScaling;
-                        model.FileType = existing.FileType;
-                        model.FilePath = existing.FilePath;
-                        model.DLLTargetModule = existing.DLLTargetModule;
-                        model.DLLTargetClassAndMethod = existing.DLLTargetClassAndMethod;
-
-                        // Door size and frame values of the existing entry.
-                        model.DoorHeight = existing.DoorHeight;
-                        model.DoorWidth = existing.DoorWidth;
-                        model.DoorThickness = existing.DoorThickness;
-                        model.FacingThickness = existing.FacingThickness;
-                        model.FrameDepth = existing.FrameDepth;
-
-                        // Hinge, handle and lock values of the existing entry.
-                        model.TopHinge = existing.TopHinge;
-                        model.BottomHinge = existing.BottomHinge;
-                        model.TopSecondHinge = existing.TopSecondHinge;
-                        model.Handle = existing.Handle;
-                        model.Lock = existing.Lock;
-
-                        // Hole positions, vision panel size and height-related flags.
-                        model.TopHolePosition = existing.TopHolePosition;
-                        model.BottomHolePosition = existing.BottomHolePosition;
-                        model.VisionPanelHeight = existing.VisionPanelHeight;
-                        model.VisionPanelWidth = existing.VisionPanelWidth;
-                        model.DepthDimAttached = existing.DepthDimAttached;
-                        model.FullDoorHeightEnabled = existing.FullDoorHeightEnabled;
-
-                        // Layer, line and text names and dimension offsets used for the 2D views.
-                        model.View2DLayerName = existing.View2DLayerName;
-                        model.Segment2DLayerName = existing.Segment2DLayerName;
-                        model.Section2DLineName = existing.Section2DLineName;
-                        model.Section2DTextName = existing.Section2DTextName;
-                        model.DimShowAboveFaceOffset = existing.DimShowAboveFaceOffset;
-                        model.DimShowBelowFaceOffset = existing.DimShowBelowFaceOffset;
-
-                        model.Top2DLineName = existing.Top2DLineName;
-                        model.Top2DTextName = existing.Top2DTextName;
-                        model.TopDimShowAboveFaceOffset = existing.TopDimShowAboveFaceOffset;
-                        model.TopDimShowBelowFaceOffset = existing.TopDimShowBelowFaceOffset;
-
-                        model.VP2DLayerName = existing.VP2DLayerName;
-                        model.VP2DLineName = existing.VP2DLineName;
-                        model.VP2DTextName = existing.VP2DTextName;
-
-                        model.Segment2DLineName = existing.Segment2DLineName;
-                        model.Segment2DTextName = existing.Segment2DTextName;
-                        model.SegmentDimShowAboveFaceOffset = existing.SegmentDimShowAboveFaceOffset;
-                        model.SegmentDimShowBelowFaceOffset = existing.SegmentDimShowBelowFaceOffset;
-
-                        // Which hardware rows are shown, plus the split height.
-                        model.ShowTopHingeRow = existing.ShowTopHingeRow;
-                        model.ShowTopSecondHingeRow = existing.ShowTopSecondHingeRow;
-                        model.ShowBottomHingeRow = existing.ShowBottomHingeRow;
-                        model.ShowHandleRow = existing.ShowHandleRow;
-                        model.ShowLockRow = existing.ShowLockRow;
-                        model.SplitHeight = existing.SplitHeight;
-                    }
-
-                    // Writing back at the same index keeps the entry's position in the list.
-                    designLogic.DoorModels[existingIndex] = model;
-                }
-                else
-                {
-                    // A new combination is appended at the end of the list.
-                    designLogic.DoorModels.Add(model);
-                }
-
-                // Push explicit core infill string to active layers bank for fallback compatibility:
-                if (designLogic.MaterialLayers == null) designLogic.MaterialLayers = new List<MaterialLayerDesign>();
-                // Makes sure the chosen infill exists as a material layer, matched by name without
-                // regard to case.
-                bool matFound = false;
-                foreach (var m in designLogic.MaterialLayers)
-                {
-                    if (string.Equals(m.Name, infill, StringComparison.OrdinalIgnoreCase))
-                    {
-                        // A matching layer is overwritten with a thickness of 10.0 and a layer
-                        // name equal to the infill text.
-                        m.Thickness = 10.0;
-                        m.LayerName = infill;
-                        matFound = true;
-                        break;
-                    }
-                }
-                // A missing infill is added with the same values, so it appears in the infill
-                // selector after the next populateInfillDropdown.
-                if (!matFound) designLogic.MaterialLayers.Add(new MaterialLayerDesign { Name = infill, Thickness = 10.0, LayerName = infill });
-
-                // Saves before refreshing, then reports success whether the entry was added or
-                // replaced.
-                SaveDesignLogicSettings();
-                refreshTrainedModels();
-                System.Windows.MessageBox.Show("Door Model design saved and trained successfully to database!",
-                    "Training Completed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-            };
-
-            // EDIT DESIGN
-            btnEditModel.Click += delegate
-            {
-                // Copies the five values into the selectors; training afterwards with any field
-                // changed adds a new entry and leaves the original in place.
-                if (lbDoorModels.SelectedItem is DoorModelDesign selected)
-                {
-                    cbDlDoorType.SelectedItem = selected.DoorType;
-                    cbDlLeafType.SelectedItem = selected.LeafType;
-                    cbDlSkinType.SelectedItem = selected.SkinType;
-                    cbDlCoreInfill.SelectedItem = selected.CoreInfill;
-                    cbDlBottomType.SelectedItem = selected.BottomType;
-                }
-            };
-
-            // DELETE DESIGN
-            btnDeleteModel.Click += delegate
-            {
-                // Removes by index, which matches DoorModels because the list shows them in stored
-                // order; nothing is saved here.
-                if (lbDoorModels.SelectedIndex != -1)
-                {
-                    designLogic.DoorModels.RemoveAt(lbDoorModels.SelectedIndex);
-                    refreshTrainedModels();
-                }
-            };
-
-            // --- VISION PANEL MODELS FUNCTIONS ---
-            var refreshTrainedVPModels = new Action(() =>
-            {
-                // Rebuilds the vision panel list in stored order; a null list leaves it empty.
-                lbVPModels.Items.Clear();
-                if (designLogic.VisionPanelModels != null)
-                {
-                    foreach (var m in designLogic.VisionPanelModels) lbVPModels.Items.Add(m);
-                }
-            });
-
-            // Adds the vision panel combination only when no identical entry exists.
-            btnSaveVPModel.Click += delegate
-            {
-                // Fallback strings are used only when a combo has no selection.
-                string type = cbDlVPType.SelectedItem != null ? cbDlVPType.SelectedItem.ToString() : "Frame type";
-                string infill = cbDlVPCoreInfill.SelectedItem != null ? cbDlVPCoreInfill.SelectedItem.ToString() : "honey comp";
-                string glass = cbDlVPGlassType.SelectedItem != null ? cbDlVPGlassType.SelectedItem.ToString() : "Single";
-                if (designLogic.VisionPanelModels == null) designLogic.VisionPanelModels = new List<VisionPanelModelDesign>();
-                VisionPanelModelDesign newModel = new VisionPanelModelDesign { VPType = type, CoreInfill = infill, VPGlassType = glass };
-
-                // Check if identical combination exists to prevent duplicate clutter
-                if (designLogic.VisionPanelModels == null) designLogic.VisionPanelModels = new List<VisionPanelModelDesign>();
-                // Ordinal, case-sensitive comparison of all three fields; the first match ends the
-                // search.
-                bool vpModelExists = false;
-                foreach (var m in designLogic.VisionPanelModels)
-                {
-                    if (string.Equals(m.VPType, type) && string.Equals(m.CoreInfill, infill) && string.Equals(m.VPGlassType, glass))
-                    {
-                        vpModelExists = true;
-                        break;
-                    }
-                }
-
-                // An existing combination is left unchanged, but the save and success message
-                // below still run.
-                if (!vpModelExists) designLogic.VisionPanelModels.Add(newModel);
-
-                SaveDesignLogicSettings();
-                refreshTrainedVPModels();
-                System.Windows.MessageBox.Show("Vision Panel Model design saved and trained successfully to database!",
-                    "Training Completed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-            };
-
-            // Loads the selected vision panel entry into the three selectors; nothing is stored
-            // until Train is clicked.
-            btnEditVP.Click += delegate
-            {
-                if (lbVPModels.SelectedItem is VisionPanelModelDesign selected)
-                {
-                    cbDlVPType.SelectedItem = selected.VPType;
-                    cbDlVPCoreInfill.SelectedItem = selected.CoreInfill;
-                    cbDlVPGlassType.SelectedItem = selected.VPGlassType;
-                }
-            };
-
-            // Index-based removal, matching the stored order shown in the list; not saved here.
-            btnDeleteVP.Click += delegate
-            {
-                if (lbVPModels.SelectedIndex != -1)
-                {
-                    designLogic.VisionPanelModels.RemoveAt(lbVPModels.SelectedIndex);
-                    refreshTrainedVPModels();
-                }
-            };
-
-            // Rebuilds the transom list in stored order; a null list leaves it empty.
-            var refreshTrainedTransomModels = new Action(() =>
-            {
-                lbTransomModels.Items.Clear();
-                if (designLogic.TransomPanelModels != null)
-                {
-                    foreach (var m in designLogic.TransomPanelModels) lbTransomModels.Items.Add(m);
-                }
-            });
-
-            // TRAIN TRANSOM MODEL
-            btnSaveTransomModel.Click += delegate
-            {
-                // Fallbacks apply only when a combo has no selection.
-                string type = cbDlTransomType.SelectedItem != null ? cbDlTransomType.SelectedItem.ToString() : "Fixed Glass";
-                string infill = cbDlTransomInfill.SelectedItem != null ? cbDlTransomInfill.SelectedItem.ToString() : "Single";
-                if (designLogic.TransomPanelModels == null) designLogic.TransomPanelModels = new List<TransomPanelModelDesign>();
-                TransomPanelModelDesign newModel = new TransomPanelModelDesign { TransomType = type, CoreInfill = infill };
-
-                // Check if identical combination exists to prevent duplicate clutter
-                if (designLogic.TransomPanelModels == null) designLogic.TransomPanelModels = new List<TransomPanelModelDesign>();
-                // Matches on transom type and core infill with ordinal comparison.
-                bool transomExists = false;
-                foreach (var m in designLogic.TransomPanelModels)
-                {
-                    if (string.Equals(m.TransomType, type) && string.Equals(m.CoreInfill, infill))
-                    {
-                        transomExists = true;
-                        break;
-                    }
-                }
-
-                // A duplicate is not added, yet the success message is shown either way.
-                if (!transomExists) designLogic.TransomPanelModels.Add(newModel);
-
-                SaveDesignLogicSettings();
-                refreshTrainedTransomModels();
-                System.Windows.MessageBox.Show("Transom Panel design saved and trained successfully to database!",
-                    "Training Completed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-            };
-
-            // Loads the selected transom entry into the two selectors.
-            btnEditTransom.Click += delegate
-            {
-                if (lbTransomModels.SelectedItem is TransomPanelModelDesign selected)
-                {
-                    cbDlTransomType.SelectedItem = selected.TransomType;
-                    cbDlTransomInfill.SelectedItem = selected.CoreInfill;
-                }
-            };
-
-            // Index-based removal, matching the stored order shown in the list; not saved here.
-            btnDeleteTransom.Click += delegate
-            {
-                if (lbTransomModels.SelectedIndex != -1)
-                {
-                    designLogic.TransomPanelModels.RemoveAt(lbTransomModels.SelectedIndex);
-                    refreshTrainedTransomModels();
-                }
-            };
-
-            // --- HARDWARE DESIGN MODELS FILTER ---
-            var filteredHardwareModels = new List<HardwareModelDesign>();
-            // Set while the filter combos are being rebuilt or reset, so the SelectionChanged
-            // events raised by those changes do not each run applyHwFilter.
-            bool isUpdatingHwFilters = false;
-
-            // Runs each time the popup opens, so the choices reflect the hardware models present
-            // at that moment.
-            System.Action updateHwFilterOptions = delegate
-            {
-                isUpdatingHwFilters = true;
-                // A null list is treated as empty, so each combo then holds only "All".
-                var models = designLogic.HardwareModels ?? new List<HardwareModelDesign>();
-                // The combos and selectors are parallel arrays: position i of one is filtered by
-                // the property chosen by position i of the other.
-                var combos = new[] { cbFilterHwCategory, cbFilterHwType, cbFilterHwModel, cbFilterHwDoorModel };
-                var selectors = new Func<HardwareModelDesign, string>[] { m => m.Category, m => m.TypeOrSelection, m => m.Brand, m => m.DoorModel };
-                for (int i = 0; i < combos.Length; i++)
-                {
-                    // Remembered before Clear, because clearing the items also clears the
-                    // selection.
-                    object current = combos[i].SelectedItem;
-                    combos[i].Items.Clear();
-                    combos[i].Items.Add("All");
-                    // Empty values are skipped, duplicates differing only in case are merged
-                    // keeping the first seen, and the rest are sorted: categories "Lock", "lock"
-                    // and "Hinges" give All, Hinges, Lock.
-                    foreach (var value in models.Select(selectors[i]).Where(v => !string.IsNullOrEmpty(v)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(v => v))
-                    {
-                        combos[i].Items.Add(value);
-                    }
-                    // The previous choice is kept if it is still offered, otherwise the combo
-                    // returns to "All".
-                    combos[i].SelectedItem = current != null && combos[i].Items.Contains(current) ? current : "All";
-                }
-                // Cleared only after all four combos are rebuilt; the Closed handler or a later
-                // change applies the filter.
-                isUpdatingHwFilters = false;
-            };
-
-            // Rebuilds filteredHardwareModels and the list from the four current combo choices.
-            System.Action applyHwFilter = delegate
-            {
-                // An unselected combo counts as "All".
-                string[] chosen = new[] { cbFilterHwCategory, cbFilterHwType, cbFilterHwModel, cbFilterHwDoorModel }
-                    .Select(c => c.SelectedItem != null ? c.SelectedItem.ToString() : "All").ToArray();
-                // "All" matches any value, including null or empty; any other choice needs a
-                // case-insensitive equal value, so an entry with a null DoorModel is hidden once a
-                // door model is chosen.
-                Func<string, string, bool> isMatch = (wanted, actual) =>
-                    wanted == "All" || string.Equals(wanted, actual, StringComparison.OrdinalIgnoreCase);
-
-                // The shared list is rebuilt from scratch on every call.
-                filteredHardwareModels.Clear();
-                if (designLogic.HardwareModels != null)
-                {
-                    foreach (var m in designLogic.HardwareModels)
-                    {
-                        // An entry must pass all four filters; with Category "Lock" and everything
-                        // else "All", only lock entries remain.
-                        if (isMatch(chosen[0], m.Category) && isMatch(chosen[1], m.TypeOrSelection) &&
-                            isMatch(chosen[2], m.Brand) && isMatch(chosen[3], m.DoorModel))
-                        {
-                            filteredHardwareModels.Add(m);
-                        }
-                    }
-                }
-
-                // The visible list is replaced by the filtered entries.
-                lbHwModels.Items.Clear();
-                foreach (var m in filteredHardwareModels) lbHwModels.Items.Add(m);
-
-                // Shows, for example, "Showing 3 of 12 trained models" when 3 of 12 entries pass.
-                int total = designLogic.HardwareModels != null ? designLogic.HardwareModels.Count : 0;
-                lblHwFilterCount.Text = "Showing " + filteredHardwareModels.Count + " of " + total + " trained models";
-            };
-
-            // Both buttons only close the popup; the Closed handler applies the filter.
+            // Both buttons only close the popup.
             btnClearHwFilter.Click += (s, ev) => { hwFilterPopup.IsOpen = false; };
             btnClosePopup.Click += (s, ev) => { hwFilterPopup.IsOpen = false; };
-            // Options are rebuilt on open and the filter applied on close.
-            hwFilterPopup.Opened += (s, ev) => updateHwFilterOptions();
-            hwFilterPopup.Closed += (s, ev) => applyHwFilter();
-            // The filter button toggles the popup, so a second click closes it and applies the
-            // filter.
-            btnHwFilter.Click += (s, ev) => { hwFilterPopup.IsOpen = !hwFilterPopup.IsOpen; };
-            // A user choice filters at once; changes made while the flag is set are ignored.
-            cbFilterHwCategory.SelectionChanged += (s, ev) => { if (!isUpdatingHwFilters) applyHwFilter(); };
-            cbFilterHwType.SelectionChanged += (s, ev) => { if (!isUpdatingHwFilters) applyHwFilter(); };
-            cbFilterHwModel.SelectionChanged += (s, ev) => { if (!isUpdatingHwFilters) applyHwFilter(); };
-            cbFilterHwDoorModel.SelectionChanged += (s, ev) => { if (!isUpdatingHwFilters) applyHwFilter(); };
-            btnResetHwFilter.Click += (s, ev) =>
-            {
-                // The flag stops the four assignments from filtering four times; one applyHwFilter
-                // call follows.
-                isUpdatingHwFilters = true;
-                cbFilterHwCategory.SelectedItem = "All";
-                cbFilterHwType.SelectedItem = "All";
-                cbFilterHwModel.SelectedItem = "All";
-                cbFilterHwDoorModel.SelectedItem = "All";
-                isUpdatingHwFilters = false;
-                applyHwFilter();
-            };
-
-            // --- HARDWARE DESIGN MODELS FUNCTIONS ---
-            var refreshTrainedHardwareModels = new Action(() =>
-            {
-                // Lists every hardware model with no filter, so after a train or delete the list
-                // is unfiltered until the filter is applied again.
-                lbHwModels.Items.Clear();
-                if (designLogic.HardwareModels != null)
-                {
-                    foreach (var m in designLogic.HardwareModels) lbHwModels.Items.Add(m);
-                }
-            });
-
-            // HARDWARE DESIGN MODELS ACTIONS
-            btnSaveHwModel.Click += delegate
-            {
-                // Unselected combos become empty strings; only the brand is required.
-                string category = cbDlHwCategory.SelectedItem != null ? cbDlHwCategory.SelectedItem.ToString() : "";
-                string hwType = cbDlHwType.SelectedItem != null ? cbDlHwType.SelectedItem.ToString() : "";
-                string hwBrand = cbDlHwBrand.SelectedItem != null ? cbDlHwBrand.SelectedItem.ToString() : "";
-                
-                // Without a brand nothing is stored; the message describes how to add one with the
-                // + button.
-                if (string.IsNullOrEmpty(hwBrand))
-                {
-                    System.Windows.MessageBox.Show(
-                        "⚠️ No Brand Selected!\n\n" +
-                        "Please follow these steps:\n" +
-                        "1. Select a hardware brand from the 'Brand Name' dropdown field.\n" +
-                        "2. If your required brand is missing, click the '+' button next to 'Brand Name' to add a new brand first.\n" +
-                        "3. Once a valid brand is selected, click 'Add / Train' to save.",
-                        "Missing Brand Selection",
-                        System.Windows.MessageBoxButton.OK,
-                        System.Windows.MessageBoxImage.Warning
-                    );
-                    return;
-                }
-
-                // Replace any older record with the same category, type and brand
-                if (designLogic.HardwareModels == null) designLogic.HardwareModels = new List<HardwareModelDesign>();
-                // Walks backwards so removals do not skip entries; every entry with the same
-                // category, type and brand, compared without regard to case, is removed before the
-                // new one is added.
-                for (int i = designLogic.HardwareModels.Count - 1; i >= 0; i--)
-                {
-                    var m = designLogic.HardwareModels[i];
-                    if (string.Equals(m.Category, category, StringComparison.OrdinalIgnoreCase)
-                        && string.Equals(m.TypeOrSelection, hwType, StringComparison.OrdinalIgnoreCase)
-                        && string.Equals(m.Brand, hwBrand, StringComparison.OrdinalIgnoreCase))
-                    {
-                        designLogic.HardwareModels.RemoveAt(i);
-                    }
-                }
-
-                // The new entry holds only category, type and brand; DoorModel stays unset.
-                designLogic.HardwareModels.Add(new HardwareModelDesign
-                {
-                    Category = category,
-                    TypeOrSelection = hwType,
-                    Brand = hwBrand
-                });
-
-                // Saves, then shows the full unfiltered list.
-                SaveDesignLogicSettings();
-                refreshTrainedHardwareModels();
-                System.Windows.MessageBox.Show("Complete Hardware Design Model configuration trained successfully to database!",
-                    "Training Completed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-            };
-
-            btnEditHw.Click += delegate
-            {
-                if (lbHwModels.SelectedItem is HardwareModelDesign selected)
-                {
-                    // The category is set first because its SelectionChanged rebuilds the brand
-                    // list and selects the first brand; the stored brand is applied afterwards.
-                    cbDlHwCategory.SelectedItem = selected.Category;
-                    cbDlHwType.SelectedItem = selected.TypeOrSelection;
-                    cbDlHwBrand.SelectedItem = selected.Brand;
-                }
-                else
-                {
-                    // Shown when nothing in the list is selected.
-                    System.Windows.MessageBox.Show("Please select a hardware model design from the Trained Hardware Design Models Database first.",
-                        "Selection Required", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-                }
-            };
-
-            btnDeleteHw.Click += delegate
-            {
-                if (lbHwModels.SelectedItem is HardwareModelDesign selected)
-                {
-                    // Removes the selected object by reference, which stays correct while the list
-                    // shows a filtered subset; nothing is saved here.
-                    designLogic.HardwareModels.Remove(selected);
-                    refreshTrainedHardwareModels();
-                }
-            };
+            // The arrow of the filter button follows the popup; the filter button rebuilds the
+            // options before it opens the popup, and the four combos and Reset are wired by
+            // SetupDesignLogicTrainingUI below, which filters the list on every choice.
+            hwFilterPopup.Opened += HwFilterPopup_Opened;
+            hwFilterPopup.Closed += HwFilterPopup_Closed;
+            btnHwFilter.Click += BtnHwFilterToggle_Click;
 
             // SAVE ALL DESIGN RULES AND CLEARANCES
             button.Click += (s, ev) =>
@@ -2352,17 +1702,21 @@ namespace SmartDoorManagementSystem
             {
                 // SelectionChanged bubbles up from combos and lists inside the tabs too; comparing
                 // OriginalSource with tabControl keeps those from rebuilding the infill list.
-                if (ev.OriginalSource == tabControl) populateInfillDropdown();
+                if (ev.OriginalSource == tabControl) RefreshDlInfillList();
             };
 
+            // The training, filter and lock handlers of the earlier controller, on the controls above.
+            SetupDesignLogicTrainingUI();
+
             // Initial population of all lists and lock state
-            populateInfillDropdown();
+            RefreshDlInfillList();
             // The lists are filled only after all handlers and delegates exist, so each list shows
             // the stored models when the tab first appears.
-            refreshTrainedModels();
-            refreshTrainedVPModels();
-            refreshTrainedTransomModels();
-            refreshTrainedHardwareModels();
+            RefreshTrainedModels();
+            RefreshVPModels();
+            RefreshTransomModels();
+            UpdateHwFilterOptions();
+            RefreshHardwareModelList();
             refreshTrainedSdModels();
             // Applied last so the lock state covers every control already built and sets the lock
             // button's first caption.

@@ -184,13 +184,13 @@ namespace SmartDoorManagementSystem
             {
                 designLogic?.ShopDrawingModels?.Add(trained);
                 SaveDesignLogicSettings();
-                refreshTrainedSdModels();
+                RefreshTrainedSdModels();
             }, designLogic, true);
             // The list is refreshed again if the dialog returns true.
             bool? res = win.ShowDialog();
             if (res == true)
             {
-                refreshTrainedSdModels();
+                RefreshTrainedSdModels();
             }
         }
 
@@ -212,12 +212,12 @@ namespace SmartDoorManagementSystem
                 if (idx >= 0) designLogic.ShopDrawingModels[idx] = trained;
                 else designLogic.ShopDrawingModels.Add(trained);
                 SaveDesignLogicSettings();
-                refreshTrainedSdModels();
+                RefreshTrainedSdModels();
             }, designLogic, true);
             bool? res = win.ShowDialog();
             if (res == true)
             {
-                refreshTrainedSdModels();
+                RefreshTrainedSdModels();
             }
         }
 
@@ -233,7 +233,7 @@ namespace SmartDoorManagementSystem
             {
                 designLogic.ShopDrawingModels.RemoveAt(lbSdModels.SelectedIndex);
                 SaveDesignLogicSettings();
-                refreshTrainedSdModels();
+                RefreshTrainedSdModels();
             }
         }
 
@@ -296,12 +296,12 @@ namespace SmartDoorManagementSystem
             DoorModelTrainingWindow win = new DoorModelTrainingWindow(m, (trained) => {
                 designLogic?.DoorModels?.Add(trained);
                 SaveDesignLogicSettings();
-                refreshTrainedModels();
+                RefreshTrainedModels();
             }, null, false);
             bool? res = win.ShowDialog();
             if (res == true)
             {
-                refreshTrainedModels();
+                RefreshTrainedModels();
             }
         }
 
@@ -318,12 +318,12 @@ namespace SmartDoorManagementSystem
                 if (idx >= 0) designLogic.DoorModels[idx] = trained;
                 else designLogic.DoorModels.Add(trained);
                 SaveDesignLogicSettings();
-                refreshTrainedModels();
+                RefreshTrainedModels();
             }, null, false);
             bool? res = win.ShowDialog();
             if (res == true)
             {
-                refreshTrainedModels();
+                RefreshTrainedModels();
             }
         }
 
@@ -338,7 +338,7 @@ namespace SmartDoorManagementSystem
             {
                 designLogic.DoorModels.RemoveAt(lbDoorModels.SelectedIndex);
                 SaveDesignLogicSettings();
-                refreshTrainedModels();
+                RefreshTrainedModels();
             }
         }
 
