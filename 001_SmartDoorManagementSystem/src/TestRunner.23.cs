@@ -351,8 +351,8 @@ namespace SmartDoorManagementSystem
                                                 string.Equals(hwRow.Category, "Closing Device", StringComparison.OrdinalIgnoreCase) ||
                                                 string.Equals(hwRow.Category, "Closers", StringComparison.OrdinalIgnoreCase) ||
                                                 (hwRow.Category != null && hwRow.Category.IndexOf("closer", StringComparison.OrdinalIgnoreCase) >= 0);
-                                bool isLeafHalf = string.Equals(sdi.DoorType, "Double Door", StringComparison.OrdinalIgnoreCase) || 
-                                                  string.Equals(sdi.DoorType, "Leaf & Half", StringComparison.OrdinalIgnoreCase);
+                                bool isLeafHalf = string.Equals(sdi.LeafType, "Double", StringComparison.OrdinalIgnoreCase) || 
+                                                  string.Equals(sdi.LeafType, "Leaf & Half", StringComparison.OrdinalIgnoreCase);
                                 
                                 item.Hardware.Add(new SmartDoorManagementSystem.Models.ShopDrawingHardware
                                 {
@@ -413,7 +413,7 @@ namespace SmartDoorManagementSystem
                 // throws.
                 File.WriteAllText(altPath, drawHtml.ToString());
 
-                string dxfPath = altPath.Replace(".html", ".dxf");
+                string dxfPath = Path.ChangeExtension(altPath, ".dxf");
 
                 // Each colour is read from its combo box's SelectedValue cast to int. When the box
                 // is missing or nothing is selected, the literal fallback beside it is used. A

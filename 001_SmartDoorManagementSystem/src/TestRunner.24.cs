@@ -159,9 +159,9 @@ namespace SmartDoorManagementSystem
                 double hwY = margin + 175;
                 sb.AppendLine($"<g transform='translate({hwX},{hwY})'>");
                 sb.AppendLine($"<text x='0' y='12' font-size='10' font-weight='bold'>HARDWARE SET \"L\"</text>");
-                // The table is written as XHTML-namespaced markup directly inside the SVG group,
+                // The table is written as XHTML markup in a foreignObject inside the SVG group,
                 // with inline styles for borders and widths.
-                sb.AppendLine($"<table xmlns='http://www.w3.org/1999/xhtml' style='width:300px; font-size:7px; border-collapse:collapse; border:1px solid #000;'>");
+                sb.AppendLine($"<foreignObject x='0' y='16' width='300' height='95'><table xmlns='http://www.w3.org/1999/xhtml' style='width:300px; font-size:7px; border-collapse:collapse; border:1px solid #000;'>");
                 sb.AppendLine($"  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
                 sb.AppendLine($"    <th style='border-right:1px solid #000; padding:2px; width:30px;'>Sr. No.</th>");
                 sb.AppendLine($"    <th style='border-right:1px solid #000; padding:2px;'>DESCRIPTION</th>");
@@ -190,7 +190,7 @@ namespace SmartDoorManagementSystem
                 sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>1 Pair</td>");
                 sb.AppendLine($"    <td style='text-align:center;'>GEZE</td>");
                 sb.AppendLine($"  </tr>");
-                sb.AppendLine($"</table>");
+                sb.AppendLine($"</table></foreignObject>");
                 sb.AppendLine($"</g>");
             }
 
@@ -200,7 +200,7 @@ namespace SmartDoorManagementSystem
             double scheduleY = margin + 175 + 115;
             sb.AppendLine($"<g transform='translate({scheduleX},{scheduleY})'>");
             sb.AppendLine($"<text x='0' y='12' font-size='10' font-weight='bold'>DOOR SCHEDULE</text>");
-            sb.AppendLine($"<table xmlns='http://www.w3.org/1999/xhtml' style='width:300px; font-size:7px; border-collapse:collapse; border:1px solid #000;'>");
+            sb.AppendLine($"<foreignObject x='0' y='16' width='300' height='265'><table xmlns='http://www.w3.org/1999/xhtml' style='width:300px; font-size:7px; border-collapse:collapse; border:1px solid #000;'>");
             sb.AppendLine($"  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
             sb.AppendLine($"    <th style='border-right:1px solid #000; padding:2px;'>Sr. No.</th>");
             sb.AppendLine($"    <th style='border-right:1px solid #000; padding:2px;'>DOOR TYPE</th>");
@@ -245,7 +245,7 @@ namespace SmartDoorManagementSystem
             sb.AppendLine($"    <td colspan='8' style='border-right:1px solid #000; text-align:right; padding:2px;'>TOTAL</td>");
             sb.AppendLine($"    <td style='text-align:center; padding:2px;'>8no.s</td>");
             sb.AppendLine($"  </tr>");
-            sb.AppendLine($"</table>");
+            sb.AppendLine($"</table></foreignObject>");
             sb.AppendLine($"</g>");
 
             double chartX = margin + 15;

@@ -961,7 +961,7 @@ namespace SmartDoorManagementSystem.Services
             double t1Y = margin + 175;
             sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", t1X, t1Y));
             sb.AppendLine("<text x='0' y='12' font-size='10' font-weight='bold'>HARDWARE SET \"L\"</text>");
-            sb.AppendLine("<table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:9px; border:1px solid #000;'>");
+            sb.AppendLine("<foreignObject x='0' y='16' width='460' height='95'><table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:9px; border:1px solid #000;'>");
             sb.AppendLine("  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
             sb.AppendLine("    <th style='border-right:1px solid #000; padding:2px; width:30px;'>Sr. No.</th>");
             sb.AppendLine("    <th style='border-right:1px solid #000; padding:2px;'>DESCRIPTION</th>");
@@ -993,7 +993,7 @@ namespace SmartDoorManagementSystem.Services
             sb.AppendLine("    <td style='border-right:1px solid #000; text-align:center;'>1 Pair</td>");
             sb.AppendLine("    <td style='text-align:center;'>GEZE</td>");
             sb.AppendLine("  </tr>");
-            sb.AppendLine("</table>");
+            sb.AppendLine("</table></foreignObject>");
             sb.AppendLine("</g>");
 
             // Bottom-Left SVG cutsheet table: DOOR SCHEDULE
@@ -1002,7 +1002,7 @@ namespace SmartDoorManagementSystem.Services
             double t2Y = t1Y + 115;
             sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", t2X, t2Y));
             sb.AppendLine("<text x='0' y='12' font-size='10' font-weight='bold'>DOOR SCHEDULE</text>");
-            sb.AppendLine("<table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:8px; border:1px solid #000;'>");
+            sb.AppendLine("<foreignObject x='0' y='16' width='460' height='265'><table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:8px; border:1px solid #000;'>");
             sb.AppendLine("  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
             sb.AppendLine("    <th style='border-right:1px solid #000; padding:2px;'>Sr. No.</th>");
             sb.AppendLine("    <th style='border-right:1px solid #000; padding:2px;'>DOOR TYPE</th>");
@@ -1047,7 +1047,7 @@ namespace SmartDoorManagementSystem.Services
             sb.AppendLine("    <td colspan='8' style='border-right:1px solid #000; text-align:right; padding:2px;'>TOTAL</td>");
             sb.AppendLine("    <td style='text-align:center; padding:2px;'>8no.s</td>");
             sb.AppendLine("  </tr>");
-            sb.AppendLine("</table>");
+            sb.AppendLine("</table></foreignObject>");
             sb.AppendLine("</g>");
 
             // Bottom-Center Handing Chart (ASTM)
