@@ -128,5 +128,22 @@ namespace SmartDoorManagementSystem.Tests
             Assert.Equal(2, Regex.Matches(svg, "<foreignObject[^>]*><table").Count);
             Assert.Equal(2, Regex.Matches(svg, "</table></foreignObject>").Count);
         }
+
+        [Fact]
+        public void CalculatorShopDrawingGivesTwoLeafDoorsACloserPerLeaf()
+        {
+            var storage = new StorageService();
+            InventoryDatabase db = storage.Load();
+            db.HardwareItems.Add(new HardwareItem { Id = "HW-09", Category = "Door Closer", Brand = "BrandD", Model = "DC-4" });
+            storage.Save(db);
+            string output = Path.Combine(_dir, "calc.dxf");
+
+            DxfExportService.GenerateShopDrawing(output, new DoorConfiguration { DoorType = "Double", SoWidth = 1800, SoHeight = 2100, CloserId = "HW-09" }, new CalculationResult());
+
+            var texts = Records(output).Where(r => r[0].Value == "TEXT").Select(r => Value(r, "1")).ToList();
+            // The hardware row reads description, finish, quantity, make.
+            int row = texts.IndexOf("Door Closer - DC-4");
+            Assert.Equal(new[] { "SS", "2", "BrandD" }, texts.Skip(row + 1).Take(3));
+        }
     }
 }
