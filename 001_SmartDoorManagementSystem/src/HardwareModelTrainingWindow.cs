@@ -7,7 +7,7 @@
  * door models, named as the hardware list names them. Save runs the door window's own save, folds
  * each part's marked lines into its saved indices, and converts every part into a
  * HardwarePartTraining the way the shop-drawing hardware lookup converts a part (top bends become
- * top cutouts, side bends bottom cutouts).
+ * top cutouts, side bends bottom cutouts), keeping the bend views under their own names as well.
  */
 using System;
 using System.Collections.Generic;
@@ -66,7 +66,10 @@ namespace SmartDoorManagementSystem
                     SideViewLeafFaceLineIndex = cp.SelectionInfo.SideViewLeafFaceLineIndex,
                     PartIndices = cp.SelectionInfo.SelectedIndices,
                     TopCutoutIndices = cp.SelectionInfo.TopBendingIndices,
-                    BottomCutoutIndices = cp.SelectionInfo.SideBendingIndices
+                    BottomCutoutIndices = cp.SelectionInfo.SideBendingIndices,
+                    // The shop drawing's top and side views read the bend views under these names.
+                    TopBendingIndices = cp.SelectionInfo.TopBendingIndices,
+                    SideBendingIndices = cp.SelectionInfo.SideBendingIndices
                 });
                 onSaveHardware(hw);
             };
