@@ -145,5 +145,17 @@ namespace SmartDoorManagementSystem.Tests
             int row = texts.IndexOf("Door Closer - DC-4");
             Assert.Equal(new[] { "SS", "2", "BrandD" }, texts.Skip(row + 1).Take(3));
         }
+
+        [Fact]
+        public void TrainedHardwareBendViewsAreReadUnderTheNamesTheDesignLogicSaves()
+        {
+            // design_logic.json as TestRunner.HardwarePartTraining writes it.
+            string json = "{\"HardwareModels\":[{\"PartTrainings\":[{\"DoorPartName\":\"Cover Skin\",\"TopBendingIndices\":[4,5],\"SideBendingIndices\":[7]}]}]}";
+
+            var part = Newtonsoft.Json.JsonConvert.DeserializeObject<DxfExportService.SdDesignLogicSettings>(json).HardwareModels[0].PartTrainings[0];
+
+            Assert.Equal(new[] { 4, 5 }, part.TopViewIndices);
+            Assert.Equal(new[] { 7 }, part.SideViewIndices);
+        }
     }
 }
