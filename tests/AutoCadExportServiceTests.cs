@@ -106,5 +106,20 @@ namespace SmartDoorManagementSystem.Tests
             Assert.Contains("CNC_OUTLINE 2739.8,0.0 2739.8,1815.0", lines);
             Assert.Equal(56, lines.Count(l => l.StartsWith("CNC_OUTLINE ")));
         }
+
+        [Fact]
+        public void LeafAndHalfSplitsTheClearWidth65To35WideLeafOnTheHandingSide()
+        {
+            var config = new DoorConfiguration { DoorType = "Leaf-and-Half", SoWidth = 1115, SoHeight = 2100, Handing = "LH" };
+
+            List<string> lines;
+            Export(config, out lines);
+
+            // 1000 mm clear: a 650 mm leaf on the left (726.4 flat), a 350 mm one 50 mm after it
+            // (426.4 flat), then the first jamb.
+            Assert.Contains("CNC_OUTLINE 726.4,0.0 726.4,2111.4", lines);
+            Assert.Contains("CNC_OUTLINE 776.4,0.0 1202.8,0.0", lines);
+            Assert.Contains("CNC_OUTLINE 1252.8,0.0 1481.8,0.0", lines);
+        }
     }
 }

@@ -445,6 +445,7 @@ namespace SmartDoorManagementSystem
                 DoorDrawingHelper.COL_HW = DoorDrawingHelper.GetColorFromIndex(companyProfile.CanvasColorHardware > 0 ? companyProfile.CanvasColorHardware : 1);
                 DoorDrawingHelper.COL_GLASS = DoorDrawingHelper.GetColorFromIndex(companyProfile.CanvasColorGlass > 0 ? companyProfile.CanvasColorGlass : 4);
                 DoorDrawingHelper.COL_DIM = DoorDrawingHelper.GetColorFromIndex(companyProfile.CanvasColorDimension > 0 ? companyProfile.CanvasColorDimension : 2);
+                DoorDrawingHelper.COL_FFL = DoorDrawingHelper.GetColorFromIndex(companyProfile.CanvasColorGround > 0 ? companyProfile.CanvasColorGround : 3);
                 // Dimension text and labels both take their colour from CanvasColorText, so they
                 // always share one colour.
                 DoorDrawingHelper.COL_DIMTEXT = DoorDrawingHelper.GetColorFromIndex(companyProfile.CanvasColorText > 0 ? companyProfile.CanvasColorText : 7);

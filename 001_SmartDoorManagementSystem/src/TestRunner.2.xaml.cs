@@ -41,14 +41,7 @@ namespace SmartDoorManagementSystem
                 // true locks the controls and false enables them again.
                 SetControlsEnabled(gridDlDoorForm, !isLocked);
                 SetControlsEnabled(panelDlButtons, !isLocked);
-                if (btnLockUnlock != null)
-                {
-                    // The button also acts as the lock toggle, so each time the state is applied
-                    // its caption and background switch between two fixed texts and two fixed hex
-                    // colours, parsed through ColorConverter.
-                    btnLockUnlock.Content = isLocked ? "Unlock DesignLogic Design" : "Lock Current Design";
-                    btnLockUnlock.Background = isLocked ? new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#F39C12")) : new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#E74C3C"));
-                }
+                // The lock button's caption and colours are its own routine's (TestRunner.31.cs).
                 // A locked editor brings the DesignLogic tab into view; unlocking leaves the
                 // current tab as it is.
                 if (isLocked)
@@ -307,8 +300,8 @@ namespace SmartDoorManagementSystem
                 if (btnSaveHwModel != null) btnSaveHwModel.IsEnabled = true;
             };
             // Rebuilds the type list for the chosen category; every set starts with "None", and a
-            // category not named below gets "None" and "Template".
-            cbDlHwCategory.SelectionChanged += (s, e) =>
+            // category not named below gets "None" and the types GetTypesForCategory gives it.
+            SelectionChangedEventHandler fillHwTypes = (s, e) =>
             {
                 if (cbDlHwCategory.SelectedItem != null)
                 {
@@ -344,7 +337,7 @@ namespace SmartDoorManagementSystem
                             break;
                         default:
                             cbDlHwType.Items.Add("None");
-                            cbDlHwType.Items.Add("Template");
+                            foreach (string type in GetTypesForCategory(cat)) cbDlHwType.Items.Add(type);
                             break;
                     }
 
@@ -355,6 +348,9 @@ namespace SmartDoorManagementSystem
                     cbDlHwType.SelectedIndex = 0;
                 }
             };
+            cbDlHwCategory.SelectionChanged += fillHwTypes;
+            // The category is selected before this handler is attached (TestRunner.31.cs).
+            fillHwTypes(cbDlHwCategory, null);
 
             // Live update brand selection only, but allow style change
             cbDlHwBrand.SelectionChanged += (s, e) =>

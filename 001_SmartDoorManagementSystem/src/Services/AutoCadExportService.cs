@@ -38,13 +38,16 @@ namespace SmartDoorManagementSystem.Services
             catch { }
 
             // Development drawing sizes: a single leaf is 110 mm narrower than the opening, two
-            // leaves share the opening less 115 mm; the transom comes off the height first and the
-            // leaf is 65 mm shorter. Each sheet adds 80 mm of returns less 3.6 mm for its two bends,
-            // which lie 38.2 mm in from every edge, so the panel between them is the leaf size.
+            // leaves share the opening less 115 mm, equally on a double door and 65 to 35 on any
+            // other, the wide leaf on the left when Handing starts with "L", as the calculator
+            // splits them; the transom comes off the height first and the leaf is 65 mm shorter.
+            // Each sheet adds 80 mm of returns less 3.6 mm for its two bends, which lie 38.2 mm in
+            // from every edge, so the panel between them is the leaf size.
             bool single = config.DoorType == "Single";
-            double leafW = single ? config.SoWidth - 110.0 : (config.SoWidth - 115.0) / 2.0;
+            double clearW = config.SoWidth - 115.0;
+            double[] leafWs = single ? new[] { config.SoWidth - 110.0 } : config.DoorType == "Double" ? new[] { clearW / 2.0, clearW / 2.0 }
+                : config.Handing.StartsWith("L") ? new[] { clearW * 0.65, clearW * 0.35 } : new[] { clearW * 0.35, clearW * 0.65 };
             double leafH = (config.HasTransom ? config.SoHeight - config.TransomH : config.SoHeight) - 65.0;
-            double flatW = leafW + 80.0 - 3.6;
             double flatH = leafH + 80.0 - 3.6;
 
             // Calculator elevation rules: a selected hinge gives 8 x 40 mm cutouts on the hinge
@@ -84,10 +87,12 @@ namespace SmartDoorManagementSystem.Services
             dxf.AppendLine("0\nSECTION\n2\nENTITIES");
 
             // Leaf sheets side by side with 50 mm gaps, lower-left corner of the first at the origin.
-            int leaves = single ? 1 : 2;
+            int leaves = leafWs.Length;
+            double leafX = 0;
             for (int i = 0; i < leaves; i++)
             {
-                double x = i * (flatW + 50.0);
+                double x = leafX, flatW = leafWs[i] + 80.0 - 3.6;
+                leafX += flatW + 50.0;
                 bool left = i == 0 && hingeLeft;
                 WriteRect(dxf, "CNC_OUTLINE", x, 0, flatW, flatH);
                 WriteLine(dxf, "CNC_BEND", x + 38.2, 0, x + 38.2, flatH);
@@ -105,7 +110,7 @@ namespace SmartDoorManagementSystem.Services
             // Cutouts are centred 121 mm across the strip; the leaf bottom sits Undercut above the
             // jamb's foot. Two leaves hang on both jambs; one leaf hangs on its hinge-side jamb and
             // locks into the other.
-            double frameX = leaves * (flatW + 50.0);
+            double frameX = leafX;
             for (int s = 0; s < 3; s++)
             {
                 double x = frameX + s * (229.0 + 50.0);
