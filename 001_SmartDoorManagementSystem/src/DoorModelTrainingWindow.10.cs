@@ -547,6 +547,9 @@ namespace SmartDoorManagementSystem
             currentModel.MaterialGI = (chkMaterialGI.IsChecked == true);
             // Local time to the minute, for example "2024-03-05 14:07" in this format.
             currentModel.Timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+            // Clicked lines of a hardware part are only listed, so every hardware part's lines are
+            // written to its indices here; without a drawing the saved indices stay as loaded.
+            if (dxfEntities != null) currentModel.CustomParts?.ForEach(cp => { if ((cp.PartName ?? "").StartsWith("Hardware: ")) RecalculatePartBoundingBox(cp.PartName, GetStatusLabelForPart(cp.PartName)); });
             // The callback receives the same currentModel reference and runs before the window
             // closes.
             onSave(currentModel);

@@ -162,6 +162,10 @@ namespace SmartDoorManagementSystem
                 ToolTip = "Delete Custom Part"
             };
 
+            // A hardware window's rows are its fixed door parts, whose names the save cuts after
+            // "| ", so they can be neither renamed nor deleted.
+            if (this is HardwareModelTrainingWindow) editBtn.Visibility = removeBtn.Visibility = Visibility.Collapsed;
+
             // The reset callback captures this row's status TextBlock, so ResetPartData receives
             // the exact label of this row.
             Button customPartResetBtn = TestRunner.CreateResetCircleButton("Reset trained data for " + customPart.PartName, () => {
@@ -539,6 +543,9 @@ namespace SmartDoorManagementSystem
                 };
                 saveBtn.Click += (s, e) =>
                 {
+                    // Clicked lines of a hardware part are only listed, so every hardware part's
+                    // lines are written to its indices here; without a drawing they stay as loaded.
+                    if (dxfEntities != null) currentModel.CustomParts?.ForEach(cp => { if ((cp.PartName ?? "").StartsWith("Hardware: ")) RecalculatePartBoundingBox(cp.PartName, GetStatusLabelForPart(cp.PartName)); });
                     activeMarkingTarget = null;
                     ResetButtonStyles();
                     borderTrainingProcedure.Visibility = Visibility.Collapsed;

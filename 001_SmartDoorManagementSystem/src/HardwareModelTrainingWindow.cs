@@ -45,9 +45,6 @@ namespace SmartDoorManagementSystem
 
             onSave = m =>
             {
-                // Clicked lines of a hardware part are only listed, so they are written to the
-                // part's indices here; without a drawing the saved indices stay as loaded.
-                if (dxfEntities != null) m.CustomParts.ForEach(cp => RecalculatePartBoundingBox(cp.PartName, GetStatusLabelForPart(cp.PartName)));
                 hw.ModelName = m.ModelName;
                 hw.DwgFilePath = m.DwgFilePath;
                 hw.Timestamp = m.Timestamp;

@@ -2,11 +2,13 @@
  * Draws the flat (CNC) parts of one trained door model for one development-drawing item.
  * DrawModelPartsOnTarget loads the model's template and takes its trained parts in a fixed order:
  * the leaf skins for the model's leaf type, the frame members, the vision-panel members when the
- * item has a vision panel, then the custom parts. Each part is sized for the item through
- * GetPartScaleFactors, and the plates stand on y = 0 side by side along X from the start
- * position, with gap between them. Bends, template holes and trained hardware cutouts keep their
- * distance from the nearer plate edge, hinge cutouts move to the heights GetHingeYPosition gives,
- * and DrawPlateOnTarget adds the outline, configured cutouts, labels and dimensions.
+ * item has a vision panel (from the item's vision-panel model), then the custom parts. Each part
+ * is sized for the item through GetPartScaleFactors, and the plates stand on y = 0 side by side
+ * along X from the start position, with gap between them. Bends, template holes, cutouts and arcs
+ * and trained hardware cutouts keep their distance from the nearer plate edge; bending profiles
+ * drawn beside a part are unfolded into bends; hinge cutouts move to the hinge edge at the heights
+ * GetHingeYPosition gives, and other trained hardware is mirrored for the other handing.
+ * DrawPlateOnTarget adds the outline, configured cutouts, labels and dimensions.
  */
 using System;
 using System.Collections.Generic;
@@ -40,40 +42,44 @@ namespace SmartDoorManagementSystem
             bool isLeafOnly = string.Equals(item.Requirement, "Door Leaf only", StringComparison.OrdinalIgnoreCase);
             bool isFrameOnly = string.Equals(item.Requirement, "Frame only", StringComparison.OrdinalIgnoreCase);
             bool hingeLeft = item.Handing == "LH" || item.Handing == "LHR";
-            var parts = new List<Tuple<string, PartSelectionInfo, string>>();
+            var parts = new List<Tuple<string, PartSelectionInfo, string, DoorModelDesign>>();
             if (!isFrameOnly)
             {
                 if (string.Equals(model.DoorLeafType, "SINGLE", StringComparison.OrdinalIgnoreCase) ||
                     string.Equals(model.DoorLeafType, "Single Leaf", StringComparison.OrdinalIgnoreCase))
                 {
-                    parts.Add(Tuple.Create("Cover Skin", model.CoverSkin, "LeafCover"));
-                    parts.Add(Tuple.Create("Base Skin", model.BaseSkin, "LeafBase"));
+                    parts.Add(Tuple.Create("Cover Skin", model.CoverSkin, "LeafCover", model));
+                    parts.Add(Tuple.Create("Base Skin", model.BaseSkin, "LeafBase", model));
                 }
                 else
                 {
-                    parts.Add(Tuple.Create("Active Cover", model.ActiveCover, "LeafCover"));
-                    parts.Add(Tuple.Create("Active Base", model.ActiveBase, "LeafBase"));
-                    parts.Add(Tuple.Create("Inactive Cover", model.InactiveCover, "LeafCover"));
-                    parts.Add(Tuple.Create("Inactive Base", model.InactiveBase, "LeafBase"));
+                    parts.Add(Tuple.Create("Active Cover", model.ActiveCover, "LeafCover", model));
+                    parts.Add(Tuple.Create("Active Base", model.ActiveBase, "LeafBase", model));
+                    parts.Add(Tuple.Create("Inactive Cover", model.InactiveCover, "LeafCover", model));
+                    parts.Add(Tuple.Create("Inactive Base", model.InactiveBase, "LeafBase", model));
                 }
             }
             if (!isLeafOnly)
             {
-                parts.Add(Tuple.Create("Frame Left", model.FrameLeft, hingeLeft ? "FrameHingeJamb" : "FrameLockJamb"));
-                parts.Add(Tuple.Create("Frame Right", model.FrameRight, hingeLeft ? "FrameLockJamb" : "FrameHingeJamb"));
-                parts.Add(Tuple.Create("Frame Header", model.FrameHeader, "FrameHeader"));
-                parts.Add(Tuple.Create("Frame Bottom", model.FrameBottom, "FrameBottom"));
+                parts.Add(Tuple.Create("Frame Left", model.FrameLeft, hingeLeft ? "FrameHingeJamb" : "FrameLockJamb", model));
+                parts.Add(Tuple.Create("Frame Right", model.FrameRight, hingeLeft ? "FrameLockJamb" : "FrameHingeJamb", model));
+                parts.Add(Tuple.Create("Frame Header", model.FrameHeader, "FrameHeader", model));
+                parts.Add(Tuple.Create("Frame Bottom", model.FrameBottom, "FrameBottom", model));
             }
             if (item.HasVision && !isFrameOnly)
             {
-                parts.Add(Tuple.Create("VP Top", model.VPTop, "VPTop"));
-                parts.Add(Tuple.Create("VP Side", model.VPSide, "VPSide"));
+                // The members are trained on the item's vision-panel model, drawn on its own
+                // template; without one the door model's are taken.
+                DoorModelDesign vpModel = (designLogic == null || designLogic.VisionPanelModels == null ? null
+                    : designLogic.VisionPanelModels.Find(m => m.Id == item.SelectedVisionModelId)) ?? model;
+                parts.Add(Tuple.Create("VP Top", vpModel.VPTop, "VPTop", vpModel));
+                parts.Add(Tuple.Create("VP Side", vpModel.VPSide, "VPSide", vpModel));
             }
             if (model.CustomParts != null)
             {
                 foreach (var cp in model.CustomParts)
                 {
-                    if (!string.IsNullOrEmpty(cp.PartName)) parts.Add(Tuple.Create(cp.PartName, cp.SelectionInfo, cp.PartName));
+                    if (!string.IsNullOrEmpty(cp.PartName)) parts.Add(Tuple.Create(cp.PartName, cp.SelectionInfo, cp.PartName, model));
                 }
             }
 
@@ -130,14 +136,22 @@ namespace SmartDoorManagementSystem
 
             // Draws one template entity through map on the outline layer. Line-like entities are
             // drawn segment by segment, closed when flagged, and each segment is recorded for
-            // EnsureCompleteHingePocketNotch; circles and arcs move by their centre only.
+            // EnsureCompleteHingePocketNotch; circles and arcs move by their centre only, and an
+            // arc whose map mirrors it runs the other way round.
             Action<DxfEntity, Func<Point, Point>, List<Tuple<Point, Point>>> drawEntity = (ent, map, drawnLines) =>
             {
                 if (ent.Type == "CIRCLE" || ent.Type == "ARC")
                 {
                     Point c = map(new Point(ent.CenterX, ent.CenterY));
+                    Func<double, double> mappedAngle = deg =>
+                    {
+                        Point q = map(new Point(ent.CenterX + Math.Cos(deg * Math.PI / 180.0), ent.CenterY + Math.Sin(deg * Math.PI / 180.0)));
+                        return (Math.Atan2(q.Y - c.Y, q.X - c.X) * 180.0 / Math.PI + 360.0) % 360.0;
+                    };
+                    double a0 = mappedAngle(ent.StartAngle), a1 = mappedAngle(ent.EndAngle);
+                    bool reversed = (mappedAngle(ent.StartAngle + 1.0) - a0 + 360.0) % 360.0 > 180.0;
                     if (ent.Type == "CIRCLE") target.DrawCircle("CNC_OUTLINE", c.X, c.Y, ent.Radius);
-                    else target.DrawArc("CNC_OUTLINE", c.X, c.Y, ent.Radius, ent.StartAngle, ent.EndAngle);
+                    else target.DrawArc("CNC_OUTLINE", c.X, c.Y, ent.Radius, reversed ? a1 : a0, reversed ? a0 : a1);
                     return;
                 }
                 if (ent.Points == null || ent.Points.Count < 2) return;
@@ -151,6 +165,10 @@ namespace SmartDoorManagementSystem
                 }
             };
 
+            // Trained hardware is drawn for the model's handing; an item hinged on the other side
+            // takes it mirrored across the plate, as DrawPlateOnTarget measures configured cutouts
+            // from the other edge.
+            bool mirrorHardware = hingeLeft != (model.Direction == "LH" || model.Direction == "LHR");
             double cursor = start;
             int partSeq = 0;
             foreach (var part in parts)
@@ -158,13 +176,24 @@ namespace SmartDoorManagementSystem
                 string partName = part.Item1;
                 PartSelectionInfo info = part.Item2;
                 string componentType = part.Item3;
+                DoorModelDesign partModel = part.Item4;
                 if (info == null || !info.IsSelected) continue;
-                Rect box = getExtents(ents, info.SelectedIndices);
+                // A vision-panel model's parts lie in its own template and are sized for the
+                // item's vision panel.
+                bool ownModel = partModel == model;
+                List<DxfEntity> partEnts = ents;
+                if (!ownModel)
+                {
+                    string vpPath = TemplateStorageService.ResolveTemplatePath(partModel.DwgFilePath);
+                    partEnts = string.IsNullOrEmpty(vpPath) ? null : DxfExportService.GetCachedTemplateEntities(vpPath);
+                    if (partEnts == null) continue;
+                }
+                Rect box = getExtents(partEnts, info.SelectedIndices);
                 if (box.IsEmpty) continue;
 
                 double deltaW, deltaH;
                 bool isTopStretchHorizontal, isSideStretchHorizontal;
-                GetPartScaleFactors(partName, info, model, item.Width, item.Height, jambW, ents, item.LeafType,
+                GetPartScaleFactors(partName, info, partModel, ownModel ? item.Width : item.VisionW, ownModel ? item.Height : item.VisionH, jambW, partEnts, item.LeafType,
                                     out deltaW, out deltaH, out isTopStretchHorizontal, out isSideStretchHorizontal,
                                     item.Undercut > 0 ? item.Undercut : 10.0, item.ActiveLeafW, item.InactiveLeafW);
                 // The trained size is the flat size; a part that ends up with no size, such as a
@@ -174,26 +203,44 @@ namespace SmartDoorManagementSystem
                 if (wVal <= 0 || hVal <= 0) continue;
                 double xOffset = cursor;
                 Func<Point, Point> mapPart = p => new Point(xOffset + keepEdgeDistance(p.X - box.X, box.Width, wVal), keepEdgeDistance(p.Y - box.Y, box.Height, hVal));
+                // Strictly inside the part's box, off its edges by more than half a unit.
+                Func<Point, bool> isInner = p => p.X > box.X + 0.5 && p.X < box.X + box.Width - 0.5 && p.Y > box.Y + 0.5 && p.Y < box.Y + box.Height - 0.5;
 
-                // A bend line running more up than across gives a vertical bend at its mean X,
-                // any other a horizontal bend at its mean Y. Lines outside the part, such as a
-                // profile drawn beside it, give no bend.
+                // A bend line inside the part running more up than across gives a vertical bend at
+                // its mean X, any other a horizontal bend at its mean Y. The lines outside it are
+                // the bending profile drawn beside the part, unfolded by UnfoldBendProfile: the top
+                // profile gives the bends across the width, the side profile those along the
+                // height, each kept from the nearer edge.
                 var vBends = new List<double>();
                 var hBends = new List<double>();
-                foreach (int idx in (info.TopBendingIndices ?? new List<int>()).Concat(info.SideBendingIndices ?? new List<int>()))
+                for (int view = 0; view < 2; view++)
                 {
-                    if (idx < 0 || idx >= ents.Count || ents[idx].Points == null || ents[idx].Points.Count < 2) continue;
-                    DxfEntity bend = ents[idx];
-                    Point first = bend.Points[0], last = bend.Points[bend.Points.Count - 1];
-                    if (Math.Abs(last.X - first.X) < Math.Abs(last.Y - first.Y))
+                    var profile = new List<DxfEntity>();
+                    foreach (int idx in (view == 0 ? info.TopBendingIndices : info.SideBendingIndices) ?? new List<int>())
                     {
-                        double rel = GetEntityAverageX(bend) - box.X;
-                        if (rel > 0 && rel < box.Width) vBends.Add(keepEdgeDistance(rel, box.Width, wVal));
+                        if (idx < 0 || idx >= partEnts.Count || partEnts[idx].Points == null || partEnts[idx].Points.Count < 2) continue;
+                        DxfEntity bend = partEnts[idx];
+                        if (!bend.Points.All(p => p.X >= box.X - 0.5 && p.X <= box.X + box.Width + 0.5 && p.Y >= box.Y - 0.5 && p.Y <= box.Y + box.Height + 0.5))
+                        {
+                            profile.Add(bend);
+                            continue;
+                        }
+                        Point first = bend.Points[0], last = bend.Points[bend.Points.Count - 1];
+                        if (Math.Abs(last.X - first.X) < Math.Abs(last.Y - first.Y))
+                        {
+                            double rel = GetEntityAverageX(bend) - box.X;
+                            if (rel > 0 && rel < box.Width) vBends.Add(keepEdgeDistance(rel, box.Width, wVal));
+                        }
+                        else
+                        {
+                            double rel = GetEntityAverageY(bend) - box.Y;
+                            if (rel > 0 && rel < box.Height) hBends.Add(keepEdgeDistance(rel, box.Height, hVal));
+                        }
                     }
-                    else
+                    foreach (double rel in UnfoldBendProfile(profile, view == 0))
                     {
-                        double rel = GetEntityAverageY(bend) - box.Y;
-                        if (rel > 0 && rel < box.Height) hBends.Add(keepEdgeDistance(rel, box.Height, hVal));
+                        if (view == 0) vBends.Add(keepEdgeDistance(rel, box.Width, wVal));
+                        else hBends.Add(keepEdgeDistance(rel, box.Height, hVal));
                     }
                 }
 
@@ -203,6 +250,8 @@ namespace SmartDoorManagementSystem
                 // hardware drawing and maps onto the plate like the door template does.
                 var trainedHardwareIds = new HashSet<string>();
                 bool isLeafPart = componentType == "LeafCover" || componentType == "LeafBase";
+                bool alongX = isSideStretchHorizontal;
+                Func<Point, Point> mirror = p => !mirrorHardware ? p : alongX ? new Point(p.X, hVal - p.Y) : new Point(2 * xOffset + wVal - p.X, p.Y);
                 foreach (var hw in tiedHardware)
                 {
                     HardwareModelDesign hm = hw.Item1;
@@ -216,27 +265,31 @@ namespace SmartDoorManagementSystem
                     Rect hwBox = getExtents(hwEnts, pt.PartIndices);
                     if (hwBox.IsEmpty) continue;
                     trainedHardwareIds.Add(hw.Item2);
-                    Func<Point, Point> mapHardware = p => new Point(xOffset + keepEdgeDistance(p.X - hwBox.X, hwBox.Width, wVal), keepEdgeDistance(p.Y - hwBox.Y, hwBox.Height, hVal));
+                    Func<Point, Point> mapHardware = p => mirror(new Point(xOffset + keepEdgeDistance(p.X - hwBox.X, hwBox.Width, wVal), keepEdgeDistance(p.Y - hwBox.Y, hwBox.Height, hVal)));
 
                     if (string.Equals(hm.Category, "Hinges", StringComparison.OrdinalIgnoreCase))
                     {
                         // Hinge count and heights follow DrawPlateOnTarget: halved for any leaf
                         // type but Single, and spaced along the part's side (door-height) axis.
-                        // Each hinge takes its cluster's shape, centred on its height.
+                        // Each hinge is placed by its own cluster's box, which may be a view drawn
+                        // beside the part: flush with the item's hinge edge (the left, or the lower
+                        // on a part lying along X) and centred on its height.
                         int qty = hw.Item3;
                         if (!string.IsNullOrEmpty(item.LeafType) && !string.Equals(item.LeafType, "Single", StringComparison.OrdinalIgnoreCase)) qty = qty / 2;
-                        bool alongX = isSideStretchHorizontal;
                         double heightLen = alongX ? wVal : hVal;
                         double bottomOffset = isLeafPart ? 38.2 : 0.0;
                         for (int k = 0; k < qty; k++)
                         {
                             List<int> cluster = GetHingeClusterIndices(hwEnts, pt, k, qty, alongX);
-                            double clusterCentre = alongX ? GetCutoutCenterX(hwEnts, cluster) : GetCutoutCenterY(hwEnts, cluster);
+                            Rect clusterBox = getExtents(hwEnts, cluster);
+                            if (clusterBox.IsEmpty) continue;
                             double hingePos = GetHingeYPosition(k, qty, heightLen - bottomOffset, bottomOffset, designLogic.HingeTopOffset, designLogic.HingeBottomOffset, designLogic.HingeTopSecondOffset);
                             Func<Point, Point> mapHinge = p =>
                             {
-                                Point q = mapHardware(p);
-                                return alongX ? new Point(xOffset + hingePos + (p.X - clusterCentre), q.Y) : new Point(q.X, hingePos + (p.Y - clusterCentre));
+                                double across = alongX ? p.Y - clusterBox.Y : p.X - clusterBox.X;
+                                if (!hingeLeft) across += (alongX ? hVal - clusterBox.Height : wVal - clusterBox.Width);
+                                return alongX ? new Point(xOffset + hingePos + (p.X - clusterBox.X - clusterBox.Width / 2.0), across)
+                                              : new Point(xOffset + across, hingePos + (p.Y - clusterBox.Y - clusterBox.Height / 2.0));
                             };
                             var drawnLines = new List<Tuple<Point, Point>>();
                             foreach (int idx in cluster)
@@ -257,21 +310,31 @@ namespace SmartDoorManagementSystem
                     }
                 }
 
+                // Template cutouts, notches, slots and arcs: every selected entity but a circle
+                // with a point (an arc with its centre) inside the part keeps its distance from
+                // the nearer edges; the outline, on the edges, is DrawPlateOnTarget's.
+                foreach (int idx in info.SelectedIndices ?? new List<int>())
+                {
+                    if (idx < 0 || idx >= partEnts.Count || partEnts[idx].Type == "CIRCLE") continue;
+                    DxfEntity ent = partEnts[idx];
+                    if (ent.Type == "ARC" ? isInner(new Point(ent.CenterX, ent.CenterY)) : ent.Points != null && ent.Points.Any(isInner)) drawEntity(ent, mapPart, null);
+                }
+
                 // Template holes: with the part's hole array on, GenerateDynamicHoleArray replaces
                 // the circles it handles with rows fitted to the new size; the rest keep their
                 // distance from the nearer edges.
-                List<int> circleIdx = (info.SelectedIndices ?? new List<int>()).Where(idx => idx >= 0 && idx < ents.Count && ents[idx].Type == "CIRCLE").ToList();
+                List<int> circleIdx = (info.SelectedIndices ?? new List<int>()).Where(idx => idx >= 0 && idx < partEnts.Count && partEnts[idx].Type == "CIRCLE").ToList();
                 var handledCircles = new HashSet<int>();
                 var generatedHoles = new List<DxfEntity>();
                 if (info.EnableDynamicHoleArray)
-                    GenerateDynamicHoleArray(info, circleIdx, ents, box.X, box.Right, box.Y, box.Bottom, box.Width, box.Height, wVal - box.Width, hVal - box.Height, handledCircles, generatedHoles);
+                    GenerateDynamicHoleArray(info, circleIdx, partEnts, box.X, box.Right, box.Y, box.Bottom, box.Width, box.Height, wVal - box.Width, hVal - box.Height, handledCircles, generatedHoles);
                 foreach (DxfEntity hole in generatedHoles)
                 {
                     target.DrawCircle("CNC_OUTLINE", xOffset + hole.CenterX - box.X, hole.CenterY - box.Y, hole.Radius);
                 }
                 foreach (int idx in circleIdx)
                 {
-                    if (!handledCircles.Contains(idx)) drawEntity(ents[idx], mapPart, null);
+                    if (!handledCircles.Contains(idx)) drawEntity(partEnts[idx], mapPart, null);
                 }
 
                 // Configured cutouts go to leaf and frame plates for the item's hardware that no
@@ -290,6 +353,43 @@ namespace SmartDoorManagementSystem
             }
 
             drawnExtent = partSeq > 0 ? cursor - gap - start : 0;
+        }
+
+        /// <summary>
+        /// Unfolds a bending profile drawn beside its part. Its segments are walked end to end
+        /// from the free end nearer the part's low edge (the lower X for a top profile, the lower
+        /// Y for a side one), and each corner gives a bend at the summed length of the segments
+        /// before it; collinear pieces make no corner. A C channel of 40, 900 and 40 gives bends
+        /// at 40 and 940.
+        /// </summary>
+        private static List<double> UnfoldBendProfile(List<DxfEntity> profile, bool alongX)
+        {
+            var segs = new List<Tuple<Point, Point>>();
+            foreach (DxfEntity ent in profile)
+            {
+                for (int s = 0; s < (ent.IsClosed ? ent.Points.Count : ent.Points.Count - 1); s++)
+                    segs.Add(Tuple.Create(ent.Points[s], ent.Points[(s + 1) % ent.Points.Count]));
+            }
+            Func<Point, Point, bool> same = (a, b) => Math.Abs(a.X - b.X) < 0.5 && Math.Abs(a.Y - b.Y) < 0.5;
+            List<Point> ends = segs.SelectMany(sg => new[] { sg.Item1, sg.Item2 }).ToList();
+            List<Point> free = ends.Where(p => ends.Count(q => same(p, q)) == 1).ToList();
+            var bends = new List<double>();
+            if (ends.Count == 0) return bends;
+            Point at = (free.Count > 0 ? free : ends).OrderBy(p => alongX ? p.X : p.Y).First();
+            double length = 0, dirX = 0, dirY = 0;
+            while (true)
+            {
+                var next = segs.Find(sg => same(sg.Item1, at) || same(sg.Item2, at));
+                if (next == null) break;
+                segs.Remove(next);
+                Point to = same(next.Item1, at) ? next.Item2 : next.Item1;
+                double dx = to.X - at.X, dy = to.Y - at.Y, len = Math.Sqrt(dx * dx + dy * dy);
+                if (length > 0 && Math.Abs(dirX * dy - dirY * dx) > 0.01 * len) bends.Add(length);
+                length += len;
+                if (len > 0) { dirX = dx / len; dirY = dy / len; }
+                at = to;
+            }
+            return bends;
         }
     }
 }
