@@ -110,7 +110,7 @@ namespace SmartDoorManagementSystem.Tests
         [Fact]
         public void LeafAndHalfSplitsTheClearWidth65To35WideLeafOnTheHandingSide()
         {
-            var config = new DoorConfiguration { DoorType = "Leaf-and-Half", SoWidth = 1115, SoHeight = 2100, Handing = "LH" };
+            var config = new DoorConfiguration { DoorType = "Leaf-and-Half", SoWidth = 1115, SoHeight = 2100, Undercut = 10, Handing = "LH", LocksetId = "L1" };
 
             List<string> lines;
             Export(config, out lines);
@@ -120,6 +120,9 @@ namespace SmartDoorManagementSystem.Tests
             Assert.Contains("CNC_OUTLINE 726.4,0.0 726.4,2111.4", lines);
             Assert.Contains("CNC_OUTLINE 776.4,0.0 1202.8,0.0", lines);
             Assert.Contains("CNC_OUTLINE 1252.8,0.0 1481.8,0.0", lines);
+            // The lock goes on the wide, active leaf, 15 mm in from its meeting edge.
+            Assert.Contains("CNC_OUTLINE 643.2,953.2 673.2,953.2", lines);
+            Assert.DoesNotContain("CNC_OUTLINE 829.6,953.2 859.6,953.2", lines);
         }
     }
 }

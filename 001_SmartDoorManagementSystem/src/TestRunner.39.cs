@@ -5,9 +5,9 @@
  * item has a vision panel (from the item's vision-panel model), then the custom parts. Each part
  * is sized for the item through GetPartScaleFactors, and the plates stand on y = 0 side by side
  * along X from the start position, with gap between them. Bends, template holes, cutouts and arcs
- * and trained hardware cutouts keep their distance from the nearer plate edge; bending profiles
- * drawn beside a part are unfolded into bends; hinge cutouts move to the hinge edge at the heights
- * GetHingeYPosition gives, and other trained hardware is mirrored for the other handing.
+ * keep their distance from the nearer plate edge; bending profiles
+ * drawn beside a part are unfolded into bends; trained hardware cutouts go to the hinge or lock
+ * edge of a leaf, or 121 across a frame strip, at the heights DrawPlateOnTarget gives.
  * DrawPlateOnTarget adds the outline, configured cutouts, labels and dimensions.
  */
 using System;
@@ -165,9 +165,8 @@ namespace SmartDoorManagementSystem
                 }
             };
 
-            // Trained hardware is drawn for the model's handing; an item hinged on the other side
-            // takes it mirrored across the plate, as DrawPlateOnTarget measures configured cutouts
-            // from the other edge.
+            // An item hinged on the other side than the model's handing takes its frame jambs'
+            // hardware from the other jamb's training.
             bool mirrorHardware = hingeLeft != (model.Direction == "LH" || model.Direction == "LHR");
             double cursor = start;
             int partSeq = 0;
@@ -245,68 +244,71 @@ namespace SmartDoorManagementSystem
                 }
 
                 // Trained hardware cutouts. The part training is found by door part name, ignoring
-                // spaces and case; one that is untrained or misses the hardware drawing is replaced
-                // from a sibling model. The bounding box of its PartIndices is the part in the
-                // hardware drawing and maps onto the plate like the door template does.
+                // spaces and case; on an item hinged on the other side than the model, a frame
+                // jamb takes the other jamb's training. One that is untrained or misses the
+                // hardware drawing is replaced from a sibling model.
                 var trainedHardwareIds = new HashSet<string>();
                 bool isLeafPart = componentType == "LeafCover" || componentType == "LeafBase";
+                bool isFramePart = componentType.StartsWith("Frame", StringComparison.Ordinal);
                 bool alongX = isSideStretchHorizontal;
-                Func<Point, Point> mirror = p => !mirrorHardware ? p : alongX ? new Point(p.X, hVal - p.Y) : new Point(2 * xOffset + wVal - p.X, p.Y);
+                string trainingName = !mirrorHardware ? partName : partName == "Frame Left" ? "Frame Right" : partName == "Frame Right" ? "Frame Left" : partName;
                 foreach (var hw in tiedHardware)
                 {
                     HardwareModelDesign hm = hw.Item1;
                     List<DxfEntity> hwEnts = hw.Item4;
                     HardwarePartTraining pt = hm.PartTrainings == null ? null : hm.PartTrainings.Find(p =>
-                        string.Equals((p.DoorPartName ?? "").Replace(" ", ""), partName.Replace(" ", ""), StringComparison.OrdinalIgnoreCase));
+                        string.Equals((p.DoorPartName ?? "").Replace(" ", ""), trainingName.Replace(" ", ""), StringComparison.OrdinalIgnoreCase));
                     if (pt == null) continue;
                     if (!pt.IsTrained || AreAllIndicesOutOfRange(pt.PartIndices, hwEnts.Count))
                         pt = FindFallbackPartTraining(hwEnts, hm, pt, designLogic);
-                    if (pt == null) continue;
-                    Rect hwBox = getExtents(hwEnts, pt.PartIndices);
-                    if (hwBox.IsEmpty) continue;
+                    if (pt == null || getExtents(hwEnts, pt.PartIndices).IsEmpty) continue;
                     trainedHardwareIds.Add(hw.Item2);
-                    Func<Point, Point> mapHardware = p => mirror(new Point(xOffset + keepEdgeDistance(p.X - hwBox.X, hwBox.Width, wVal), keepEdgeDistance(p.Y - hwBox.Y, hwBox.Height, hVal)));
 
-                    if (string.Equals(hm.Category, "Hinges", StringComparison.OrdinalIgnoreCase))
+                    // Hinge count and heights follow DrawPlateOnTarget: halved for any leaf type
+                    // but Single, and spaced along the part's side (door-height) axis. Other
+                    // hardware is cut once, whatever its quantity, at the height DrawPlateOnTarget
+                    // gives configured cutouts: its clearance row's Height (down from the top for
+                    // tower bolts and surface-mounted or concealed closers), else LockDefaultHeight.
+                    bool isHinge = string.Equals(hm.Category, "Hinges", StringComparison.OrdinalIgnoreCase);
+                    HardwareRow hwRow = db.HardwareItems.First(h => h.Id == hw.Item2);
+                    bool isCloser = (hm.Category ?? "").IndexOf("Closer", StringComparison.OrdinalIgnoreCase) >= 0;
+                    HardwareClearanceHeight clearance = isHinge || designLogic.HardwareClearances == null ? null : designLogic.HardwareClearances.Find(hc =>
+                        string.Equals(hc.Category, hwRow.Category, StringComparison.OrdinalIgnoreCase) && string.Equals(hc.Type, hwRow.Type, StringComparison.OrdinalIgnoreCase));
+                    bool fromTop = (hwRow.Type ?? "").Replace(" ", "").Equals("TowerBolt", StringComparison.OrdinalIgnoreCase) ||
+                        ((hwRow.Category ?? "").Equals("Door Closer", StringComparison.OrdinalIgnoreCase) &&
+                         ((hwRow.Type ?? "").Equals("Surface Mounted", StringComparison.OrdinalIgnoreCase) || (hwRow.Type ?? "").Equals("Concealed", StringComparison.OrdinalIgnoreCase)));
+                    int qty = isHinge ? hw.Item3 : 1;
+                    if (isHinge && !string.IsNullOrEmpty(item.LeafType) && !string.Equals(item.LeafType, "Single", StringComparison.OrdinalIgnoreCase)) qty = qty / 2;
+                    double heightLen = alongX ? wVal : hVal;
+                    double bottomOffset = isLeafPart ? 38.2 : 0.0;
+                    // Hinges and closers go on the item's hinge edge (the left, or the lower on a
+                    // part lying along X), other hardware on the lock edge; on frame strips all of
+                    // it is centred 121 across, as DrawPlateOnTarget centres frame cutouts.
+                    bool lowEdge = (isHinge || isCloser) == hingeLeft;
+                    for (int k = 0; k < qty; k++)
                     {
-                        // Hinge count and heights follow DrawPlateOnTarget: halved for any leaf
-                        // type but Single, and spaced along the part's side (door-height) axis.
-                        // Each hinge is placed by its own cluster's box, which may be a view drawn
-                        // beside the part: flush with the item's hinge edge (the left, or the lower
-                        // on a part lying along X) and centred on its height.
-                        int qty = hw.Item3;
-                        if (!string.IsNullOrEmpty(item.LeafType) && !string.Equals(item.LeafType, "Single", StringComparison.OrdinalIgnoreCase)) qty = qty / 2;
-                        double heightLen = alongX ? wVal : hVal;
-                        double bottomOffset = isLeafPart ? 38.2 : 0.0;
-                        for (int k = 0; k < qty; k++)
+                        // Each cutout is placed by its own cluster's box, which may be a view
+                        // drawn beside the part, and centred on its height.
+                        List<int> cluster = GetHingeClusterIndices(hwEnts, pt, k, qty, alongX);
+                        Rect clusterBox = getExtents(hwEnts, cluster);
+                        if (clusterBox.IsEmpty) continue;
+                        double along = isHinge ? GetHingeYPosition(k, qty, heightLen - bottomOffset, bottomOffset, designLogic.HingeTopOffset, designLogic.HingeBottomOffset, designLogic.HingeTopSecondOffset)
+                            : clearance == null ? bottomOffset + designLogic.LockDefaultHeight
+                            : fromTop ? heightLen - bottomOffset - clearance.Height : bottomOffset + clearance.Height;
+                        double size = alongX ? clusterBox.Height : clusterBox.Width;
+                        double edge = isFramePart ? 121.0 - size / 2.0 : lowEdge ? 0.0 : (alongX ? hVal : wVal) - size;
+                        Func<Point, Point> mapCutout = p =>
                         {
-                            List<int> cluster = GetHingeClusterIndices(hwEnts, pt, k, qty, alongX);
-                            Rect clusterBox = getExtents(hwEnts, cluster);
-                            if (clusterBox.IsEmpty) continue;
-                            double hingePos = GetHingeYPosition(k, qty, heightLen - bottomOffset, bottomOffset, designLogic.HingeTopOffset, designLogic.HingeBottomOffset, designLogic.HingeTopSecondOffset);
-                            Func<Point, Point> mapHinge = p =>
-                            {
-                                double across = alongX ? p.Y - clusterBox.Y : p.X - clusterBox.X;
-                                if (!hingeLeft) across += (alongX ? hVal - clusterBox.Height : wVal - clusterBox.Width);
-                                return alongX ? new Point(xOffset + hingePos + (p.X - clusterBox.X - clusterBox.Width / 2.0), across)
-                                              : new Point(xOffset + across, hingePos + (p.Y - clusterBox.Y - clusterBox.Height / 2.0));
-                            };
-                            var drawnLines = new List<Tuple<Point, Point>>();
-                            foreach (int idx in cluster)
-                            {
-                                if (idx >= 0 && idx < hwEnts.Count) drawEntity(hwEnts[idx], mapHinge, drawnLines);
-                            }
-                            EnsureCompleteHingePocketNotch(target, "CNC_OUTLINE", drawnLines, alongX);
-                        }
-                    }
-                    else
-                    {
-                        // Other hardware is cut once, whatever its quantity, from its lock, top
-                        // and bottom cutouts.
-                        foreach (int idx in pt.LockCutoutIndices.Concat(pt.TopCutoutIndices).Concat(pt.BottomCutoutIndices).Distinct())
+                            double across = edge + (alongX ? p.Y - clusterBox.Y : p.X - clusterBox.X);
+                            return alongX ? new Point(xOffset + along + (p.X - clusterBox.X - clusterBox.Width / 2.0), across)
+                                          : new Point(xOffset + across, along + (p.Y - clusterBox.Y - clusterBox.Height / 2.0));
+                        };
+                        var drawnLines = new List<Tuple<Point, Point>>();
+                        foreach (int idx in cluster)
                         {
-                            if (idx >= 0 && idx < hwEnts.Count) drawEntity(hwEnts[idx], mapHardware, null);
+                            if (idx >= 0 && idx < hwEnts.Count) drawEntity(hwEnts[idx], mapCutout, drawnLines);
                         }
+                        if (isHinge) EnsureCompleteHingePocketNotch(target, "CNC_OUTLINE", drawnLines, alongX);
                     }
                 }
 

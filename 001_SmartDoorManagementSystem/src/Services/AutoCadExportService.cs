@@ -65,9 +65,10 @@ namespace SmartDoorManagementSystem.Services
             bool hasLock = !string.IsNullOrEmpty(config.LocksetId);
             double lockY = 1000.0 - config.Undercut;
             // One leaf is hinged on the left when Handing starts with "L"; of two, the left one is
-            // hinged left and the right one is hinged right and carries the lock, as the
-            // calculator draws them.
+            // hinged left and the right one is hinged right. The active leaf carries the lock, as
+            // the calculator draws them: the right one, or the wide one of a Leaf-and-Half.
             bool hingeLeft = !single || config.Handing.StartsWith("L");
+            int lockLeaf = !single && config.DoorType != "Double" && config.Handing.StartsWith("L") ? 0 : leafWs.Length - 1;
 
             StringBuilder dxf = new StringBuilder();
             dxf.AppendLine("0\nSECTION\n2\nHEADER");
@@ -101,7 +102,7 @@ namespace SmartDoorManagementSystem.Services
                 WriteLine(dxf, "CNC_BEND", x, flatH - 38.2, x + flatW, flatH - 38.2);
                 double hingeX = left ? x + 38.2 : x + flatW - 38.2;
                 foreach (double y in hingeYs) WriteCutout(dxf, hingeX, 38.2 + y, 8.0, 40.0);
-                if (hasLock && i == leaves - 1) WriteCutout(dxf, left ? x + flatW - 38.2 - 30.0 : x + 38.2 + 30.0, 38.2 + lockY, 30.0, 150.0);
+                if (hasLock && i == lockLeaf) WriteCutout(dxf, left ? x + flatW - 38.2 - 30.0 : x + 38.2 + 30.0, 38.2 + lockY, 30.0, 150.0);
                 WriteLabel(dxf, "LEAF", x, 0, flatW, flatH, leafThk);
             }
 
