@@ -375,12 +375,12 @@ namespace SmartDoorManagementSystem
             {
                 if (activeMarkingTarget.StartsWith("Hardware: "))
                 {
-                    // Hardware steps collapse to three view modes. TopDirection and TopBend give
-                    // "TopBend"; SideViewLeafFace and SideBend give "SideBend". Anything else, for
-                    // example "BottomSide" or "SideDirection", gives "Part", which keeps the
-                    // ground, side and part step set.
+                    // Hardware steps collapse to three view modes. TopBend, and TopDirection in
+                    // shop drawings, give "TopBend"; SideViewLeafFace and SideBend give
+                    // "SideBend". Anything else, for example "BottomSide" or "SideDirection",
+                    // gives "Part", which keeps the ground, side and part step set.
                     string viewMode = "Part";
-                    if (mode == "TopDirection" || mode == "TopBend")
+                    if ((isShopDrawingDoorModel && mode == "TopDirection") || mode == "TopBend")
                         viewMode = "TopBend";
                     else if (mode == "SideViewLeafFace" || mode == "SideBend")
                         viewMode = "SideBend";
