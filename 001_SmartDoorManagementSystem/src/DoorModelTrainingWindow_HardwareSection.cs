@@ -621,9 +621,9 @@ namespace SmartDoorManagementSystem
                     SetActiveMarkingTarget(partName, btnSelectModel);
                 };
 
-                // Remove deletes the part matching the current dropdown choice from every shared
-                // store, then drops the slot and rebuilds all rows so the later rows get their new
-                // indices.
+                // Remove deletes the part registered to this row's button, or else the part
+                // matching the current dropdown choice, from every shared store, then drops the
+                // slot and rebuilds all rows so the later rows get their new indices.
                 btnRemove.Click += (s, e) =>
                 {
                     if (index < hardwareList.Count)
@@ -654,8 +654,20 @@ namespace SmartDoorManagementSystem
                             }
                                 
                             // The name is built from the dropdowns, in the same format used by
-                            // Select Model, so it matches the part created from this same choice.
+                            // Select Model; a name already registered for this row's button takes
+                            // precedence, so the part that was actually trained is removed.
                             string partName = $"Hardware: {catText} | {typeText} | {brandName} | {modelName}";
+                            if (customPartButtons != null)
+                            {
+                                foreach (var kvp in customPartButtons)
+                                {
+                                    if (kvp.Value == btnSelectModel)
+                                    {
+                                        partName = kvp.Key;
+                                        break;
+                                    }
+                                }
+                            }
 
                             if (currentModel.CustomParts != null)
                             {
