@@ -48,7 +48,7 @@ namespace SmartDoorManagementSystem.Tests
             CalculationResult r = CostingEngine.Calculate(config, Materials(), hardware, others);
 
             Assert.Equal(40, r.TotalHardwareCost);
-            Assert.Equal(8 * 80 + 7, r.OtherMaterialsCost);
+            Assert.Equal(16 * 80 + 7, r.OtherMaterialsCost);
         }
     }
 }

@@ -188,7 +188,7 @@ namespace SmartDoorManagementSystem.Services
             }
 
             // Hinge Plate calculations (2 per hinge)
-            double hingePlateCount = !string.IsNullOrEmpty(config.HingeId) ? (config.HingeCount * 2.0) : 0.0;
+            double hingePlateCount = !string.IsNullOrEmpty(config.HingeId) ? (config.HingeCount * (isDoubleLeaf ? 2 : 1) * 2.0) : 0.0;
 
             // Lock Plate calculations (based on lockset type)
             double lockPlateCount = 0;
