@@ -47,14 +47,14 @@ namespace SmartDoorManagementSystem.Services
             // is always four here.
             sb.AppendLine("90"); sb.AppendLine("4");
             sb.AppendLine("70"); sb.AppendLine("1"); // Closed polyline
-            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3"));
-            sb.AppendLine("10"); sb.AppendLine((x + w).ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3"));
-            sb.AppendLine("10"); sb.AppendLine((x + w).ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine((y + h).ToString("F3"));
-            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine((y + h).ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("10"); sb.AppendLine((x + w).ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("10"); sb.AppendLine((x + w).ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine((y + h).ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine((y + h).ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace SmartDoorManagementSystem.Services
             if (isPaperSpace) { sb.AppendLine("67"); sb.AppendLine("1"); }
             sb.AppendLine("330"); sb.AppendLine(blockRecordHandle);
             sb.AppendLine("100"); sb.AppendLine("AcDbText");
-            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3"));
-            sb.AppendLine("40"); sb.AppendLine(size.ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+            sb.AppendLine("40"); sb.AppendLine(size.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
             sb.AppendLine("1"); sb.AppendLine(text);
             sb.AppendLine("7"); sb.AppendLine(style);
             // When justified, group 72 is 1 for centre and 2 for right. The second alignment point
@@ -82,8 +82,8 @@ namespace SmartDoorManagementSystem.Services
             if (align == "C" || align == "R")
             {
                 sb.AppendLine("72"); sb.AppendLine(align == "C" ? "1" : "2");
-                sb.AppendLine("11"); sb.AppendLine(x.ToString("F3"));
-                sb.AppendLine("21"); sb.AppendLine(y.ToString("F3"));
+                sb.AppendLine("11"); sb.AppendLine(x.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                sb.AppendLine("21"); sb.AppendLine(y.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
                 sb.AppendLine("31"); sb.AppendLine("0.0");
             }
         }
