@@ -1028,9 +1028,9 @@ namespace SmartDoorManagementSystem.Services
             // clean max X is used only when no body wrappers exist.
             double frontCoreMinX = frontCleanMaxX;
             List<DxfEntity> sideBodyEnts = new List<DxfEntity>();
-            // Skips as many leading wrappers as the ground selection has indices. Those are the
-            // wrappers AddFromIndices appended first, so the rest is frame and leaf.
-            int topAdded = frontGroundIdx != null ? frontGroundIdx.Count : 0;
+            // Skips as many leading wrappers as are tagged GROUND. Those are the wrappers
+            // AddFromIndices appended first, so the rest is frame and leaf.
+            int topAdded = frontEnts.Count(w => w.SubPartType == "GROUND");
             for (int i = topAdded; i < frontEnts.Count; i++)
             {
                 sideBodyEnts.Add(frontEnts[i].Entity);
