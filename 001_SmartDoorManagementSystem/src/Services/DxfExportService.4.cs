@@ -35,16 +35,16 @@ namespace SmartDoorManagementSystem.Services
                 sb.AppendLine("8"); sb.AppendLine(layer);
                 // The default colour of -1 leaves out group 62 entirely.
                 if (color >= 0) { sb.AppendLine("62"); sb.AppendLine(color.ToString()); }
-                sb.AppendLine("10"); sb.AppendLine(ent.Points[0].X.ToString("F3"));
-                sb.AppendLine("20"); sb.AppendLine(ent.Points[0].Y.ToString("F3"));
-                sb.AppendLine("11"); sb.AppendLine(ent.Points[1].X.ToString("F3"));
-                sb.AppendLine("21"); sb.AppendLine(ent.Points[1].Y.ToString("F3"));
-                sb.AppendLine("12"); sb.AppendLine(ent.Points[2].X.ToString("F3"));
-                sb.AppendLine("22"); sb.AppendLine(ent.Points[2].Y.ToString("F3"));
+                sb.AppendLine("10"); sb.AppendLine(ent.Points[0].X.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("20"); sb.AppendLine(ent.Points[0].Y.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("11"); sb.AppendLine(ent.Points[1].X.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("21"); sb.AppendLine(ent.Points[1].Y.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("12"); sb.AppendLine(ent.Points[2].X.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("22"); sb.AppendLine(ent.Points[2].Y.ToString("F3", CultureInfo.InvariantCulture));
                 // The fourth corner repeats the third, so a three-point entity becomes a triangle;
                 // points after the third are ignored.
-                sb.AppendLine("13"); sb.AppendLine(ent.Points[2].X.ToString("F3"));
-                sb.AppendLine("23"); sb.AppendLine(ent.Points[2].Y.ToString("F3"));
+                sb.AppendLine("13"); sb.AppendLine(ent.Points[2].X.ToString("F3", CultureInfo.InvariantCulture));
+                sb.AppendLine("23"); sb.AppendLine(ent.Points[2].Y.ToString("F3", CultureInfo.InvariantCulture));
             }
             else if (ent.Type == "TEXT" || ent.Type == "MTEXT")
             {
