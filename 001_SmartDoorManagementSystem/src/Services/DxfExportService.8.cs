@@ -648,6 +648,12 @@ namespace SmartDoorManagementSystem.Services
                         ent.CenterY = viewY + (ent.CenterY - minY) * scale;
                         ent.Radius *= scale;
                     }
+                    else if (ent.Type == "TEXT" || ent.Type == "MTEXT")
+                    {
+                        ent.CenterX = viewX + (ent.CenterX - minX) * scale;
+                        ent.CenterY = viewY + (ent.CenterY - minY) * scale;
+                        ent.TextHeight *= scale;
+                    }
                     // The wrapper's PartType is passed along with the transformed entity.
                     WriteR12Entity(sb, ent, entWrapper.PartType, -1, false);
                 }
