@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using SmartDoorManagementSystem.Models;
 using Newtonsoft.Json;
 
@@ -169,10 +170,10 @@ namespace SmartDoorManagementSystem.Services
             // A negative colour omits group 62, leaving the entity's colour to its layer.
             if (color >= 0) { sb.AppendLine("62"); sb.AppendLine(color.ToString()); }
             // Coordinates are written with three decimals.
-            sb.AppendLine("10"); sb.AppendLine(x1.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(y1.ToString("F3"));
-            sb.AppendLine("11"); sb.AppendLine(x2.ToString("F3"));
-            sb.AppendLine("21"); sb.AppendLine(y2.ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(x1.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(y1.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("11"); sb.AppendLine(x2.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("21"); sb.AppendLine(y2.ToString("F3", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -199,9 +200,9 @@ namespace SmartDoorManagementSystem.Services
             if (paperSpace) { sb.AppendLine("67"); sb.AppendLine("1"); }
             sb.AppendLine("8"); sb.AppendLine(layer);
             if (color >= 0) { sb.AppendLine("62"); sb.AppendLine(color.ToString()); }
-            sb.AppendLine("10"); sb.AppendLine(cx.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(cy.ToString("F3"));
-            sb.AppendLine("40"); sb.AppendLine(r.ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(cx.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(cy.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("40"); sb.AppendLine(r.ToString("F3", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -214,13 +215,13 @@ namespace SmartDoorManagementSystem.Services
             if (paperSpace) { sb.AppendLine("67"); sb.AppendLine("1"); }
             sb.AppendLine("8"); sb.AppendLine(layer);
             if (color >= 0) { sb.AppendLine("62"); sb.AppendLine(color.ToString()); }
-            sb.AppendLine("10"); sb.AppendLine(cx.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(cy.ToString("F3"));
-            sb.AppendLine("40"); sb.AppendLine(r.ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(cx.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(cy.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("40"); sb.AppendLine(r.ToString("F3", CultureInfo.InvariantCulture));
             // Example: start 0 and end 90 sweep the quarter from east to north; start 90 and end
             // 180 sweep from north to west.
-            sb.AppendLine("50"); sb.AppendLine(startAngle.ToString("F3"));
-            sb.AppendLine("51"); sb.AppendLine(endAngle.ToString("F3"));
+            sb.AppendLine("50"); sb.AppendLine(startAngle.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("51"); sb.AppendLine(endAngle.ToString("F3", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -234,11 +235,11 @@ namespace SmartDoorManagementSystem.Services
             if (paperSpace) { sb.AppendLine("67"); sb.AppendLine("1"); }
             sb.AppendLine("8"); sb.AppendLine(layer);
             if (color >= 0) { sb.AppendLine("62"); sb.AppendLine(color.ToString()); }
-            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3"));
-            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3"));
-            sb.AppendLine("40"); sb.AppendLine(height.ToString("F3"));
+            sb.AppendLine("10"); sb.AppendLine(x.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("20"); sb.AppendLine(y.ToString("F3", CultureInfo.InvariantCulture));
+            sb.AppendLine("40"); sb.AppendLine(height.ToString("F3", CultureInfo.InvariantCulture));
             // Rotation is written only when non-zero, which keeps horizontal text records short.
-            if (rotation != 0) { sb.AppendLine("50"); sb.AppendLine(rotation.ToString("F3")); }
+            if (rotation != 0) { sb.AppendLine("50"); sb.AppendLine(rotation.ToString("F3", CultureInfo.InvariantCulture)); }
             // A null value is written as an empty string rather than an empty line-less record, so
             // the group pair stays intact.
             sb.AppendLine("1"); sb.AppendLine(value ?? "");
@@ -803,13 +804,13 @@ namespace SmartDoorManagementSystem.Services
             // The start point is in groups 10/20 and the end point in 11/21, written with three
             // decimals as in the R12 writers.
             sb.AppendLine("10");
-            sb.AppendLine(x1.ToString("F3"));
+            sb.AppendLine(x1.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("20");
-            sb.AppendLine(y1.ToString("F3"));
+            sb.AppendLine(y1.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("11");
-            sb.AppendLine(x2.ToString("F3"));
+            sb.AppendLine(x2.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("21");
-            sb.AppendLine(y2.ToString("F3"));
+            sb.AppendLine(y2.ToString("F3", CultureInfo.InvariantCulture));
         }
     }
 }
