@@ -2,7 +2,7 @@
  * Stores the inventory price lists as one JSON file in the user's roaming AppData folder and
  * supplies a seeded default set. Load is the entry point. On first run it writes the defaults, and
  * afterwards it reads and deserializes the file. When the file cannot be read it falls back to
- * defaults held only in memory. Save overwrites the whole file and silently ignores errors.
+ * defaults held only in memory. Save overwrites the whole file and passes any error to the caller.
  */
 using System;
 using System.IO;
@@ -56,20 +56,14 @@ namespace SmartDoorManagementSystem.Services
         }
 
         /// <summary>
-        /// Writes the entire database in one call. Any I/O or serialization error is discarded, and
-        /// the caller is not told.
+        /// Writes the entire database in one call. Any I/O or serialization error is passed on to
+        /// the caller.
         /// </summary>
         public void Save(InventoryDatabase db)
         {
-            try
-            {
-                JavaScriptSerializer serializer = new JavaScriptSerializer();
-                string json = serializer.Serialize(db);
-                File.WriteAllText(_filePath, json);
-            }
-            catch (Exception)
-            {
-            }
+            JavaScriptSerializer serializer = new JavaScriptSerializer();
+            string json = serializer.Serialize(db);
+            File.WriteAllText(_filePath, json);
         }
 
         /// <summary>

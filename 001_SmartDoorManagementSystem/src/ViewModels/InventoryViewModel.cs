@@ -54,7 +54,7 @@ namespace SmartDoorManagementSystem.ViewModels
 
         /// <summary>
         /// Raised only near the end of Save, after StorageService.Save returns; if that call
-        /// throws, no handler runs and no message appears.
+        /// throws, an error message is shown and no handler runs.
         /// </summary>
         public event EventHandler InventorySaved;
 
@@ -175,7 +175,15 @@ namespace SmartDoorManagementSystem.ViewModels
                 _database.OtherMaterials.Add(om);
             }
 
-            _storageService.Save(_database);
+            try
+            {
+                _storageService.Save(_database);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failed to save inventory: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             var handler = InventorySaved;
             if (handler != null)
