@@ -87,7 +87,7 @@ namespace SmartDoorManagementSystem
                     
                     if (db != null && db.MaterialPrices != null) {
                         foreach (var x in db.MaterialPrices) {
-                            if (string.Equals(x.MaterialType, selectedType, StringComparison.OrdinalIgnoreCase)) {
+                            if (x.MaterialType != null && string.Equals(x.MaterialType.Trim(), selectedType, StringComparison.OrdinalIgnoreCase)) {
                                 if (!string.IsNullOrEmpty(x.MaterialGrade)) {
                                     string g = x.MaterialGrade.Trim();
                                     bool exists = false;
@@ -123,8 +123,8 @@ namespace SmartDoorManagementSystem
                     
                     if (db != null && db.MaterialPrices != null) {
                         foreach (var db_mat in db.MaterialPrices) {
-                            if (string.Equals(db_mat.MaterialType, selectedType, StringComparison.OrdinalIgnoreCase) && 
-                                string.Equals(db_mat.MaterialGrade, selectedGrade, StringComparison.OrdinalIgnoreCase)) {
+                            if (db_mat.MaterialType != null && string.Equals(db_mat.MaterialType.Trim(), selectedType, StringComparison.OrdinalIgnoreCase) && 
+                                db_mat.MaterialGrade != null && string.Equals(db_mat.MaterialGrade.Trim(), selectedGrade, StringComparison.OrdinalIgnoreCase)) {
                                 // A row with Name "Sheet A" and Thickness 1.2 is shown as "Sheet A
                                 // (1.2mm Thk)".
                                 string dispName = string.Format("{0} ({1}mm Thk)", db_mat.Name, db_mat.Thickness);

@@ -603,7 +603,7 @@ namespace SmartDoorManagementSystem
                     // Rows are matched on their type ignoring case, and grades are trimmed.
                     // Duplicates are compared ignoring case and the first spelling wins, so
                     // "dx51d" followed by "DX51D" leaves only "dx51d".
-                    if (string.Equals(r.MaterialType, currentTypeToFilter, StringComparison.OrdinalIgnoreCase) &&
+                    if (r.MaterialType != null && string.Equals(r.MaterialType.Trim(), currentTypeToFilter, StringComparison.OrdinalIgnoreCase) &&
                         !string.IsNullOrEmpty(r.MaterialGrade))
                     {
                         string g = r.MaterialGrade.Trim();

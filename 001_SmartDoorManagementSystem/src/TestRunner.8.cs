@@ -622,7 +622,7 @@ namespace SmartDoorManagementSystem
                     {
                         // Material types are compared ignoring case; price entries with a null or
                         // empty grade are skipped.
-                        if (string.Equals(mat.MaterialType, selType, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(mat.MaterialGrade))
+                        if (mat.MaterialType != null && string.Equals(mat.MaterialType.Trim(), selType, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(mat.MaterialGrade))
                         {
                             // Grades are trimmed and de-duplicated ignoring case, keeping the
                             // first spelling in db order. For example, "Grade A" followed by "

@@ -53,8 +53,8 @@ namespace SmartDoorManagementSystem {
             int idx = 0;
             
             foreach (var mat in db.MaterialPrices) {
-                if (mat.MaterialType.Equals(selType, StringComparison.OrdinalIgnoreCase) &&
-                    mat.MaterialGrade.Equals(selGrade, StringComparison.OrdinalIgnoreCase)) {
+                if (mat.MaterialType.Trim().Equals(selType, StringComparison.OrdinalIgnoreCase) &&
+                    mat.MaterialGrade.Trim().Equals(selGrade, StringComparison.OrdinalIgnoreCase)) {
                     
                     string displayName = $"{mat.Name} ({mat.Thickness}mm Thk)";
                     var kv = new KeyValuePair<string, MaterialRow>(displayName, mat);
