@@ -400,9 +400,9 @@ namespace SmartDoorManagementSystem
                 {
                     double boltWidth = 12 * scale;
                     double boltHeight = 300 * scale;
-                    // Both bolts are 12 mm wide and set 10 mm in from the edge: the left edge when
-                    // isLeftHinged, otherwise the right edge.
-                    double boltX = isLeftHinged ? x + 10.0 * scale : x + w * scale - 10.0 * scale - boltWidth;
+                    // Both bolts are 12 mm wide and set 10 mm in from the edge: the right edge when
+                    // isLeftHinged, otherwise the left edge.
+                    double boltX = isLeftHinged ? x + w * scale - 10.0 * scale - boltWidth : x + 10.0 * scale;
                     
                     // Top bolt: 300mm from the top edge
                     double topBoltY = y;
@@ -417,11 +417,11 @@ namespace SmartDoorManagementSystem
                     Canvas.SetLeft(topBolt, boltX);
                     Canvas.SetTop(topBolt, topBoltY);
                     doorCanvas.Children.Add(topBolt);
-                    DrawCADLine(boltX + boltWidth / 2.0, topBoltY + boltHeight / 2.0, boltX + (isLeftHinged ? 80 * scale : -80 * scale), topBoltY + boltHeight / 2.0, Brushes.White, 0.5);
+                    DrawCADLine(boltX + boltWidth / 2.0, topBoltY + boltHeight / 2.0, boltX + (isLeftHinged ? -80 * scale : 80 * scale), topBoltY + boltHeight / 2.0, Brushes.White, 0.5);
                     // The leader and label go 80 and 90 mm toward the inside of the leaf, or 80
                     // and 150 mm the other way. The wider gap leaves room for text, which extends
                     // rightward from its left position.
-                    DrawCADText("Concealed Flush bolt (300)", boltX + (isLeftHinged ? 90 * scale : -150 * scale), topBoltY + boltHeight / 2.0 - 6, 8, Brushes.LightGray);
+                    DrawCADText("Concealed Flush bolt (300)", boltX + (isLeftHinged ? -150 * scale : 90 * scale), topBoltY + boltHeight / 2.0 - 6, 8, Brushes.LightGray);
 
                     // Bottom bolt: 200mm up from the bottom edge
                     double bottomBoltHeight = 200 * scale;
@@ -441,8 +441,8 @@ namespace SmartDoorManagementSystem
                     doorCanvas.Children.Add(botBolt);
                     // The leader starts at the bolt's vertical midpoint, the same way the top
                     // bolt's leader does.
-                    DrawCADLine(boltX + boltWidth / 2.0, bottomBoltYCenter + bottomBoltHeight / 2.0, boltX + (isLeftHinged ? 80 * scale : -80 * scale), bottomBoltYCenter + bottomBoltHeight / 2.0, Brushes.White, 0.5);
-                    DrawCADText("Concealed Flush bolt (200)", boltX + (isLeftHinged ? 90 * scale : -150 * scale), bottomBoltYCenter + bottomBoltHeight / 2.0 - 6, 8, Brushes.LightGray);
+                    DrawCADLine(boltX + boltWidth / 2.0, bottomBoltYCenter + bottomBoltHeight / 2.0, boltX + (isLeftHinged ? -80 * scale : 80 * scale), bottomBoltYCenter + bottomBoltHeight / 2.0, Brushes.White, 0.5);
+                    DrawCADText("Concealed Flush bolt (200)", boltX + (isLeftHinged ? -150 * scale : 90 * scale), bottomBoltYCenter + bottomBoltHeight / 2.0 - 6, 8, Brushes.LightGray);
                 }
             }
         }
@@ -547,15 +547,15 @@ namespace SmartDoorManagementSystem
             // Horizontal spacing of hexagonal centers = 1.5 * size
             // Vertical spacing of hexagonal centers = size * sqrt(3)
             double dx = size * 1.5;
-            // For size = 10, columns are 15 units apart and rows about 17.32 apart. Every column
-            // starts its rows at cy − radius.
+            // For size = 10, columns are 15 units apart and rows about 17.32 apart. Even columns
+            // start their rows at cy − radius, odd columns half a row lower.
             double dy = size * Math.Sqrt(3);
             
             // The loops run one size past the right and bottom bounds. Only centres strictly
             // inside the circle are drawn, so no cells are drawn at all when radius ≤ 0.
             for (double x = cx - radius; x < cx + radius + size; x += dx)
             {
-                for (double y = cy - radius; y < cy + radius + size; y += dy)
+                for (double y = cy - radius + (Math.Round((x - (cx - radius)) / dx) % 2) * dy / 2.0; y < cy + radius + size; y += dy)
                 {
                     // distance from center
                     double dist_x = x - cx;
