@@ -111,6 +111,14 @@ namespace SmartDoorManagementSystem
                 // leaf becomes an 856.4 × 1811.4 sheet.
                 double flatH = leafH + 80.0 - 3.6;
 
+                // Stop before any DXF is written when the entered sizes give no usable part.
+                bool sizesValid = frameOnly ? (activeLeafW > 0 && activeLeafH > 0) : (leafW > 0 && leafH > 0);
+                if (!sizesValid)
+                {
+                    MessageBox.Show("Please enter a valid numeric width and height large enough for the selected door.", "Development Drawing", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+
                 // The whole DXF is built as text in memory and written with a single call after
                 // ENDSEC/EOF is appended.
                 System.Text.StringBuilder dxf = new System.Text.StringBuilder();
