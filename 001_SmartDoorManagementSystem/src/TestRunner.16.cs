@@ -8,6 +8,7 @@
  * one more entity.
  */
 using System;
+using System.Globalization;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -75,13 +76,13 @@ namespace SmartDoorManagementSystem
             sb.AppendLine("10");
             // F3 keeps three decimals and rounds, so 12.5 becomes 12.500 and 0.12345 becomes
             // 0.123.
-            sb.AppendLine(x1.ToString("F3"));
+            sb.AppendLine(x1.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("20");
-            sb.AppendLine(y1.ToString("F3"));
+            sb.AppendLine(y1.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("11");
-            sb.AppendLine(x2.ToString("F3"));
+            sb.AppendLine(x2.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("21");
-            sb.AppendLine(y2.ToString("F3"));
+            sb.AppendLine(y2.ToString("F3", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -94,11 +95,11 @@ namespace SmartDoorManagementSystem
             sb.AppendLine("0\nCIRCLE\n8");
             sb.AppendLine(layer);
             sb.AppendLine("10");
-            sb.AppendLine(cx.ToString("F3"));
+            sb.AppendLine(cx.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("20");
-            sb.AppendLine(cy.ToString("F3"));
+            sb.AppendLine(cy.ToString("F3", CultureInfo.InvariantCulture));
             sb.AppendLine("40");
-            sb.AppendLine(radius.ToString("F3"));
+            sb.AppendLine(radius.ToString("F3", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
