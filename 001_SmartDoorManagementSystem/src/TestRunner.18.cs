@@ -639,12 +639,16 @@ namespace SmartDoorManagementSystem
                     
                     using (var p = Process.Start(psi))
                     {
-                        // Both streams are read to the end before waiting, and ReadToEnd returns
-                        // only when the browser closes that stream. The 60-second wait then covers
-                        // whatever time remains after that.
-                        var stdout = p.StandardOutput.ReadToEnd();
-                        var stderr = p.StandardError.ReadToEnd();
+                        // Both streams are read in the background while the 60-second wait runs, so
+                        // neither pipe can fill up and block the browser. A browser still running
+                        // after the wait is stopped.
+                        var stdoutTask = p.StandardOutput.ReadToEndAsync();
+                        var stderrTask = p.StandardError.ReadToEndAsync();
                         bool exited = p.WaitForExit(60000);
+                        if (!exited) { try { p.Kill(); } catch { } }
+                        else { stdoutTask.Wait(60000); stderrTask.Wait(60000); }
+                        var stdout = stdoutTask.IsCompleted ? stdoutTask.Result : "";
+                        var stderr = stderrTask.IsCompleted ? stderrTask.Result : "";
                         
                         log.AppendLine($"Mode {mode} Finished: {exited}");
                         log.AppendLine("Exit Code: " + (exited ? p.ExitCode.ToString() : "Timed Out"));
