@@ -443,6 +443,7 @@ namespace SmartDoorManagementSystem
 
         private bool isDarkMode = true;
         private List<Button> navButtons = new List<Button>();
+        private bool profileLoadFailed = false;
 
         /// <summary>
         /// In CLI mode only the window properties and the data loading run, and no UI is built. The
@@ -481,11 +482,12 @@ namespace SmartDoorManagementSystem
                 // Safety: Add a default client if none exist
                 if (companyProfile.ClientNames == null) companyProfile.ClientNames = new List<string>();
                 // After this step the list has at least one entry, so ClientNames[0] below cannot
-                // be out of range. The added name is saved to the profile right away.
+                // be out of range. The added name is saved to the profile right away, unless the
+                // profile file exists but could not be loaded.
                 if (companyProfile.ClientNames.Count == 0)
                 {
                     companyProfile.ClientNames.Add("Test Client Corp");
-                    SaveCompanyProfileSettings();
+                    if (!profileLoadFailed) SaveCompanyProfileSettings();
                 }
                 UpdateClientNameComboBoxes(companyProfile.ClientNames[0]);
 
@@ -608,8 +610,8 @@ namespace SmartDoorManagementSystem
                 {
                     string profileJson = System.IO.File.ReadAllText(profilePath);
                     // A profile is read with Newtonsoft.Json and replaces the default only when it
-                    // deserializes to a non-null object. Errors fall to the empty catch and keep
-                    // the default.
+                    // deserializes to a non-null object. Errors fall to the catch, which keeps
+                    // the default and records that the file could not be loaded.
                     CompanyProfile loadedProfile = JsonConvert.DeserializeObject<CompanyProfile>(profileJson);
                     if (loadedProfile != null)
                     {
@@ -712,7 +714,7 @@ namespace SmartDoorManagementSystem
                         companyProfile = loadedProfile;
                     }
                 }
-                catch { }
+                catch { profileLoadFailed = true; }
             }
             // The static reference is set only after db has been loaded or defaulted. Design
             // settings load last, after both the database and the profile are in place.
