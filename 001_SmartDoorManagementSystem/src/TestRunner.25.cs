@@ -446,9 +446,9 @@ namespace SmartDoorManagementSystem
                                 if (hwQty >= 2)
                                 {
                                     double topMax = hwClearance.TopMaxHeight;
-                                    double rawTop = hVal - botVal;
-                                    // The top bolt sits at hVal - Height, capped by TopMaxHeight
-                                    // only when TopMaxHeight is over 1000. With hVal 2100 and
+                                    double rawTop = (hVal - 2 * edgeOffset) - botVal;
+                                    // The top bolt sits Height below the top edge offset, capped by
+                                    // TopMaxHeight only when TopMaxHeight is over 1000. With hVal 2100 and
                                     // Height 300, rawTop is 1800: a TopMaxHeight of 1500 gives
                                     // 1500, while 900 leaves 1800.
                                     double topValCandidate = (topMax > 1000 && rawTop > topMax) ? topMax : rawTop;
@@ -457,8 +457,8 @@ namespace SmartDoorManagementSystem
                             }
 
                             // This test is not part of the cam-lock/flush-bolt chain. Every item
-                            // with a clearance reaches it, so cam locks and flush bolts also get
-                            // the extra position from the branch below.
+                            // with a clearance reaches it, but the bottom position below is only
+                            // added when no position was placed above.
                             bool isTowerBolt = (hwRow.Type ?? "").Replace(" ", "").Equals("TowerBolt", StringComparison.OrdinalIgnoreCase);
                             bool isCloser = (hwRow.Category ?? "").Equals("Door Closer", StringComparison.OrdinalIgnoreCase);
                             // Tower bolts and surface-mounted or concealed closers are measured
@@ -469,7 +469,7 @@ namespace SmartDoorManagementSystem
                                 double itemLength = hwClearance.Height;
                                 cyList.Add((hVal - edgeOffset) - itemLength);
                             }
-                            else
+                            else if (cyList.Count == 0)
                             {
                                 cyList.Add(edgeOffset + hwClearance.Height);
                             }
