@@ -174,10 +174,10 @@ namespace SmartDoorManagementSystem
                     }
 
                     // leftEnd is the first interior cluster's base position. rightEnd is the
-                    // distance from the end of the last interior cluster to the track end. Both
+                    // distance from the last interior cluster's base position to the track end. Both
                     // are kept on the new track, and the space between them is what gets refilled.
                     double leftEnd = clusters[startInterior].BasePos;
-                    double rightEnd = trackOrigL - (clusters[endInterior].BasePos + clusters[endInterior].Width);
+                    double rightEnd = trackOrigL - clusters[endInterior].BasePos;
 
                     DynamicHoleCluster template = clusters[startInterior];
                     int internalSplits = endInterior - startInterior;
