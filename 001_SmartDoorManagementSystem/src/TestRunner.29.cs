@@ -16,6 +16,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Microsoft.Win32;
 using System.Text;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -267,14 +268,14 @@ namespace SmartDoorManagementSystem
                 sbFinal.AppendLine("9\n$INSBASE\n10\n0.0\n20\n0.0\n30\n0.0");
                 // Extents and limits both take the measured bounds, so a viewer zooming to extents
                 // frames exactly what was drawn.
-                sbFinal.AppendLine("9\n$EXTMIN\n10\n" + rawMinX.ToString("F3") + "\n20\n" + rawMinY.ToString("F3") + "\n30\n0.0");
-                sbFinal.AppendLine("9\n$EXTMAX\n10\n" + rawMaxX.ToString("F3") + "\n20\n" + rawMaxY.ToString("F3") + "\n30\n0.0");
-                sbFinal.AppendLine("9\n$LIMMIN\n10\n" + rawMinX.ToString("F3") + "\n20\n" + rawMinY.ToString("F3"));
-                sbFinal.AppendLine("9\n$LIMMAX\n10\n" + rawMaxX.ToString("F3") + "\n20\n" + rawMaxY.ToString("F3"));
+                sbFinal.AppendLine("9\n$EXTMIN\n10\n" + rawMinX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + rawMinY.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                sbFinal.AppendLine("9\n$EXTMAX\n10\n" + rawMaxX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + rawMaxY.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                sbFinal.AppendLine("9\n$LIMMIN\n10\n" + rawMinX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + rawMinY.ToString("F3", CultureInfo.InvariantCulture));
+                sbFinal.AppendLine("9\n$LIMMAX\n10\n" + rawMaxX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + rawMaxY.ToString("F3", CultureInfo.InvariantCulture));
                 // The view is centred on the midpoint of the measured bounds, for example X 0 to
                 // 3000 gives a centre X of 1500.
-                sbFinal.AppendLine("9\n$VIEWCTR\n10\n" + centerX.ToString("F3") + "\n20\n" + centerY.ToString("F3"));
-                sbFinal.AppendLine("9\n$VIEWSIZE\n40\n" + viewHeight.ToString("F3"));
+                sbFinal.AppendLine("9\n$VIEWCTR\n10\n" + centerX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + centerY.ToString("F3", CultureInfo.InvariantCulture));
+                sbFinal.AppendLine("9\n$VIEWSIZE\n40\n" + viewHeight.ToString("F3", CultureInfo.InvariantCulture));
                 sbFinal.AppendLine("0\nENDSEC");
                 
                 // Tables section
