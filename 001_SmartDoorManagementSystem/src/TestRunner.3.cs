@@ -226,8 +226,10 @@ namespace SmartDoorManagementSystem
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    try { System.IO.File.Copy(path, path + ".bak", true); } catch { }
+                    MessageBox.Show("Error loading design logic settings: " + ex.Message);
                 }
             }
             // Guarantees that callers always get a non-null designLogic. This covers a missing
