@@ -5,6 +5,7 @@
  * extents grow the same way in both modes. In CAD mode the layer is ensured before the entity is
  * created and then assigned to it.
  */
+using System.Globalization;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -41,13 +42,13 @@ namespace SmartDoorManagementSystem
                     dxfBuilder.AppendLine("0\nLINE\n8");
                     dxfBuilder.AppendLine(layer);
                     dxfBuilder.AppendLine("10");
-                    dxfBuilder.AppendLine(x1.ToString("F3"));
+                    dxfBuilder.AppendLine(x1.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("20");
-                    dxfBuilder.AppendLine(y1.ToString("F3"));
+                    dxfBuilder.AppendLine(y1.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("11");
-                    dxfBuilder.AppendLine(x2.ToString("F3"));
+                    dxfBuilder.AppendLine(x2.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("21");
-                    dxfBuilder.AppendLine(y2.ToString("F3"));
+                    dxfBuilder.AppendLine(y2.ToString("F3", CultureInfo.InvariantCulture));
                 }
             }
 
@@ -72,11 +73,11 @@ namespace SmartDoorManagementSystem
                     dxfBuilder.AppendLine("0\nCIRCLE\n8");
                     dxfBuilder.AppendLine(layer);
                     dxfBuilder.AppendLine("10");
-                    dxfBuilder.AppendLine(cx.ToString("F3"));
+                    dxfBuilder.AppendLine(cx.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("20");
-                    dxfBuilder.AppendLine(cy.ToString("F3"));
+                    dxfBuilder.AppendLine(cy.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("40");
-                    dxfBuilder.AppendLine(radius.ToString("F3"));
+                    dxfBuilder.AppendLine(radius.ToString("F3", CultureInfo.InvariantCulture));
                 }
             }
 
@@ -117,11 +118,11 @@ namespace SmartDoorManagementSystem
                         dxfBuilder.AppendLine(colorIndex.ToString());
                     }
                     dxfBuilder.AppendLine("10");
-                    dxfBuilder.AppendLine(x.ToString("F3"));
+                    dxfBuilder.AppendLine(x.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("20");
-                    dxfBuilder.AppendLine(y.ToString("F3"));
+                    dxfBuilder.AppendLine(y.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("40");
-                    dxfBuilder.AppendLine(height.ToString("F3"));
+                    dxfBuilder.AppendLine(height.ToString("F3", CultureInfo.InvariantCulture));
                     dxfBuilder.AppendLine("1");
                     dxfBuilder.AppendLine(text);
                 }
