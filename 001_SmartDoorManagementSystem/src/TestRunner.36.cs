@@ -60,11 +60,11 @@ namespace SmartDoorManagementSystem
                     // In the DXF path, group codes 10 and 20 carry the centre, 40 the radius, and
                     // 50 and 51 the angles, kept in degrees.
                     dxfBuilder.AppendLine("0\nARC\n8"); dxfBuilder.AppendLine(layer); 
-                    dxfBuilder.AppendLine("10"); dxfBuilder.AppendLine(cx.ToString("F3"));
-                    dxfBuilder.AppendLine("20"); dxfBuilder.AppendLine(cy.ToString("F3"));
-                    dxfBuilder.AppendLine("40"); dxfBuilder.AppendLine(radius.ToString("F3"));
-                    dxfBuilder.AppendLine("50"); dxfBuilder.AppendLine(startAngle.ToString("F3"));
-                    dxfBuilder.AppendLine("51"); dxfBuilder.AppendLine(endAngle.ToString("F3"));
+                    dxfBuilder.AppendLine("10"); dxfBuilder.AppendLine(cx.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                    dxfBuilder.AppendLine("20"); dxfBuilder.AppendLine(cy.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                    dxfBuilder.AppendLine("40"); dxfBuilder.AppendLine(radius.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                    dxfBuilder.AppendLine("50"); dxfBuilder.AppendLine(startAngle.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                    dxfBuilder.AppendLine("51"); dxfBuilder.AppendLine(endAngle.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
         }
