@@ -161,7 +161,7 @@ namespace SmartDoorManagementSystem
                             {
                                 if (!(h.Type ?? "").Equals(selType, StringComparison.OrdinalIgnoreCase)) continue;
                             }
-                            if (h.Brand.Equals(selBrand, StringComparison.OrdinalIgnoreCase))
+                            if (string.Equals(h.Brand, selBrand, StringComparison.OrdinalIgnoreCase))
                             {
                                 // The whole catalogue record rides in Tag so the model handler can
                                 // read UnitCost without searching the catalogue again.
