@@ -496,10 +496,11 @@ namespace SmartDoorManagementSystem
             if (cardHwSelect != null) cardHwSelect.Visibility = System.Windows.Visibility.Visible;
 
             // Transom
-            bool isTG = cbTransomType.SelectedItem.ToString() == "Fixed Glass";
+            string transomSel = cbTransomType.SelectedItem != null ? cbTransomType.SelectedItem.ToString() : "";
+            bool isTG = transomSel == "Fixed Glass";
             // isTLGrid is a case-sensitive substring test, so "Fixed Glass" sets both isTG and
             // isTLGrid, and any type containing "Louver" sets only isTLGrid.
-            bool isTLGrid = cbTransomType.SelectedItem.ToString().Contains("Louver") || cbTransomType.SelectedItem.ToString().Contains("Glass");
+            bool isTLGrid = transomSel.Contains("Louver") || transomSel.Contains("Glass");
             // Index 0 counts as no transom; any later entry shows the transom height input.
             bool isTransomChosen = cbTransomType.SelectedIndex > 0;
             transomGlassTypeInputPanel.Visibility = isTG ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
@@ -588,7 +589,7 @@ namespace SmartDoorManagementSystem
 
             // Active Leaf inputs: Show both only if Leaf & Half (Double Door) selected
 
-            bool isLeafHalf = !isFrameOnly && cbLeafType.SelectedItem.ToString() == "Leaf & Half";
+            bool isLeafHalf = !isFrameOnly && cbLeafType.SelectedItem != null && cbLeafType.SelectedItem.ToString() == "Leaf & Half";
             activeLeafWInputPanel.Visibility = isLeafHalf ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
             // Runs last so the recalculation sees the updated handing, vision model and input
