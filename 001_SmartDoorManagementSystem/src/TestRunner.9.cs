@@ -22,7 +22,7 @@ namespace SmartDoorManagementSystem {
             if (cbLeafMat == null || cbFrameMat == null || cbMaterialType == null || cbMaterialGrade == null)
                 return;
 
-            string selType = cbMaterialType.SelectedItem.ToString();
+            string selType = cbMaterialType.SelectedItem != null ? cbMaterialType.SelectedItem.ToString() : "";
             string selGrade = cbMaterialGrade.SelectedItem != null ? cbMaterialGrade.SelectedItem.ToString() : "";
             
             // Get current selected IDs to restore selection
