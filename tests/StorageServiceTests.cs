@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using SmartDoorManagementSystem.Models;
 using SmartDoorManagementSystem.Services;
+using SmartDoorManagementSystem.ViewModels;
 using Xunit;
 
 namespace SmartDoorManagementSystem.Tests
@@ -43,6 +44,13 @@ namespace SmartDoorManagementSystem.Tests
                 HardwareItem hw = Assert.Single(loaded.HardwareItems);
                 Assert.Equal("M-200", hw.ModelNumber);
                 Assert.Equal(42.5, hw.UnitCost);
+
+                // A row added after a delete takes an Id that no other row holds.
+                var inventory = new InventoryViewModel(loaded, storage);
+                inventory.SelectedMaterial = inventory.MaterialPrices[1];
+                inventory.DeleteMaterialCommand.Execute(null);
+                inventory.AddMaterialCommand.Execute(null);
+                Assert.Equal("MAT-05", inventory.MaterialPrices[3].Id);
             }
             finally
             {

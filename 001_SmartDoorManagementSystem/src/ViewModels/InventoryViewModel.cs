@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using SmartDoorManagementSystem.Models;
@@ -98,9 +99,15 @@ namespace SmartDoorManagementSystem.ViewModels
 
         private void AddMaterial()
         {
-            // The ID is the row count plus one, padded to two digits: with 3 rows the new one is
-            // MAT-04, and past 99 the D2 format simply widens, e.g. MAT-100.
-            string nextId = string.Format("MAT-{0:D2}", MaterialPrices.Count + 1);
+            // The ID starts at the row count plus one, padded to two digits, and moves up past any
+            // ID already in use: with 3 rows the new one is MAT-04 unless taken, and past 99 the
+            // D2 format simply widens, e.g. MAT-100.
+            int n = MaterialPrices.Count + 1;
+            while (MaterialPrices.Any(m => m.Id == string.Format("MAT-{0:D2}", n)))
+            {
+                n++;
+            }
+            string nextId = string.Format("MAT-{0:D2}", n);
             var newMat = new MaterialPrice
             {
                 Id = nextId,
@@ -125,8 +132,13 @@ namespace SmartDoorManagementSystem.ViewModels
 
         private void AddHardware()
         {
-            // Same numbering as materials: with 5 items the next ID is HW-06.
-            string nextId = string.Format("HW-{0:D2}", HardwareItems.Count + 1);
+            // Same numbering as materials: with 5 items the next ID is HW-06 unless already taken.
+            int n = HardwareItems.Count + 1;
+            while (HardwareItems.Any(h => h.Id == string.Format("HW-{0:D2}", n)))
+            {
+                n++;
+            }
+            string nextId = string.Format("HW-{0:D2}", n);
             var newHw = new HardwareItem
             {
                 Id = nextId,
