@@ -166,6 +166,7 @@ namespace SmartDoorManagementSystem.Views
             var matCard = CreateCard("⚙️ Material Configurations", out matContainer);
             var matGrid = new Grid();
             matGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            matGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             matGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             matGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
@@ -936,7 +937,7 @@ namespace SmartDoorManagementSystem.Views
 
                     var leverArm = new System.Windows.Shapes.Rectangle
                     {
-                        Width = (isLeft ? 80 : -80) * scale,
+                        Width = 80 * scale,
                         Height = 15 * scale,
                         Fill = new SolidColorBrush(Color.FromRgb(209, 213, 219)),
                         Stroke = new SolidColorBrush(Color.FromRgb(107, 114, 128)),
@@ -944,9 +945,9 @@ namespace SmartDoorManagementSystem.Views
                         RadiusX = 1,
                         RadiusY = 1
                     };
-                    // The arm starts 15 mm into the 30 mm backplate, at its middle, and is centred
-                    // vertically by subtracting half of its 15 mm height.
-                    Canvas.SetLeft(leverArm, ToX(leverXMm + 15));
+                    // The arm runs from a point 15 mm into the 30 mm backplate, at its middle, and
+                    // is centred vertically by subtracting half of its 15 mm height.
+                    Canvas.SetLeft(leverArm, ToX(leverXMm + 15 - (isLeft ? 0 : 80)));
                     Canvas.SetTop(leverArm, ToY(leverYActual - 7.5));
                     DoorVisualCanvas.Children.Add(leverArm);
                 }
