@@ -1793,7 +1793,7 @@ namespace SmartDoorManagementSystem.Views
                 double inactiveLineX = activeLeafIndex == 0 ? rightLineX : leftLineX;
 
                 // 1. Locks
-                if (drawLock)
+                if (drawLock && !isFrameOnly)
                 {
                     // Lock heights are worked out again with the same rule as the drawing pass and
                     // added as label items at dimLineX. Height keeps the value above the leaf
@@ -1848,7 +1848,7 @@ namespace SmartDoorManagementSystem.Views
 
                 // 1b. PadBolts
                 List<HardwareModelDesign> padBoltModelsGlobal = new List<HardwareModelDesign>();
-                if (activeHardwareModels != null)
+                if (activeHardwareModels != null && !isFrameOnly)
                 {
                     // The pad bolt label items use the same height rule as the pad bolt drawing
                     // pass and the same dimension line as the locks. They are added whatever the
@@ -1894,7 +1894,7 @@ namespace SmartDoorManagementSystem.Views
                 }
 
                 // 1c. Handles
-                if (drawHandle)
+                if (drawHandle && !isFrameOnly)
                 {
                     List<HardwareModelDesign> handleModels = new List<HardwareModelDesign>();
                     if (activeHardwareModels != null)
@@ -2081,7 +2081,7 @@ namespace SmartDoorManagementSystem.Views
 
                 // 2. TowerBolts
                 List<HardwareModelDesign> towerBoltModelsGlobal = new List<HardwareModelDesign>();
-                if (activeHardwareModels != null)
+                if (activeHardwareModels != null && !isFrameOnly)
                 {
                     towerBoltModelsGlobal = activeHardwareModels.FindAll(m => (m.Category.Equals("Bolt Hardware", StringComparison.OrdinalIgnoreCase) && (
                                                                                  (m.Type != null && m.Type.Replace(" ", "").Equals("TowerBolt", StringComparison.OrdinalIgnoreCase)) ||
@@ -2216,7 +2216,7 @@ namespace SmartDoorManagementSystem.Views
                 }
 
                 // 3. Flush Bolts for non-primary leaf
-                if (!isSingle)
+                if (!isSingle && !isFrameOnly)
                 {
                     // Flush bolt labels and dimensions are drawn for pairs only, and only when
                     // drawFlushBolt is set. With no flush-bolt model, a default of quantity 2 is
