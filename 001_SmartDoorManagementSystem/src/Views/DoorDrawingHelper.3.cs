@@ -493,7 +493,7 @@ namespace SmartDoorManagementSystem.Views
                     }
                     else if (ent.Type == "LWPOLYLINE" && ent.Points.Count > 0)
                     {
-                        // Every polyline here is recorded and drawn as an open Polyline, whatever
+                        // Every polyline here is recorded and drawn open or closed according to
                         // its closed flag. The same transformed points go both to the scene array
                         // and to the screen collection.
                         PointCollection screenPts = new PointCollection();
@@ -509,10 +509,12 @@ namespace SmartDoorManagementSystem.Views
                             gPts[p] = pt;
                         }
                         if (DoorDrawingHelper.currentCadScene != null)
-                            DoorDrawingHelper.currentCadScene.AddPolyline(gPts, strokeBrush, 1.0, null, false);
+                            DoorDrawingHelper.currentCadScene.AddPolyline(gPts, strokeBrush, 1.0, null, ent.IsClosed);
                         if (canvas != null)
                         {
-                            var poly = new System.Windows.Shapes.Polyline { Points = screenPts, Stroke = strokeBrush, StrokeThickness = 1.0, Fill = Brushes.Transparent };
+                            var poly = ent.IsClosed
+                                ? (System.Windows.Shapes.Shape)new System.Windows.Shapes.Polygon { Points = screenPts, Stroke = strokeBrush, StrokeThickness = 1.0, Fill = Brushes.Transparent }
+                                : new System.Windows.Shapes.Polyline { Points = screenPts, Stroke = strokeBrush, StrokeThickness = 1.0, Fill = Brushes.Transparent };
                             canvas.Children.Add(poly);
                         }
                     }
