@@ -549,7 +549,6 @@ namespace SmartDoorManagementSystem
                     leafPowderAreaSqM = (2.0 * activeLeafW * leafH + 90.0 * (activeLeafW + leafH)) / 1000000.0
                         + (2.0 * fixedLeafActualW_init * leafH + 90.0 * (fixedLeafActualW_init + leafH)) / 1000000.0;
                 }
-                if (isDoorLeafOnly) leafPowderAreaSqM = 0;
                 if (isFrameOnly) leafPowderAreaSqM = 0;
 
                 // The frame's powder area is twice its sheet area.
