@@ -265,12 +265,14 @@ namespace DoorCadInstaller
                     {
                         // The path goes inside a PowerShell single-quoted string, where a literal
                         // quote is written as two, so C:\Door's Tools\ becomes 'C:\Door''s
-                        // Tools\'; Start-Sleep gives this process a second before Remove-Item
-                        // deletes the folder, including anything the loops left.
+                        // Tools\'; Wait-Process holds until this process has exited and Start-Sleep
+                        // gives a second more before Remove-Item deletes the folder, including
+                        // anything the loops left.
                         ProcessStartInfo psi = new ProcessStartInfo
                         {
                             FileName = "powershell.exe",
-                            Arguments = string.Format("-NoProfile -NonInteractive -WindowStyle Hidden -Command \"Start-Sleep -Seconds 1; Remove-Item -LiteralPath '{0}' -Recurse -Force -ErrorAction SilentlyContinue\"", appDir.Replace("'", "''")),
+                            Arguments = string.Format("-NoProfile -NonInteractive -WindowStyle Hidden -Command \"Wait-Process -Id {1} -ErrorAction SilentlyContinue; Start-Sleep -Seconds 1; Remove-Item -LiteralPath '{0}' -Recurse -Force -ErrorAction SilentlyContinue\"", appDir.Replace("'", "''"), Process.GetCurrentProcess().Id),
+                            WorkingDirectory = Path.GetTempPath(),
                             CreateNoWindow = true,
                             UseShellExecute = false,
                             WindowStyle = ProcessWindowStyle.Hidden
