@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -220,12 +221,12 @@ namespace SmartDoorManagementSystem
                 full.AppendLine("9\n$INSBASE\n10\n0.0\n20\n0.0\n30\n0.0");
                 // The extents and limits use the same box that was measured from the target,
                 // written with three decimals.
-                full.AppendLine("9\n$EXTMIN\n10\n" + minX.ToString("F3") + "\n20\n" + minY.ToString("F3") + "\n30\n0.0");
-                full.AppendLine("9\n$EXTMAX\n10\n" + maxX.ToString("F3") + "\n20\n" + maxY.ToString("F3") + "\n30\n0.0");
-                full.AppendLine("9\n$LIMMIN\n10\n" + minX.ToString("F3") + "\n20\n" + minY.ToString("F3"));
-                full.AppendLine("9\n$LIMMAX\n10\n" + maxX.ToString("F3") + "\n20\n" + maxY.ToString("F3"));
-                full.AppendLine("9\n$VIEWCTR\n10\n" + cx.ToString("F3") + "\n20\n" + cy.ToString("F3"));
-                full.AppendLine("9\n$VIEWSIZE\n40\n" + viewSize.ToString("F3"));
+                full.AppendLine("9\n$EXTMIN\n10\n" + minX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + minY.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                full.AppendLine("9\n$EXTMAX\n10\n" + maxX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + maxY.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                full.AppendLine("9\n$LIMMIN\n10\n" + minX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + minY.ToString("F3", CultureInfo.InvariantCulture));
+                full.AppendLine("9\n$LIMMAX\n10\n" + maxX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + maxY.ToString("F3", CultureInfo.InvariantCulture));
+                full.AppendLine("9\n$VIEWCTR\n10\n" + cx.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + cy.ToString("F3", CultureInfo.InvariantCulture));
+                full.AppendLine("9\n$VIEWSIZE\n40\n" + viewSize.ToString("F3", CultureInfo.InvariantCulture));
                 full.AppendLine("0\nENDSEC");
                 full.AppendLine("0\nSECTION\n2\nTABLES");
                 // The 70 value is the entry count of the table (two linetypes here); DASHED

@@ -7,6 +7,7 @@
  * the chosen axis, so the order of the two points does not matter.
  */
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace SmartDoorManagementSystem
@@ -86,34 +87,34 @@ namespace SmartDoorManagementSystem
                         // and lineX=-50 it runs from x=-10 to x=-60.
                         double elx2 = lineX > x1 ? lineX + extExt : lineX - extExt;
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + elx1.ToString("F3") + "\n20\n" + y1.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + elx2.ToString("F3") + "\n21\n" + y1.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + elx1.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + y1.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + elx2.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + y1.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // The side is tested again against x2, because the two measured points
                         // need not share an X.
                         double elx3 = lineX > x2 ? x2 + extOffset : x2 - extOffset;
                         double elx4 = lineX > x2 ? lineX + extExt : lineX - extExt;
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + elx3.ToString("F3") + "\n20\n" + y2.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + elx4.ToString("F3") + "\n21\n" + y2.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + elx3.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + y2.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + elx4.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + y2.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Dim Line Main
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
                         // The line always runs from the lower to the upper Y, whatever the point
                         // order.
-                        dxfBuilder.AppendLine("10\n" + lineX.ToString("F3") + "\n20\n" + yMin.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + lineX.ToString("F3") + "\n21\n" + yMax.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + lineX.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + yMin.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + lineX.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + yMax.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Arrows
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
                         // The arrows are 45-degree slash ticks arrowSize long and centred on each
                         // end; at yMin=0 and lineX=-50 the tick runs from (-55,-5) to (-45,5).
-                        dxfBuilder.AppendLine("10\n" + (lineX - arrowSize / 2).ToString("F3") + "\n20\n" + (yMin - arrowSize / 2).ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + (lineX + arrowSize / 2).ToString("F3") + "\n21\n" + (yMin + arrowSize / 2).ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + (lineX - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + (yMin - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + (lineX + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + (yMin + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + (lineX - arrowSize / 2).ToString("F3") + "\n20\n" + (yMax - arrowSize / 2).ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + (lineX + arrowSize / 2).ToString("F3") + "\n21\n" + (yMax + arrowSize / 2).ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + (lineX - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + (yMax - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + (lineX + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + (yMax + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Text
                         double tx = lineX + 5.0;
@@ -122,8 +123,8 @@ namespace SmartDoorManagementSystem
                         string valStr = dimValue.ToString("F1");
 
                         dxfBuilder.AppendLine("0\nTEXT\n8\nCNC_DIM\n62\n" + colorText);
-                        dxfBuilder.AppendLine("10\n" + tx.ToString("F3") + "\n20\n" + ty.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("40\n" + textHeight.ToString("F3"));
+                        dxfBuilder.AppendLine("10\n" + tx.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + ty.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("40\n" + textHeight.ToString("F3", CultureInfo.InvariantCulture));
                         dxfBuilder.AppendLine("1\n" + valStr);
                         // The text is rotated 90 degrees so it reads along the vertical dimension
                         // line.
@@ -131,7 +132,7 @@ namespace SmartDoorManagementSystem
                         // Group 72 value 1 centres the text horizontally, so the group 11
                         // alignment point written next decides where it lands.
                         dxfBuilder.AppendLine("72\n1");
-                        dxfBuilder.AppendLine("11\n" + tx.ToString("F3") + "\n21\n" + ty.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("11\n" + tx.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + ty.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
                     }
                     else
                     {
@@ -146,32 +147,32 @@ namespace SmartDoorManagementSystem
                         // lineY is below the point, both offsets flip downward.
                         double ely2 = lineY > y1 ? lineY + extExt : lineY - extExt;
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + x1.ToString("F3") + "\n20\n" + ely1.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + x1.ToString("F3") + "\n21\n" + ely2.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + x1.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + ely1.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + x1.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + ely2.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // As in the vertical case, each end picks its own side, so the points may
                         // sit at different heights.
                         double ely3 = lineY > y2 ? y2 + extOffset : y2 - extOffset;
                         double ely4 = lineY > y2 ? lineY + extExt : lineY - extExt;
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + x2.ToString("F3") + "\n20\n" + ely3.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + x2.ToString("F3") + "\n21\n" + ely4.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + x2.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + ely3.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + x2.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + ely4.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Dim Line Main
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + xMin.ToString("F3") + "\n20\n" + lineY.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + xMax.ToString("F3") + "\n21\n" + lineY.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + xMin.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + lineY.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + xMax.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + lineY.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Arrows
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
                         // The ticks use the same 45-degree slash at xMin and xMax; for xMin=100
                         // and lineY=80 one runs from (95,75) to (105,85).
-                        dxfBuilder.AppendLine("10\n" + (xMin - arrowSize / 2).ToString("F3") + "\n20\n" + (lineY - arrowSize / 2).ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + (xMin + arrowSize / 2).ToString("F3") + "\n21\n" + (lineY + arrowSize / 2).ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + (xMin - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + (lineY - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + (xMin + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + (lineY + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         dxfBuilder.AppendLine("0\nLINE\n8\nCNC_DIM\n62\n" + colorDim);
-                        dxfBuilder.AppendLine("10\n" + (xMax - arrowSize / 2).ToString("F3") + "\n20\n" + (lineY - arrowSize / 2).ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("11\n" + (xMax + arrowSize / 2).ToString("F3") + "\n21\n" + (lineY + arrowSize / 2).ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("10\n" + (xMax - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + (lineY - arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("11\n" + (xMax + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + (lineY + arrowSize / 2).ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
 
                         // Text
                         double tx = (xMin + xMax) / 2.0;
@@ -181,13 +182,13 @@ namespace SmartDoorManagementSystem
                         string valStr = dimValue.ToString("F1");
 
                         dxfBuilder.AppendLine("0\nTEXT\n8\nCNC_DIM\n62\n" + colorText);
-                        dxfBuilder.AppendLine("10\n" + tx.ToString("F3") + "\n20\n" + ty.ToString("F3") + "\n30\n0.0");
-                        dxfBuilder.AppendLine("40\n" + textHeight.ToString("F3"));
+                        dxfBuilder.AppendLine("10\n" + tx.ToString("F3", CultureInfo.InvariantCulture) + "\n20\n" + ty.ToString("F3", CultureInfo.InvariantCulture) + "\n30\n0.0");
+                        dxfBuilder.AppendLine("40\n" + textHeight.ToString("F3", CultureInfo.InvariantCulture));
                         dxfBuilder.AppendLine("1\n" + valStr);
                         // No group 50 is written, so the text stays unrotated, and group 11
                         // repeats the point to serve as the centre for the justification.
                         dxfBuilder.AppendLine("72\n1");
-                        dxfBuilder.AppendLine("11\n" + tx.ToString("F3") + "\n21\n" + ty.ToString("F3") + "\n31\n0.0");
+                        dxfBuilder.AppendLine("11\n" + tx.ToString("F3", CultureInfo.InvariantCulture) + "\n21\n" + ty.ToString("F3", CultureInfo.InvariantCulture) + "\n31\n0.0");
                     }
                 }
             }
