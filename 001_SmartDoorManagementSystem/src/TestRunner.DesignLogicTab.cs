@@ -1,14 +1,14 @@
 /*
  * Builds the design-logic settings tab as one scrollable WPF tree and wires its behaviour through
- * closures, the handlers of TestRunner.UI.cs and SetupDesignLogicTrainingUI (TestRunner.2.xaml.cs),
- * which share the window's designLogic object. The left column holds paired cards for
- * door, vision panel, transom, hardware and shop drawing models: a training card whose selectors
- * build an entry, and a database card whose list, edit and delete buttons work on the matching
- * list in designLogic. The right column holds numeric clearance boxes and custom hardware height
- * rows. Train and edit open the training windows, whose callbacks store the trained model; these,
- * delete and brand actions write designLogic and call SaveDesignLogicSettings at once, while
- * clearance boxes reach designLogic only through the header Save button, and the lock state is
- * applied last so it covers everything built.
+ * closures, the handlers of TestRunner.UI.cs and SetupDesignLogicTrainingUI
+ * (TestRunner.DesignLogicTrainingSetup.cs), which share the window's designLogic object. The left
+ * column holds paired cards for door, vision panel, transom, hardware and shop drawing models: a
+ * training card whose selectors build an entry, and a database card whose list, edit and delete
+ * buttons work on the matching list in designLogic. The right column holds numeric clearance boxes
+ * and custom hardware height rows. Train and edit open the training windows, whose callbacks store
+ * the trained model; these, delete and brand actions write designLogic and call
+ * SaveDesignLogicSettings at once, while clearance boxes reach designLogic only through the header
+ * Save button, and the lock state is applied last so it covers everything built.
  */
 using System;
 using System.Collections.Generic;

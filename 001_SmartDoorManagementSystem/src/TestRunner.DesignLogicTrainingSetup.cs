@@ -3,8 +3,8 @@
  * hardware templates, a dialog for adding hardware brands, the hardware category and type pickers,
  * and a cascading set of hardware filters. SetupDesignLogicTrainingUI only attaches lambdas to
  * controls and builds local refresh actions, so it must run once, after CreateDesignLogicTabContent
- * (TestRunner.31.cs) has built the controls; those of the earlier XAML layout that the built tab
- * lacks (door form grid, button panel, engine parameters, lock menu item, live preview) stay
+ * (TestRunner.DesignLogicTab.cs) has built the controls; those of the earlier XAML layout that
+ * the built tab lacks (door form grid, button panel, engine parameters, lock menu item, live preview) stay
  * null, and the filter radio button handlers are kept without buttons.
  * Each create or edit button opens a modal training window and passes it a callback. The callback
  * writes the result into a list on designLogic and calls SaveDesignLogicSettings, and the matching
@@ -41,7 +41,7 @@ namespace SmartDoorManagementSystem
                 // true locks the controls and false enables them again.
                 SetControlsEnabled(gridDlDoorForm, !isLocked);
                 SetControlsEnabled(panelDlButtons, !isLocked);
-                // The lock button's caption and colours are its own routine's (TestRunner.31.cs).
+                // The lock button's caption and colours are its own routine's (TestRunner.DesignLogicTab.cs).
                 // A locked editor brings the DesignLogic tab into view; unlocking leaves the
                 // current tab as it is.
                 if (isLocked)
@@ -349,7 +349,7 @@ namespace SmartDoorManagementSystem
                 }
             };
             cbDlHwCategory.SelectionChanged += fillHwTypes;
-            // The category is selected before this handler is attached (TestRunner.31.cs).
+            // The category is selected before this handler is attached (TestRunner.DesignLogicTab.cs).
             fillHwTypes(cbDlHwCategory, null);
 
             // Live update brand selection only, but allow style change
