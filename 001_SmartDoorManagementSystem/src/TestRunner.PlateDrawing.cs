@@ -319,19 +319,15 @@ namespace SmartDoorManagementSystem
             // width, shifted by the plate offset.
             if (vBends != null)
             {
-                foreach (double bmi in vBends)
+                foreach (double absX in vBends)
                 {
-                    double lx = (double)bmi;
-                    double absX = lx;
                     target.DrawLine("CNC_BEND", xOffset + absX, yOffset, xOffset + absX, yOffset + hVal);
                 }
             }
             if (hBends != null)
             {
-                foreach (double bmh in hBends)
+                foreach (double absY in hBends)
                 {
-                    double ly = (double)bmh;
-                    double absY = ly;
                     target.DrawLine("CNC_BEND", xOffset, yOffset + absY, xOffset + wVal, yOffset + absY);
                 }
             }
@@ -487,9 +483,8 @@ namespace SmartDoorManagementSystem
                         }
                     }
 
-                    foreach (double cyRaw in cyList)
+                    foreach (double cy in cyList)
                     {
-                        double cy = (double)cyRaw;
                         foreach (CutoutShape shape in cc.Shapes)
                         {
                             // Shapes tagged Leaf or Frame are drawn only on matching component
@@ -573,10 +568,10 @@ namespace SmartDoorManagementSystem
             List<double> allX = new List<double>();
             // Bends are turned into absolute coordinates so they match axisStart = xOffset and
             // yOffset in the calls below.
-            if (vBends != null) foreach (double bmf in vBends) { double lx = (double)bmf; allX.Add(xOffset + lx); }
+            if (vBends != null) foreach (double lx in vBends) allX.Add(xOffset + lx);
             
             List<double> allY = new List<double>();
-            if (hBends != null) foreach (double bme in hBends) { double ly = (double)bme; allY.Add(yOffset + ly); }
+            if (hBends != null) foreach (double ly in hBends) allY.Add(yOffset + ly);
 
             // Width dimensions run along the bottom edge (y = yOffset) and height dimensions along
             // the left edge (x = xOffset), both on the negative side.
