@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using SmartDoorManagementSystem.Models;
 using SmartDoorManagementSystem.Services;
 using Xunit;
@@ -15,6 +17,9 @@ namespace SmartDoorManagementSystem.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "pdfexport_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            // A comma-decimal culture must not reach the PDF operators.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 string pdfPath = Path.Combine(dir, "quote.pdf");
@@ -28,8 +33,13 @@ namespace SmartDoorManagementSystem.Tests
                 Assert.Contains("QT-P-77", html);
                 Assert.Contains("1150", html);
 
-                string pdf = Encoding.ASCII.GetString(File.ReadAllBytes(pdfPath));
+                string pdf = Encoding.GetEncoding(1252).GetString(File.ReadAllBytes(pdfPath));
                 Assert.StartsWith("%PDF-1.4", pdf);
+                Assert.Contains("/MediaBox [0 0 595.28 841.89]", pdf);
+                Assert.DoesNotMatch(@"(?m)^[^(\n]*\d,\d[^(\n]* (re|m|l|Td|w|RG|rg|Tf)$", pdf);
+                // The area's superscript two is kept, in the fonts' WinAnsiEncoding.
+                Assert.Contains("m²) Tj", pdf);
+                Assert.Contains("/Encoding /WinAnsiEncoding", pdf);
                 int xref = int.Parse(Regex.Match(pdf, @"startxref\n(\d+)").Groups[1].Value);
                 Assert.Equal("xref", pdf.Substring(xref, 4));
                 MatchCollection entries = Regex.Matches(pdf.Substring(xref), @"(\d{10}) 00000 n \n");
@@ -42,6 +52,7 @@ namespace SmartDoorManagementSystem.Tests
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = saved;
                 Directory.Delete(dir, true);
             }
         }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using SmartDoorManagementSystem.Models;
 using SmartDoorManagementSystem.Services;
 using Xunit;
@@ -120,13 +122,26 @@ namespace SmartDoorManagementSystem.Tests
         {
             string pdf = Path.Combine(_dir, "sheet.pdf");
 
-            PdfExportService.GenerateShopDrawing(pdf, new DoorConfiguration { SoWidth = 1000, SoHeight = 2100, Handing = "LH", HingeCount = 4 }, new CalculationResult());
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            // Under a comma-decimal culture, and with no door type set, both files are still written.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PdfExportService.GenerateShopDrawing(pdf, new DoorConfiguration { DoorType = null, SoWidth = 1000, SoHeight = 2100, Handing = "LH", HingeCount = 4 }, new CalculationResult());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
 
             string svg = File.ReadAllText(Path.Combine(_dir, "sheet.html"));
             // An HTML parser leaves the SVG at a bare <table>, so each table must sit in a foreignObject.
             Assert.Equal(2, Regex.Matches(svg, "<table").Count);
             Assert.Equal(2, Regex.Matches(svg, "<foreignObject[^>]*><table").Count);
             Assert.Equal(2, Regex.Matches(svg, "</table></foreignObject>").Count);
+            Assert.Contains("x='88.33", svg);
+            Assert.DoesNotMatch(" (x|y|x1|y1|x2|y2|width|height)='-?[0-9]+,", svg);
+            Assert.Contains("(SINGLE LEAF STAINLESS STEEL DOOR AND FRAME) Tj", File.ReadAllText(pdf));
         }
 
         [Fact]

@@ -9,6 +9,7 @@
  * separately, so a change to one view is not carried into the other.
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using System.Text;
@@ -424,11 +425,11 @@ namespace SmartDoorManagementSystem.Services
             pdf.DrawLine(tbX + 160, tbY, tbX + 160, tbY + 60, 0.1, 0.1, 0.2, 1.0);
 
             pdf.DrawText("DRAVIRA", tbX + 10, tbY + 95, "F2", 18, 0.1, 0.1, 0.4);
-            // DoorType must be non-null here, because ToUpper on null throws a
-            // NullReferenceException before any PDF bytes exist. The HTML preview has already been
-            // written by then. "Double" with a vision panel gives "DOUBLE LEAF STAINLESS STEEL
-            // DOOR AND FRAME WITH GLASS PANEL".
-            string drawTitle = config.HasVisionPanel ? string.Format("{0} LEAF STAINLESS STEEL DOOR AND FRAME WITH GLASS PANEL", config.DoorType.ToUpper()) : string.Format("{0} LEAF STAINLESS STEEL DOOR AND FRAME", config.DoorType.ToUpper());
+            // A null or empty DoorType falls back to "SINGLE", as in the HTML preview. "Double"
+            // with a vision panel gives "DOUBLE LEAF STAINLESS STEEL DOOR AND FRAME WITH GLASS
+            // PANEL".
+            string doorTypeTitle = string.IsNullOrEmpty(config.DoorType) ? "SINGLE" : config.DoorType.ToUpper();
+            string drawTitle = config.HasVisionPanel ? string.Format("{0} LEAF STAINLESS STEEL DOOR AND FRAME WITH GLASS PANEL", doorTypeTitle) : string.Format("{0} LEAF STAINLESS STEEL DOOR AND FRAME", doorTypeTitle);
             pdf.DrawText(drawTitle, tbX + 10, tbY + 68, "F2", 7.5, 0.1, 0.1, 0.2);
             
             pdf.DrawText("SCALE: AS SHOWN", tbX + 10, tbY + 45, "F1", 7.0, 0.2, 0.2, 0.2);
@@ -845,10 +846,10 @@ namespace SmartDoorManagementSystem.Services
             double margin = 25.0;
             // The viewBox equals the width and height, so one SVG unit is one CSS pixel. The
             // doubles format without decimals here (1190.0 becomes "1190").
-            sb.AppendLine(string.Format("<svg width='{0}' height='{1}' viewBox='0 0 {0} {1}' xmlns='http://www.w3.org/2000/svg' style='background:#ffffff; font-family:Arial,sans-serif;'>", W, H));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<svg width='{0}' height='{1}' viewBox='0 0 {0} {1}' xmlns='http://www.w3.org/2000/svg' style='background:#ffffff; font-family:Arial,sans-serif;'>", W, H));
             
             // Border
-            sb.AppendLine(string.Format("<rect x='{0}' y='{0}' width='{1}' height='{2}' fill='none' stroke='#000000' stroke-width='1.5'/>", margin, W - 2 * margin, H - 2 * margin));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{0}' width='{1}' height='{2}' fill='none' stroke='#000000' stroke-width='1.5'/>", margin, W - 2 * margin, H - 2 * margin));
 
             // 1-9 Grid columns
             double cellWidth = (W - 2 * margin) / 9.0;
@@ -858,8 +859,8 @@ namespace SmartDoorManagementSystem.Services
             for (int i = 1; i <= 9; i++)
             {
                 double cx = margin + (i - 0.5) * cellWidth;
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", cx, margin - 7, i));
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", cx, H - margin + 14, i));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", cx, margin - 7, i));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", cx, H - margin + 14, i));
             }
 
             // A-F rows
@@ -872,24 +873,24 @@ namespace SmartDoorManagementSystem.Services
                 double cy = margin + (i + 0.5) * cellHeight;
                 // The letters are centred 12 units outside each side of the frame, and the +4 on y
                 // lowers them so they look vertically centred on the band.
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", margin - 12, cy + 4, rows[i]));
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", W - margin + 12, cy + 4, rows[i]));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", margin - 12, cy + 4, rows[i]));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='10' font-weight='bold' text-anchor='middle'>{2}</text>", W - margin + 12, cy + 4, rows[i]));
             }
 
             // Header title block
             string projCode = string.IsNullOrEmpty(config.ProjectId) ? "PRJ / 14-35" : config.ProjectId;
             // The same fallback project code as the PDF; the header text sits 18 units below the
             // frame top, with a rule at 24.
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='12' font-weight='bold' fill='#000000'>PROJECT CODE: {2}</text>", margin + 15, margin + 18, projCode));
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='12' font-weight='bold' fill='#000000'>Doc. Ref. No. ALH/CA/001</text>", W - margin - 180, margin + 18));
-            sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#000000' stroke-width='1'/>", margin, margin + 24, W - margin));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='12' font-weight='bold' fill='#000000'>PROJECT CODE: {2}</text>", margin + 15, margin + 18, projCode));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='12' font-weight='bold' fill='#000000'>Doc. Ref. No. ALH/CA/001</text>", W - margin - 180, margin + 18));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#000000' stroke-width='1'/>", margin, margin + 24, W - margin));
 
             // Top left: Door frame Top view
             double f1X = margin + 15;
             // Each detail is wrapped in a translated group, so the coordinates inside it are local
             // to the detail's top-left corner (40, 60) for the first panel.
             double f1Y = margin + 35;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", f1X, f1Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", f1X, f1Y));
             sb.AppendLine("<text x='80' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Door Frame Detail</text>");
             sb.AppendLine("<rect x='10' y='25' width='140' height='100' fill='none' stroke='#000000' stroke-width='1'/>");
             // Short grey diagonals along the top edge hatch the wall area of the frame detail; the
@@ -907,7 +908,7 @@ namespace SmartDoorManagementSystem.Services
             double f2X = f1X + 175;
             // The frame profile sits 175 units right of the first panel (x 215) at the same top.
             double f2Y = f1Y;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", f2X, f2Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", f2X, f2Y));
             sb.AppendLine("<text x='70' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Frame Profile</text>");
             // Unlike the PDF's open outline, this path closes back to its start with Z. The
             // figures that follow are fixed text, not derived from config.
@@ -928,7 +929,7 @@ namespace SmartDoorManagementSystem.Services
             // VisionPanelType rule as the PDF, with empty meaning frame type.
             double f3Y = f1Y;
             string vPanelType = string.IsNullOrEmpty(config.VisionPanelType) ? "Frame Type" : config.VisionPanelType;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", f3X, f3Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", f3X, f3Y));
             sb.AppendLine("<text x='90' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Glass fixing Details</text>");
             sb.AppendLine("<rect x='10' y='25' width='160' height='100' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>");
             // The blue glass strip is common to both variants; the branch adds either two edge
@@ -959,7 +960,7 @@ namespace SmartDoorManagementSystem.Services
             double t1X = margin + 15;
             // The hardware table group starts at (40, 200), below the three detail panels.
             double t1Y = margin + 175;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", t1X, t1Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", t1X, t1Y));
             sb.AppendLine("<text x='0' y='12' font-size='10' font-weight='bold'>HARDWARE SET \"L\"</text>");
             sb.AppendLine("<foreignObject x='0' y='16' width='460' height='95'><table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:9px; border:1px solid #000;'>");
             sb.AppendLine("  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
@@ -1000,7 +1001,7 @@ namespace SmartDoorManagementSystem.Services
             double t2X = margin + 15;
             // The door schedule starts 115 units below the hardware table group (y 315).
             double t2Y = t1Y + 115;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", t2X, t2Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", t2X, t2Y));
             sb.AppendLine("<text x='0' y='12' font-size='10' font-weight='bold'>DOOR SCHEDULE</text>");
             sb.AppendLine("<foreignObject x='0' y='16' width='460' height='265'><table xmlns='http://www.w3.org/1999/xhtml' style='width:460px; border-collapse:collapse; font-size:8px; border:1px solid #000;'>");
             sb.AppendLine("  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
@@ -1054,7 +1055,7 @@ namespace SmartDoorManagementSystem.Services
             double t3X = margin + 15;
             // The handing chart starts 285 units below the schedule (y 600).
             double t3Y = t2Y + 285;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", t3X, t3Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", t3X, t3Y));
             sb.AppendLine("<text x='230' y='12' font-size='10' font-weight='bold' text-anchor='middle'>DOOR HANDING CHART ( ASTM )</text>");
             sb.AppendLine("<rect x='0' y='20' width='460' height='75' fill='#ffffff' stroke='#000000' stroke-width='1'/>");
             string[] handOptions = new string[] { "RH", "LH", "RHR", "LHR", "RHA", "LHA", "RHRA", "LHRA" };
@@ -1066,13 +1067,13 @@ namespace SmartDoorManagementSystem.Services
                 // Compares against handing, which has already fallen back to "LH", so an empty
                 // Handing highlights the LH box; the PDF highlights none in that case.
                 bool isSel = handOptions[i].Equals(handing, StringComparison.OrdinalIgnoreCase);
-                sb.AppendLine(string.Format("<rect x='{0}' y='28' width='48' height='42' fill='{1}' stroke='#000000' stroke-width='{2}'/>", dl, isSel ? "#dbeafe" : "#ffffff", isSel ? "1.5" : "0.8"));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='28' width='48' height='42' fill='{1}' stroke='#000000' stroke-width='{2}'/>", dl, isSel ? "#dbeafe" : "#ffffff", isSel ? "1.5" : "0.8"));
                 // The path draws the same L-shaped mark in every box: across the top at y 36 from
                 // dl + 8 to dl + 40, then diagonally back down to (dl + 8, 62).
-                sb.AppendLine(string.Format("<path d='M{0},{1} L{2},{1} L{0},{3}' fill='none' stroke='#000000' stroke-width='1'/>", dl + 8, 36, dl + 40, 62));
-                sb.AppendLine(string.Format("<text x='{0}' y='78' font-size='7' font-weight='bold' text-anchor='middle'>{1}</text>", dl + 24, handOptions[i]));
-                sb.AppendLine(string.Format("<text x='{0}' y='88' font-size='6' fill='#666666' text-anchor='middle'>INSIDE</text>", dl + 24));
-                sb.AppendLine(string.Format("<text x='{0}' y='96' font-size='6' fill='#666666' text-anchor='middle'>OUTSIDE</text>", dl + 24));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<path d='M{0},{1} L{2},{1} L{0},{3}' fill='none' stroke='#000000' stroke-width='1'/>", dl + 8, 36, dl + 40, 62));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='78' font-size='7' font-weight='bold' text-anchor='middle'>{1}</text>", dl + 24, handOptions[i]));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='88' font-size='6' fill='#666666' text-anchor='middle'>INSIDE</text>", dl + 24));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='96' font-size='6' fill='#666666' text-anchor='middle'>OUTSIDE</text>", dl + 24));
             }
             sb.AppendLine("</g>");
 
@@ -1089,14 +1090,14 @@ namespace SmartDoorManagementSystem.Services
             // The elevation group is placed at (510, 60). Everything up to the closing tags after
             // section A, including section A itself, is drawn in its local coordinates, with the
             // door outline starting at (40, 50).
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", v1X, v1Y));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", v1X, v1Y));
             // Outer leaf frame rectangle
-            sb.AppendLine(string.Format("<rect x='40' y='50' width='{0}' height='{1}' fill='none' stroke='#000000' stroke-width='1.5'/>", doorSVcW, doorSVcH));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='40' y='50' width='{0}' height='{1}' fill='none' stroke='#000000' stroke-width='1.5'/>", doorSVcW, doorSVcH));
             // Inner leaf face double skin lines
             double inset = 10.0;
             // The inner outline is inset 10 on the left, right and top, and 2 at the bottom. With
             // the defaults that gives 244 × 516 at (50, 60).
-            sb.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#000000' stroke-width='1.2'/>", 40 + inset, 50 + inset, doorSVcW - 2 * inset, doorSVcH - inset - 2));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#000000' stroke-width='1.2'/>", 40 + inset, 50 + inset, doorSVcW - 2 * inset, doorSVcH - inset - 2));
             
             double hatchW = doorSVcW - 2 * inset;
             double hatchH = doorSVcH - inset - 2;
@@ -1106,11 +1107,11 @@ namespace SmartDoorManagementSystem.Services
             // 30 above its bottom. A very short opening (inner height 60 or less) gets no lines.
             for (double dy = hatchY + 30; dy < hatchY + hatchH - 30; dy += 30)
             {
-                sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#cccccc' stroke-dasharray='4,4' stroke-width='0.8'/>", hatchX + 10, dy, hatchX + hatchW - 10));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#cccccc' stroke-dasharray='4,4' stroke-width='0.8'/>", hatchX + 10, dy, hatchX + hatchW - 10));
             }
             // The infill label is centred at three-quarters of the inner height, below the vision
             // panel area.
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='6' fill='#888888' text-anchor='middle'>Honey comb in-fill</text>", hatchX + hatchW / 2, hatchY + hatchH * 0.75));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='6' fill='#888888' text-anchor='middle'>Honey comb in-fill</text>", hatchX + hatchW / 2, hatchY + hatchH * 0.75));
 
             // Embedded vision panel glass
             if (config.HasVisionPanel)
@@ -1125,14 +1126,14 @@ namespace SmartDoorManagementSystem.Services
                 // its top. For example, (244 − 99) / 2 = 72.5 puts it at x 122.5.
                 double visX = hatchX + (hatchW - vsw) / 2;
                 double visY = hatchY + 60;
-                sb.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#000000' stroke-width='1.2'/>", visX, visY, vsw, vsh));
-                sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{3}' stroke='#999999' stroke-width='0.8'/>", visX + 10, visY + 15, visX + vsw - 10, visY + vsh - 15));
-                sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{3}' stroke='#999999' stroke-width='0.8'/>", visX + 25, visY + 15, visX + vsw - 25, visY + vsh - 15));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#000000' stroke-width='1.2'/>", visX, visY, vsw, vsh));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{3}' stroke='#999999' stroke-width='0.8'/>", visX + 10, visY + 15, visX + vsw - 10, visY + vsh - 15));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{3}' stroke='#999999' stroke-width='0.8'/>", visX + 25, visY + 15, visX + vsw - 25, visY + vsh - 15));
                 // The leader runs from the panel centre to 60 units past its right edge, and both
                 // label lines start 5 units beyond that.
-                sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#000000' stroke-width='0.8'/>", visX + vsw / 2, visY + vsh / 2, visX + vsw + 60));
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='9' font-weight='bold'>Vision Panel Clear Glass</text>", visX + vsw + 65, visY + vsh / 2 - 5));
-                sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='9' font-weight='bold'>({2:F0} X {3:F0} X 6mm)</text>", visX + vsw + 65, visY + vsh / 2 + 10, visW, visH));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#000000' stroke-width='0.8'/>", visX + vsw / 2, visY + vsh / 2, visX + vsw + 60));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='9' font-weight='bold'>Vision Panel Clear Glass</text>", visX + vsw + 65, visY + vsh / 2 - 5));
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='9' font-weight='bold'>({2:F0} X {3:F0} X 6mm)</text>", visX + vsw + 65, visY + vsh / 2 + 10, visW, visH));
             }
 
             // Push bar and handle
@@ -1140,53 +1141,53 @@ namespace SmartDoorManagementSystem.Services
             // barY = hatchY + 0.55 × hatchH; the defaults give 60 + 283.8 = 343.8. The push bar
             // spans the inner width less 20 on each side, and the handle block sits near the right
             // edge.
-            sb.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='8' fill='#999999' stroke='#000000' stroke-width='1'/>", hatchX + 20, barY, hatchW - 40));
-            sb.AppendLine(string.Format("<rect x='{0}' y='{1}' width='8' height='20' fill='#666666' stroke='#000000' stroke-width='1'/>", hatchX + hatchW - 15, barY - 6));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='8' fill='#999999' stroke='#000000' stroke-width='1'/>", hatchX + 20, barY, hatchW - 40));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='8' height='20' fill='#666666' stroke='#000000' stroke-width='1'/>", hatchX + hatchW - 15, barY - 6));
             // The red dashed undercut line sits 3 units below the inner outline, and its label 18
             // units below.
-            sb.AppendLine(string.Format("<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#cc0000' stroke-dasharray='3,3' stroke-width='1'/>", hatchX, hatchY + hatchH + 3, hatchX + hatchW));
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='9' font-weight='bold' fill='#cc0000'>10 mm. Under Cut</text>", hatchX + 15, hatchY + hatchH + 18));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='{1}' x2='{2}' y2='{1}' stroke='#cc0000' stroke-dasharray='3,3' stroke-width='1'/>", hatchX, hatchY + hatchH + 3, hatchX + hatchW));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='9' font-weight='bold' fill='#cc0000'>10 mm. Under Cut</text>", hatchX + 15, hatchY + hatchH + 18));
 
             // Ruler indicators A, B
-            sb.AppendLine(string.Format("<line x1='20' y1='{0}' x2='{1}' y2='{0}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>", barY + 60, doorSVcW + 60));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='20' y1='{0}' x2='{1}' y2='{0}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>", barY + 60, doorSVcW + 60));
             // Section line A sits 60 units below the push bar, not at handle height as in the PDF,
             // and extends 20 units beyond the door on each side.
-            sb.AppendLine(string.Format("<text x='10' y='{0}' font-size='11' font-weight='bold'>A</text>", barY + 64));
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='11' font-weight='bold'>A</text>", doorSVcW + 65, barY + 64));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='10' y='{0}' font-size='11' font-weight='bold'>A</text>", barY + 64));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='11' font-weight='bold'>A</text>", doorSVcW + 65, barY + 64));
             
             // Section line B is vertical through the door centre, from y 30 to 20 units below the
             // outline, with a "B" at each end.
-            sb.AppendLine(string.Format("<line x1='{0}' y1='30' x2='{0}' y2='{1}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>", 40 + doorSVcW / 2, doorSVcH + 70));
-            sb.AppendLine(string.Format("<text x='{0}' y='25' font-size='11' font-weight='bold'>B</text>", 40 + doorSVcW / 2 - 4));
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='11' font-weight='bold'>B</text>", 40 + doorSVcW / 2 - 4, doorSVcH + 85));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='30' x2='{0}' y2='{1}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>", 40 + doorSVcW / 2, doorSVcH + 70));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='25' font-size='11' font-weight='bold'>B</text>", 40 + doorSVcW / 2 - 4));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='11' font-weight='bold'>B</text>", 40 + doorSVcW / 2 - 4, doorSVcH + 85));
 
             // Horizontal linear dims
-            sb.AppendLine(string.Format("<line x1='40' y1='35' x2='{0}' y2='35' stroke='#000000' stroke-width='0.8'/>", 40 + doorSVcW));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='40' y1='35' x2='{0}' y2='35' stroke='#000000' stroke-width='0.8'/>", 40 + doorSVcW));
             // The frame width dimension runs at y 35 across the full outline, and the label shows
             // sw, which already includes the 1200 fallback.
-            sb.AppendLine(string.Format("<text x='{0}' y='30' font-size='9' text-anchor='middle'>Frame Width-{1:F0}</text>", 40 + doorSVcW / 2, sw));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='30' font-size='9' text-anchor='middle'>Frame Width-{1:F0}</text>", 40 + doorSVcW / 2, sw));
 
-            sb.AppendLine(string.Format("<line x1='{0}' y1='43' x2='{1}' y2='43' stroke='#000000' stroke-width='0.8'/>", 40 + inset, 40 + inset + doorSVcW - 2 * inset));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='{0}' y1='43' x2='{1}' y2='43' stroke='#000000' stroke-width='0.8'/>", 40 + inset, 40 + inset + doorSVcW - 2 * inset));
             // SoWidth − 86 is printed without the PDF's guard, so the default 1200 gives 1114, and
             // an opening of 86 or less gives zero or a negative number.
-            sb.AppendLine(string.Format("<text x='{0}' y='41' font-size='8' text-anchor='middle'>Door Leaf Width-{1:F0}</text>", 40 + doorSVcW / 2, sw - 86.0));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='41' font-size='8' text-anchor='middle'>Door Leaf Width-{1:F0}</text>", 40 + doorSVcW / 2, sw - 86.0));
 
-            sb.AppendLine(string.Format("<line x1='25' y1='50' x2='25' y2='{0}' stroke='#000000' stroke-width='0.8'/>", 50 + doorSVcH));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='25' y1='50' x2='25' y2='{0}' stroke='#000000' stroke-width='0.8'/>", 50 + doorSVcH));
             // rotate(−90) about the label's own anchor turns the height label to run up the left
             // dimension line.
-            sb.AppendLine(string.Format("<text x='20' y='{0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{0})'>Frame Height-{1:F0}</text>", 50 + doorSVcH / 2, sh));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='20' y='{0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{0})'>Frame Height-{1:F0}</text>", 50 + doorSVcH / 2, sh));
 
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='11' font-weight='bold' text-anchor='middle'>DOOR ELEVATION</text>", 40 + doorSVcW / 2, 50 + doorSVcH + 35));
-            sb.AppendLine(string.Format("<text x='{0}' y='{1}' font-size='9' text-anchor='middle'>Door opening</text>", 40 + doorSVcW / 2, 50 + doorSVcH + 48));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='11' font-weight='bold' text-anchor='middle'>DOOR ELEVATION</text>", 40 + doorSVcW / 2, 50 + doorSVcH + 35));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' font-size='9' text-anchor='middle'>Door opening</text>", 40 + doorSVcW / 2, 50 + doorSVcH + 48));
 
             // Section A-A
             double sAY = 50 + doorSVcH + 75;
             // Section A-A is a nested group 75 units below the door outline, at x 40 so that it
             // lines up with the elevation above.
-            sb.AppendLine(string.Format("<g transform='translate(40,{0})'>", sAY));
-            sb.AppendLine(string.Format("<rect x='0' y='0' width='{0}' height='20' fill='#f1f5f9' stroke='#000000' stroke-width='1.2'/>", doorSVcW));
-            sb.AppendLine(string.Format("<rect x='{0}' y='3' width='{1}' height='14' fill='#ffffff' stroke='#000000' stroke-width='1'/>", inset, doorSVcW - 2 * inset));
-            sb.AppendLine(string.Format("<text x='{0}' y='40' font-size='11' font-weight='bold' text-anchor='middle'>SECTION THRU - A</text>", doorSVcW / 2));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate(40,{0})'>", sAY));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='0' y='0' width='{0}' height='20' fill='#f1f5f9' stroke='#000000' stroke-width='1.2'/>", doorSVcW));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='3' width='{1}' height='14' fill='#ffffff' stroke='#000000' stroke-width='1'/>", inset, doorSVcW - 2 * inset));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='40' font-size='11' font-weight='bold' text-anchor='middle'>SECTION THRU - A</text>", doorSVcW / 2));
             sb.AppendLine("</g>");
             // Closes the elevation group; section A's group is nested inside it, so both closing
             // tags are needed, in this order.
@@ -1197,18 +1198,18 @@ namespace SmartDoorManagementSystem.Services
             // Section B sits 110 units right of the scaled door outline (x 884 with the defaults)
             // and starts 50 units down so its top lines up with the door outline.
             double sBY = v1Y + 50;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", sBX, sBY));
-            sb.AppendLine(string.Format("<rect x='0' y='0' width='25' height='{0}' fill='#ffffff' stroke='#000000' stroke-width='1.2'/>", doorSVcH));
-            sb.AppendLine(string.Format("<rect x='3' y='12' width='19' height='{0}' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>", doorSVcH - 22));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", sBX, sBY));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='0' y='0' width='25' height='{0}' fill='#ffffff' stroke='#000000' stroke-width='1.2'/>", doorSVcH));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='3' y='12' width='19' height='{0}' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>", doorSVcH - 22));
             sb.AppendLine("<text x='35' y='20' font-size='8' font-weight='bold'>Top Jamb Door Frame</text>");
             sb.AppendLine("<text x='35' y='40' font-size='8'>Anchor Hole</text>");
-            sb.AppendLine(string.Format("<text x='35' y='{0}' font-size='8'>Honeycomb In-Fill</text>", doorSVcH / 2));
-            sb.AppendLine(string.Format("<text x='35' y='{0}' font-size='8'>Door Leaf 1.2mm. THK</text>", doorSVcH - 40));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='35' y='{0}' font-size='8'>Honeycomb In-Fill</text>", doorSVcH / 2));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='35' y='{0}' font-size='8'>Door Leaf 1.2mm. THK</text>", doorSVcH - 40));
             // The floor-level line sits 10 units above the strip's bottom and extends 10 units
             // left and 50 units right of it.
-            sb.AppendLine(string.Format("<line x1='-10' y1='{0}' x2='50' y2='{0}' stroke='#cc0000' stroke-width='1'/>", doorSVcH - 10));
-            sb.AppendLine(string.Format("<text x='55' y='{0}' font-size='9' font-weight='bold' fill='#cc0000'>FFL..</text>", doorSVcH - 8));
-            sb.AppendLine(string.Format("<text x='12' y='{0}' font-size='11' font-weight='bold' text-anchor='middle'>SECTION - B</text>", doorSVcH + 35));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<line x1='-10' y1='{0}' x2='50' y2='{0}' stroke='#cc0000' stroke-width='1'/>", doorSVcH - 10));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='55' y='{0}' font-size='9' font-weight='bold' fill='#cc0000'>FFL..</text>", doorSVcH - 8));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='12' y='{0}' font-size='11' font-weight='bold' text-anchor='middle'>SECTION - B</text>", doorSVcH + 35));
             sb.AppendLine("</g>");
 
             // Shop Drawing Title / Signature Block
@@ -1218,8 +1219,8 @@ namespace SmartDoorManagementSystem.Services
             // 320 = 845 and tbY = 842 − 25 − 120 = 697.
             double tbX = W - margin - tbW;
             double tbY = H - margin - tbH;
-            sb.AppendLine(string.Format("<g transform='translate({0},{1})'>", tbX, tbY));
-            sb.AppendLine(string.Format("<rect x='0' y='0' width='{0}' height='{1}' fill='#ffffff' stroke='#000000' stroke-width='1.5'/>", tbW, tbH));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<g transform='translate({0},{1})'>", tbX, tbY));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='0' y='0' width='{0}' height='{1}' fill='#ffffff' stroke='#000000' stroke-width='1.5'/>", tbW, tbH));
             sb.AppendLine("<line x1='0' y1='30' x2='320' y2='30' stroke='#000000' stroke-width='1'/>");
             sb.AppendLine("<line x1='0' y1='55' x2='320' y2='55' stroke='#000000' stroke-width='1'/>");
             sb.AppendLine("<line x1='0' y1='80' x2='320' y2='80' stroke='#000000' stroke-width='1'/>");
@@ -1230,8 +1231,7 @@ namespace SmartDoorManagementSystem.Services
             sb.AppendLine("<text x='10' y='20' font-size='14' font-weight='bold' fill='#000000'>DRAVIRA</text>");
             sb.AppendLine("<circle cx='290' cy='15' r='8' fill='none' stroke='#000000' stroke-width='1'/>");
             sb.AppendLine("<text x='290' y='18' font-size='7' text-anchor='middle'>3rd</text>");
-            // DoorType falls back to "SINGLE" here, so this view, unlike the PDF title, does not
-            // throw on a null DoorType.
+            // DoorType falls back to "SINGLE" here, as in the PDF title.
             sb.AppendLine(string.Format("<text x='10' y='46' font-size='9' font-weight='bold'>{0} LEAF STEEL DOOR AND FRAME</text>", string.IsNullOrEmpty(config.DoorType) ? "SINGLE" : config.DoorType.ToUpper()));
             sb.AppendLine("<text x='10' y='70' font-size='7'>SCALE: AS SHOWN</text>");
             // The date is read from the clock again, separately from the PDF, in the same
@@ -1289,8 +1289,8 @@ namespace SmartDoorManagementSystem.Services
                 // q and Q save and restore the graphics state, so the colour, width and dash set
                 // here end with this line and do not affect later drawing.
                 _stream.AppendLine("q");
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} {2:F2} RG", r, g, b));
-                _stream.AppendLine(string.Format("{0:F2} w", thickness));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} {2:F2} RG", r, g, b));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} w", thickness));
                 if (!string.IsNullOrEmpty(dashPattern))
                 {
                     // The "d" operator takes the dash array and a phase of 0. "[4 2]" draws
@@ -1299,8 +1299,8 @@ namespace SmartDoorManagementSystem.Services
                 }
                 // m moves to the start point, l adds a segment to the end point, and S strokes the
                 // path.
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} m", x1, y1));
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} l", x2, y2));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} m", x1, y1));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} l", x2, y2));
                 _stream.AppendLine("S");
                 _stream.AppendLine("Q");
             }
@@ -1317,11 +1317,11 @@ namespace SmartDoorManagementSystem.Services
                 {
                     // rg sets the fill colour (lowercase) and RG the stroke colour (uppercase);
                     // the stroke colour defaults to black when omitted.
-                    _stream.AppendLine(string.Format("{0:F2} {1:F2} {2:F2} rg", fillR, fillG, fillB));
+                    _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} {2:F2} rg", fillR, fillG, fillB));
                 }
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} {2:F2} RG", strokeR, strokeG, strokeB));
-                _stream.AppendLine(string.Format("{0:F2} w", thickness));
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} {2:F2} {3:F2} re", x, y, w, h));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} {2:F2} RG", strokeR, strokeG, strokeB));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} w", thickness));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} {2:F2} {3:F2} re", x, y, w, h));
                 // "B" fills and then strokes the path built by "re"; "S" strokes only.
                 _stream.AppendLine(fill ? "B" : "S");
                 _stream.AppendLine("Q");
@@ -1336,12 +1336,12 @@ namespace SmartDoorManagementSystem.Services
                 _stream.AppendLine("BT");
                 // The font is named with a leading slash and must be "F1" or "F2", the names the
                 // page's resources declare in Build.
-                _stream.AppendLine(string.Format("/{0} {1:F2} Tf", font, size));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "/{0} {1:F2} Tf", font, size));
                 // The fill colour paints the glyphs. It stays set after ET because there is no q/Q
                 // here, but every later call sets its own colours before painting, so it has no
                 // effect on them.
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} {2:F2} rg", r, g, b));
-                _stream.AppendLine(string.Format("{0:F2} {1:F2} Td", x, y));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} {2:F2} rg", r, g, b));
+                _stream.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:F2} {1:F2} Td", x, y));
                 // Tj shows the string inside parentheses, which is why the text is escaped first.
                 _stream.AppendLine(string.Format("({0}) Tj", EscapePdfText(text)));
                 _stream.AppendLine("ET");
@@ -1372,29 +1372,29 @@ namespace SmartDoorManagementSystem.Services
                 objects.Add("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
 
                 // Object 3: Page
-                objects.Add(string.Format("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {0:F2} {1:F2}] /Resources << /Font << /F1 5 0 R /F2 6 0 R >> >> /Contents 4 0 R >>", _width, _height));
+                objects.Add(string.Format(CultureInfo.InvariantCulture, "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {0:F2} {1:F2}] /Resources << /Font << /F1 5 0 R /F2 6 0 R >> >> /Contents 4 0 R >>", _width, _height));
 
                 // Object 4: Content Stream
                 string streamStr = _stream.ToString();
-                // Length must equal the stream's byte count. With ASCII encoding each char is one
-                // byte, so this equals the text length. The newline before "endstream" is outside
-                // the count.
-                byte[] streamBytes = Encoding.ASCII.GetBytes(streamStr);
+                // Length must equal the stream's byte count. With the single-byte Windows-1252
+                // encoding (the fonts' WinAnsiEncoding) each char is one byte, so this equals the
+                // text length. The newline before "endstream" is outside the count.
+                byte[] streamBytes = Encoding.GetEncoding(1252).GetBytes(streamStr);
                 // The stream text is placed inside object 4 exactly as recorded by the drawing
                 // calls.
                 objects.Add(string.Format("<< /Length {0} >>\nstream\n{1}\nendstream", streamBytes.Length, streamStr));
 
                 // Object 5: Font F1
-                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>");
+                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>");
 
                 // Object 6: Font F2
-                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold >>");
+                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold /Encoding /WinAnsiEncoding >>");
 
                 // Object offsets are read from the memory stream's position, so they are byte
                 // offsets from the start of the file, which the cross-reference table needs.
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    using (StreamWriter sw = new StreamWriter(ms, Encoding.ASCII))
+                    using (StreamWriter sw = new StreamWriter(ms, Encoding.GetEncoding(1252)))
                     {
                         // Writes the version line and a second comment line before the first
                         // object.
