@@ -8,6 +8,7 @@
  * text, so the caller decides how to show or save it.
  */
 using System;
+using static System.FormattableString;
 
 namespace SmartDoorManagementSystem
 {
@@ -33,10 +34,10 @@ namespace SmartDoorManagementSystem
             double svgH = 842.0;
             double margin = 25.0;
 
-            sb.AppendLine($"<svg width='{svgW}' height='{svgH}' viewBox='0 0 {svgW} {svgH}' xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink'>");
+            sb.AppendLine(Invariant($"<svg width='{svgW}' height='{svgH}' viewBox='0 0 {svgW} {svgH}' xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink'>"));
             // The outer border is inset by the margin on all four sides, so the drawable area is
             // 1140 by 792.
-            sb.AppendLine($"<rect x='{margin}' y='{margin}' width='{svgW - 2 * margin}' height='{svgH - 2 * margin}' fill='none' stroke='#000000' stroke-width='1.5'/>");
+            sb.AppendLine(Invariant($"<rect x='{margin}' y='{margin}' width='{svgW - 2 * margin}' height='{svgH - 2 * margin}' fill='none' stroke='#000000' stroke-width='1.5'/>"));
 
             // Splits the bordered width into nine zones and centres a number in each, above and
             // below the border; for example, zone 1 is centred at 25 + 0.5 × 126.67 ≈ 88.3.
@@ -44,8 +45,8 @@ namespace SmartDoorManagementSystem
             for (int i = 1; i <= 9; i++)
             {
                 double cx = margin + (i - 0.5) * colW;
-                sb.AppendLine($"<text x='{cx}' y='{margin - 7}' font-size='10' font-weight='bold' text-anchor='middle'>{i}</text>");
-                sb.AppendLine($"<text x='{cx}' y='{svgH - margin + 14}' font-size='10' font-weight='bold' text-anchor='middle'>{i}</text>");
+                sb.AppendLine(Invariant($"<text x='{cx}' y='{margin - 7}' font-size='10' font-weight='bold' text-anchor='middle'>{i}</text>"));
+                sb.AppendLine(Invariant($"<text x='{cx}' y='{svgH - margin + 14}' font-size='10' font-weight='bold' text-anchor='middle'>{i}</text>"));
             }
 
             // Six rows of 132 units each are labelled F at the top down to A at the bottom, on
@@ -56,16 +57,16 @@ namespace SmartDoorManagementSystem
             for (int i = 0; i < 6; i++)
             {
                 double cy = margin + (i + 0.5) * rowH;
-                sb.AppendLine($"<text x='{margin - 12}' y='{cy + 4}' font-size='10' font-weight='bold' text-anchor='middle'>{rowAlphabets[i]}</text>");
-                sb.AppendLine($"<text x='{svgW - margin + 12}' y='{cy + 4}' font-size='10' font-weight='bold' text-anchor='middle'>{rowAlphabets[i]}</text>");
+                sb.AppendLine(Invariant($"<text x='{margin - 12}' y='{cy + 4}' font-size='10' font-weight='bold' text-anchor='middle'>{rowAlphabets[i]}</text>"));
+                sb.AppendLine(Invariant($"<text x='{svgW - margin + 12}' y='{cy + 4}' font-size='10' font-weight='bold' text-anchor='middle'>{rowAlphabets[i]}</text>"));
             }
 
             // A missing project name falls back to a fixed code. The same displayProject value is
             // reused in the title block, so both places always agree.
             string displayProject = string.IsNullOrEmpty(projectName) ? "PRJ / 14-35" : projectName;
-            sb.AppendLine($"<text x='{margin + 15}' y='{margin + 18}' font-size='12' font-weight='bold' fill='#000000'>PROJECT CODE: {HtmlEncode(displayProject)}</text>");
-            sb.AppendLine($"<text x='{svgW - margin - 180}' y='{margin + 18}' font-size='12' font-weight='bold' fill='#000000'>Doc. Ref. No. ALH/CA/001</text>");
-            sb.AppendLine($"<line x1='{margin}' y1='{margin + 24}' x2='{svgW - margin}' y2='{margin + 24}' stroke='#000000' stroke-width='1'/>");
+            sb.AppendLine(Invariant($"<text x='{margin + 15}' y='{margin + 18}' font-size='12' font-weight='bold' fill='#000000'>PROJECT CODE: {HtmlEncode(displayProject)}</text>"));
+            sb.AppendLine(Invariant($"<text x='{svgW - margin - 180}' y='{margin + 18}' font-size='12' font-weight='bold' fill='#000000'>Doc. Ref. No. ALH/CA/001</text>"));
+            sb.AppendLine(Invariant($"<line x1='{margin}' y1='{margin + 24}' x2='{svgW - margin}' y2='{margin + 24}' stroke='#000000' stroke-width='1'/>"));
 
             // Anchor for the top detail strip, just below the rule drawn at margin + 24; the frame
             // detail, frame profile and glass detail are placed relative to it.
@@ -76,7 +77,7 @@ namespace SmartDoorManagementSystem
             // appear when the order includes the frame.
             if (!leafOnly)
             {
-                sb.AppendLine($"<g transform='translate({detailsX},{detailsY})'>");
+                sb.AppendLine(Invariant($"<g transform='translate({detailsX},{detailsY})'>"));
                 sb.AppendLine($"<text x='80' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Door Frame Detail</text>");
                 sb.AppendLine($"<rect x='10' y='25' width='140' height='100' fill='none' stroke='#000000' stroke-width='1'/>");
                 sb.AppendLine($"<path d='M20,25 L40,45 M30,25 L50,45 M40,25 L60,45 M50,25 L70,45' stroke='#999999' stroke-width='0.8'/>");
@@ -92,7 +93,7 @@ namespace SmartDoorManagementSystem
                 // baseline.
                 double profX = detailsX + 175;
                 double profY = detailsY;
-                sb.AppendLine($"<g transform='translate({profX},{profY})'>");
+                sb.AppendLine(Invariant($"<g transform='translate({profX},{profY})'>"));
                 sb.AppendLine($"<text x='70' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Frame Profile</text>");
                 sb.AppendLine($"<path d='M30,30 L30,120 L60,120 L60,90 L90,90 L90,30 Z' fill='none' stroke='#000000' stroke-width='1.5'/>");
                 sb.AppendLine($"<text x='22' y='75' font-size='8'>12</text>");
@@ -119,7 +120,7 @@ namespace SmartDoorManagementSystem
                 // case-insensitive "Flush Type" selects the flush drawing.
                 string gType = string.IsNullOrEmpty(item.VisionType) ? "Frame Type" : item.VisionType;
 
-                sb.AppendLine($"<g transform='translate({glassY},{glassTopY})'>");
+                sb.AppendLine(Invariant($"<g transform='translate({glassY},{glassTopY})'>"));
                 sb.AppendLine($"<text x='90' y='12' font-size='11' font-weight='bold' text-anchor='middle'>Glass fixing Details</text>");
                 sb.AppendLine($"<rect x='10' y='25' width='160' height='100' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>");
                 sb.AppendLine($"<rect x='70' y='35' width='20' height='80' fill='#dbeafe' stroke='#2563eb' stroke-width='1'/>");
@@ -157,7 +158,7 @@ namespace SmartDoorManagementSystem
             {
                 double hwX = margin + 15;
                 double hwY = margin + 175;
-                sb.AppendLine($"<g transform='translate({hwX},{hwY})'>");
+                sb.AppendLine(Invariant($"<g transform='translate({hwX},{hwY})'>"));
                 sb.AppendLine($"<text x='0' y='12' font-size='10' font-weight='bold'>HARDWARE SET \"L\"</text>");
                 // The table is written as XHTML markup in a foreignObject inside the SVG group,
                 // with inline styles for borders and widths.
@@ -198,7 +199,7 @@ namespace SmartDoorManagementSystem
             // every requirement type, even when the hardware block is skipped.
             double scheduleX = margin + 15;
             double scheduleY = margin + 175 + 115;
-            sb.AppendLine($"<g transform='translate({scheduleX},{scheduleY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate({scheduleX},{scheduleY})'>"));
             sb.AppendLine($"<text x='0' y='12' font-size='10' font-weight='bold'>DOOR SCHEDULE</text>");
             sb.AppendLine($"<foreignObject x='0' y='16' width='300' height='265'><table xmlns='http://www.w3.org/1999/xhtml' style='width:300px; font-size:7px; border-collapse:collapse; border:1px solid #000;'>");
             sb.AppendLine($"  <tr style='background:#f1f5f9; border-bottom:1px solid #000;'>");
@@ -252,7 +253,7 @@ namespace SmartDoorManagementSystem
             // The chart sits 285 units below the schedule origin, which leaves room for the
             // header, the eight rows and the total row.
             double chartY = scheduleY + 285;
-            sb.AppendLine($"<g transform='translate({chartX},{chartY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate({chartX},{chartY})'>"));
             sb.AppendLine($"<text x='230' y='12' font-size='10' font-weight='bold' text-anchor='middle'>DOOR HANDING CHART ( ASTM )</text>");
             sb.AppendLine($"<rect x='0' y='20' width='460' height='75' fill='#ffffff' stroke='#000000' stroke-width='1'/>");
 
@@ -266,13 +267,13 @@ namespace SmartDoorManagementSystem
                 // ends at 450, inside the 460-wide chart frame.
                 double bx = 10 + i * 56;
                 bool active = manualHandings[i].Equals(descHanding, StringComparison.OrdinalIgnoreCase);
-                sb.AppendLine($"<rect x='{bx}' y='28' width='48' height='42' fill='{(active ? "#dbeafe" : "#ffffff")}' stroke='#000000' stroke-width='{(active ? "1.5" : "0.8")}'/>");
+                sb.AppendLine(Invariant($"<rect x='{bx}' y='28' width='48' height='42' fill='{(active ? "#dbeafe" : "#ffffff")}' stroke='#000000' stroke-width='{(active ? "1.5" : "0.8")}'/>"));
                 // Every box gets the same path shape; only the fill, stroke width and code label
                 // change with the handing.
-                sb.AppendLine($"<path d='M{bx + 8},36 L{bx + 40},36 L{bx + 8},62' fill='none' stroke='#000000' stroke-width='1'/>");
-                sb.AppendLine($"<text x='{bx + 24}' y='78' font-size='7' font-weight='bold' text-anchor='middle'>{manualHandings[i]}</text>");
-                sb.AppendLine($"<text x='{bx + 24}' y='88' font-size='6' fill='#666666' text-anchor='middle'>INSIDE</text>");
-                sb.AppendLine($"<text x='{bx + 24}' y='96' font-size='6' fill='#666666' text-anchor='middle'>OUTSIDE</text>");
+                sb.AppendLine(Invariant($"<path d='M{bx + 8},36 L{bx + 40},36 L{bx + 8},62' fill='none' stroke='#000000' stroke-width='1'/>"));
+                sb.AppendLine(Invariant($"<text x='{bx + 24}' y='78' font-size='7' font-weight='bold' text-anchor='middle'>{manualHandings[i]}</text>"));
+                sb.AppendLine(Invariant($"<text x='{bx + 24}' y='88' font-size='6' fill='#666666' text-anchor='middle'>INSIDE</text>"));
+                sb.AppendLine(Invariant($"<text x='{bx + 24}' y='96' font-size='6' fill='#666666' text-anchor='middle'>OUTSIDE</text>"));
             }
             sb.AppendLine($"</g>");
 
@@ -286,10 +287,10 @@ namespace SmartDoorManagementSystem
             double elevW = doorW * elevScale;
             double elevH = doorH * elevScale;
 
-            sb.AppendLine($"<g transform='translate({elevX},{elevY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate({elevX},{elevY})'>"));
             if (!leafOnly)
             {
-                sb.AppendLine($"<rect x='40' y='50' width='{elevW}' height='{elevH}' fill='none' stroke='#000000' stroke-width='1.5'/>");
+                sb.AppendLine(Invariant($"<rect x='40' y='50' width='{elevW}' height='{elevH}' fill='none' stroke='#000000' stroke-width='1.5'/>"));
             }
 
             // The leaf is inset 10 on the top and sides but only 2 at the bottom. With the
@@ -304,14 +305,14 @@ namespace SmartDoorManagementSystem
 
             if (!frameOnly)
             {
-                sb.AppendLine($"<rect x='{fOx}' y='{fOy}' width='{fOw}' height='{fOh}' fill='none' stroke='#000000' stroke-width='1.2'/>");
+                sb.AppendLine(Invariant($"<rect x='{fOx}' y='{fOy}' width='{fOw}' height='{fOh}' fill='none' stroke='#000000' stroke-width='1.2'/>"));
                 // Dashed infill lines are spaced 30 apart and stop 30 short of the bottom. For the
                 // default leaf they run from y 90 to 540, sixteen lines in all.
                 for (double hy = fOy + 30; hy < fOy + fOh - 30; hy += 30)
                 {
-                    sb.AppendLine($"<line x1='{fOx + 10}' y1='{hy}' x2='{fOx + fOw - 10}' y2='{hy}' stroke='#cccccc' stroke-dasharray='4,4' stroke-width='0.8'/>");
+                    sb.AppendLine(Invariant($"<line x1='{fOx + 10}' y1='{hy}' x2='{fOx + fOw - 10}' y2='{hy}' stroke='#cccccc' stroke-dasharray='4,4' stroke-width='0.8'/>"));
                 }
-                sb.AppendLine($"<text x='{fOx + fOw / 2.0}' y='{fOy + fOh * 0.75}' font-size='6' fill='#888888' text-anchor='middle'>Honey comb in-fill</text>");
+                sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0}' y='{fOy + fOh * 0.75}' font-size='6' fill='#888888' text-anchor='middle'>Honey comb in-fill</text>"));
 
                 // The vision panel is drawn only when the leaf is drawn and HasVision is set.
                 // Missing panel sizes fall back to 450 × 600 mm.
@@ -326,49 +327,49 @@ namespace SmartDoorManagementSystem
                     // and vpY = 120.
                     double vpX = fOx + (fOw - elVw) / 2.0;
                     double vpY = fOy + 60.0;
-                    sb.AppendLine($"<rect x='{vpX}' y='{vpY}' width='{elVw}' height='{elVh}' fill='none' stroke='#000000' stroke-width='1.2'/>");
+                    sb.AppendLine(Invariant($"<rect x='{vpX}' y='{vpY}' width='{elVw}' height='{elVh}' fill='none' stroke='#000000' stroke-width='1.2'/>"));
                     // Two parallel diagonal strokes mark glass. Their insets of 10 and 25 assume
                     // the panel is wider than 50 drawing units, which is about 227 mm at this
                     // scale.
-                    sb.AppendLine($"<line x1='{vpX + 10}' y1='{vpY + 15}' x2='{vpX + elVw - 10}' y2='{vpY + elVh - 15}' stroke='#999999' stroke-width='0.8'/>");
-                    sb.AppendLine($"<line x1='{vpX + 25}' y1='{vpY + 15}' x2='{vpX + elVw - 25}' y2='{vpY + elVh - 15}' stroke='#999999' stroke-width='0.8'/>");
+                    sb.AppendLine(Invariant($"<line x1='{vpX + 10}' y1='{vpY + 15}' x2='{vpX + elVw - 10}' y2='{vpY + elVh - 15}' stroke='#999999' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<line x1='{vpX + 25}' y1='{vpY + 15}' x2='{vpX + elVw - 25}' y2='{vpY + elVh - 15}' stroke='#999999' stroke-width='0.8'/>"));
                     if (vpName)
                     {
-                        sb.AppendLine($"<line x1='{vpX + elVw / 2.0}' y1='{vpY + elVh / 2.0}' x2='{vpX + elVw + 60}' y2='{vpY + elVh / 2.0}' stroke='#000000' stroke-width='0.8'/>");
-                        sb.AppendLine($"<text x='{vpX + elVw + 65}' y='{vpY + elVh / 2.0 - 5}' font-size='9' font-weight='bold'>Vision Panel Clear Glass</text>");
+                        sb.AppendLine(Invariant($"<line x1='{vpX + elVw / 2.0}' y1='{vpY + elVh / 2.0}' x2='{vpX + elVw + 60}' y2='{vpY + elVh / 2.0}' stroke='#000000' stroke-width='0.8'/>"));
+                        sb.AppendLine(Invariant($"<text x='{vpX + elVw + 65}' y='{vpY + elVh / 2.0 - 5}' font-size='9' font-weight='bold'>Vision Panel Clear Glass</text>"));
                         // The callout always prints 6mm here, even when VisionGlassThk is set for
                         // the glass detail above.
-                        sb.AppendLine($"<text x='{vpX + elVw + 65}' y='{vpY + elVh / 2.0 + 10}' font-size='9' font-weight='bold'>({visW:F0} X {visH:F0} X 6mm)</text>");
+                        sb.AppendLine(Invariant($"<text x='{vpX + elVw + 65}' y='{vpY + elVh / 2.0 + 10}' font-size='9' font-weight='bold'>({visW:F0} X {visH:F0} X 6mm)</text>"));
                     }
                 }
 
                 // The horizontal bar and small vertical block sit at 55% of leaf height; with the
                 // defaults that is 60 + 516 × 0.55 = 343.8.
                 double kickY = fOy + fOh * 0.55;
-                sb.AppendLine($"<rect x='{fOx + 20}' y='{kickY}' width='{fOw - 40}' height='8' fill='#999999' stroke='#000000' stroke-width='1'/>");
-                sb.AppendLine($"<rect x='{fOx + fOw - 15}' y='{kickY - 6}' width='8' height='20' fill='#666666' stroke='#000000' stroke-width='1'/>");
+                sb.AppendLine(Invariant($"<rect x='{fOx + 20}' y='{kickY}' width='{fOw - 40}' height='8' fill='#999999' stroke='#000000' stroke-width='1'/>"));
+                sb.AppendLine(Invariant($"<rect x='{fOx + fOw - 15}' y='{kickY - 6}' width='8' height='20' fill='#666666' stroke='#000000' stroke-width='1'/>"));
             }
 
             // The red undercut marker sits 3 below the leaf bottom. It is drawn only when the
             // frame is included, even though it measures against the leaf outline.
             if (!leafOnly)
             {
-                sb.AppendLine($"<line x1='{fOx}' y1='{fOy + fOh + 3}' x2='{fOx + fOw}' y2='{fOy + fOh + 3}' stroke='#cc0000' stroke-dasharray='3,3' stroke-width='1'/>");
-                sb.AppendLine($"<text x='{fOx + 15}' y='{fOy + fOh + 18}' font-size='9' font-weight='bold' fill='#cc0000'>10 mm. Under Cut</text>");
+                sb.AppendLine(Invariant($"<line x1='{fOx}' y1='{fOy + fOh + 3}' x2='{fOx + fOw}' y2='{fOy + fOh + 3}' stroke='#cc0000' stroke-dasharray='3,3' stroke-width='1'/>"));
+                sb.AppendLine(Invariant($"<text x='{fOx + 15}' y='{fOy + fOh + 18}' font-size='9' font-weight='bold' fill='#cc0000'>10 mm. Under Cut</text>"));
             }
 
             // Section A's cut line is placed 60 below the bar position and spans past both sides
             // of the elevation. It is drawn for every requirement type.
             double asY = fOy + fOh * 0.55;
-            sb.AppendLine($"<line x1='20' y1='{asY + 60}' x2='{elevW + 60}' y2='{asY + 60}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>");
-            sb.AppendLine($"<text x='10' y='{asY + 64}' font-size='11' font-weight='bold'>A</text>");
-            sb.AppendLine($"<text x='{elevW + 65}' y='{asY + 64}' font-size='11' font-weight='bold'>A</text>");
+            sb.AppendLine(Invariant($"<line x1='20' y1='{asY + 60}' x2='{elevW + 60}' y2='{asY + 60}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>"));
+            sb.AppendLine(Invariant($"<text x='10' y='{asY + 64}' font-size='11' font-weight='bold'>A</text>"));
+            sb.AppendLine(Invariant($"<text x='{elevW + 65}' y='{asY + 64}' font-size='11' font-weight='bold'>A</text>"));
 
             // Section B's cut line runs vertically through the leaf centre, from above the outline
             // to below it; with the defaults it sits at x = 50 + 122 = 172.
-            sb.AppendLine($"<line x1='{fOx + fOw / 2.0}' y1='30' x2='{fOx + fOw / 2.0}' y2='{elevH + 70}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>");
-            sb.AppendLine($"<text x='{fOx + fOw / 2.0 - 4}' y='25' font-size='11' font-weight='bold'>B</text>");
-            sb.AppendLine($"<text x='{fOx + fOw / 2.0 - 4}' y='{elevH + 85}' font-size='11' font-weight='bold'>B</text>");
+            sb.AppendLine(Invariant($"<line x1='{fOx + fOw / 2.0}' y1='30' x2='{fOx + fOw / 2.0}' y2='{elevH + 70}' stroke='#000000' stroke-dasharray='6,3' stroke-width='1.5'/>"));
+            sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0 - 4}' y='25' font-size='11' font-weight='bold'>B</text>"));
+            sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0 - 4}' y='{elevH + 85}' font-size='11' font-weight='bold'>B</text>"));
 
             // Label modes: both doorDim and doorName give "Width (1200mm)" wording; doorDim alone
             // gives "Width-1200"; doorName alone gives names with no numbers; neither draws no
@@ -377,17 +378,17 @@ namespace SmartDoorManagementSystem
             {
                 if (!leafOnly)
                 {
-                    sb.AppendLine($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame Width ({doorW:F0}mm)</text>");
-                    sb.AppendLine($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height ({doorH:F0}mm)</text>");
+                    sb.AppendLine(Invariant($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame Width ({doorW:F0}mm)</text>"));
+                    sb.AppendLine(Invariant($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height ({doorH:F0}mm)</text>"));
                 }
                 if (!frameOnly)
                 {
-                    sb.AppendLine($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>");
+                    sb.AppendLine(Invariant($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>"));
                     // The leaf width label subtracts 86 from the frame width. For the default 1200
                     // this prints 1114, independent of the drawn fOw.
-                    sb.AppendLine($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Leaf Width ({doorW - 86:F0}mm)</text>");
+                    sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Leaf Width ({doorW - 86:F0}mm)</text>"));
                 }
             }
             else if (doorDim)
@@ -396,15 +397,15 @@ namespace SmartDoorManagementSystem
                 // same lines as above but a hyphenated number format.
                 if (!leafOnly)
                 {
-                    sb.AppendLine($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame Width-{doorW:F0}</text>");
-                    sb.AppendLine($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height-{doorH:F0}</text>");
+                    sb.AppendLine(Invariant($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame Width-{doorW:F0}</text>"));
+                    sb.AppendLine(Invariant($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height-{doorH:F0}</text>"));
                 }
                 if (!frameOnly)
                 {
-                    sb.AppendLine($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Door Leaf Width-{doorW - 86:F0}</text>");
+                    sb.AppendLine(Invariant($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Door Leaf Width-{doorW - 86:F0}</text>"));
                 }
             }
             else if (doorName)
@@ -413,38 +414,38 @@ namespace SmartDoorManagementSystem
                 // same dimension lines with plain names and no values.
                 if (!leafOnly)
                 {
-                    sb.AppendLine($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame width</text>");
-                    sb.AppendLine($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height</text>");
+                    sb.AppendLine(Invariant($"<line x1='40' y1='35' x2='{40.0 + elevW}' y2='35' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='{40.0 + elevW / 2.0}' y='30' font-size='9' text-anchor='middle'>Frame width</text>"));
+                    sb.AppendLine(Invariant($"<line x1='25' y1='50' x2='25' y2='{50.0 + elevH}' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='20' y='{50.0 + elevH / 2.0}' font-size='9' text-anchor='middle' transform='rotate(-90,20,{50.0 + elevH / 2.0})'>Frame Height</text>"));
                 }
                 if (!frameOnly)
                 {
-                    sb.AppendLine($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>");
-                    sb.AppendLine($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Leaf width</text>");
+                    sb.AppendLine(Invariant($"<line x1='{fOx}' y1='43' x2='{fOx + fOw}' y2='43' stroke='#000000' stroke-width='0.8'/>"));
+                    sb.AppendLine(Invariant($"<text x='{fOx + fOw / 2.0}' y='41' font-size='8' text-anchor='middle'>Leaf width</text>"));
                 }
             }
 
             // The captions follow the scaled height, so a taller door pushes them and everything
             // below them further down.
-            sb.AppendLine($"<text x='{40.0 + elevW / 2.0}' y='{50.0 + elevH + 35}' font-size='11' font-weight='bold' text-anchor='middle'>DOOR ELEVATION</text>");
-            sb.AppendLine($"<text x='{40.0 + elevW / 2.0}' y='{50.0 + elevH + 48}' font-size='9' text-anchor='middle'>Door opening</text>");
+            sb.AppendLine(Invariant($"<text x='{40.0 + elevW / 2.0}' y='{50.0 + elevH + 35}' font-size='11' font-weight='bold' text-anchor='middle'>DOOR ELEVATION</text>"));
+            sb.AppendLine(Invariant($"<text x='{40.0 + elevW / 2.0}' y='{50.0 + elevH + 48}' font-size='9' text-anchor='middle'>Door opening</text>"));
 
             // Section A starts 75 below the elevation outline, still inside the elevation group.
             // With the defaults it sits at 50 + 528 + 75 = 653 local, or 713 on the sheet.
             double secY = 50.0 + elevH + 75;
-            sb.AppendLine($"<g transform='translate(40,{secY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate(40,{secY})'>"));
             if (!leafOnly)
             {
-                sb.AppendLine($"<rect x='0' y='0' width='{elevW}' height='20' fill='#f1f5f9' stroke='#000000' stroke-width='1.2'/>");
+                sb.AppendLine(Invariant($"<rect x='0' y='0' width='{elevW}' height='20' fill='#f1f5f9' stroke='#000000' stroke-width='1.2'/>"));
             }
             if (!frameOnly)
             {
                 // The leaf strip reuses the elevation's 10 inset and fOw, so the section widths
                 // stay in step with the elevation above.
-                sb.AppendLine($"<rect x='{elGw}' y='3' width='{fOw}' height='14' fill='#ffffff' stroke='#000000' stroke-width='1'/>");
+                sb.AppendLine(Invariant($"<rect x='{elGw}' y='3' width='{fOw}' height='14' fill='#ffffff' stroke='#000000' stroke-width='1'/>"));
             }
-            sb.AppendLine($"<text x='{elevW / 2.0}' y='40' font-size='11' font-weight='bold' text-anchor='middle'>SECTION THRU - A</text>");
+            sb.AppendLine(Invariant($"<text x='{elevW / 2.0}' y='40' font-size='11' font-weight='bold' text-anchor='middle'>SECTION THRU - A</text>"));
             sb.AppendLine($"</g>");
             // This closes both the section group and the enclosing elevation group; the two
             // closing tags must stay paired with the two opening ones.
@@ -455,10 +456,10 @@ namespace SmartDoorManagementSystem
             // 110.
             double profileX = elevX + elevW + 110;
             double profileY = elevY + 50;
-            sb.AppendLine($"<g transform='translate({profileX},{profileY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate({profileX},{profileY})'>"));
             if (!leafOnly)
             {
-                sb.AppendLine($"<rect x='0' y='0' width='25' height='{elevH}' fill='#ffffff' stroke='#000000' stroke-width='1.2'/>");
+                sb.AppendLine(Invariant($"<rect x='0' y='0' width='25' height='{elevH}' fill='#ffffff' stroke='#000000' stroke-width='1.2'/>"));
                 sb.AppendLine($"<text x='35' y='20' font-size='8' font-weight='bold'>Top Jamb Door Frame</text>");
                 sb.AppendLine($"<text x='35' y='40' font-size='8'>Anchor Hole</text>");
             }
@@ -466,22 +467,22 @@ namespace SmartDoorManagementSystem
             {
                 // The leaf is inset 3 on each side and 12 from the top, and stops 10 short of the
                 // jamb's bottom edge.
-                sb.AppendLine($"<rect x='3' y='12' width='19' height='{elevH - 22}' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>");
-                sb.AppendLine($"<text x='35' y='{elevH / 2.0}' font-size='8'>Honeycomb In-Fill</text>");
-                sb.AppendLine($"<text x='35' y='{elevH - 40}' font-size='8'>Door Leaf 1.2mm. THK</text>");
+                sb.AppendLine(Invariant($"<rect x='3' y='12' width='19' height='{elevH - 22}' fill='#f9f9f9' stroke='#000000' stroke-width='1'/>"));
+                sb.AppendLine(Invariant($"<text x='35' y='{elevH / 2.0}' font-size='8'>Honeycomb In-Fill</text>"));
+                sb.AppendLine(Invariant($"<text x='35' y='{elevH - 40}' font-size='8'>Door Leaf 1.2mm. THK</text>"));
             }
             // The floor level line and its label sit 10 above the bottom of the jamb and extend
             // beyond it on the left.
-            sb.AppendLine($"<line x1='-10' y1='{elevH - 10}' x2='50' y2='{elevH - 10}' stroke='#cc0000' stroke-width='1'/>");
-            sb.AppendLine($"<text x='55' y='{elevH - 8}' font-size='9' font-weight='bold' fill='#cc0000'>FFL..</text>");
-            sb.AppendLine($"<text x='12' y='{elevH + 35}' font-size='11' font-weight='bold' text-anchor='middle'>SECTION - B</text>");
+            sb.AppendLine(Invariant($"<line x1='-10' y1='{elevH - 10}' x2='50' y2='{elevH - 10}' stroke='#cc0000' stroke-width='1'/>"));
+            sb.AppendLine(Invariant($"<text x='55' y='{elevH - 8}' font-size='9' font-weight='bold' fill='#cc0000'>FFL..</text>"));
+            sb.AppendLine(Invariant($"<text x='12' y='{elevH + 35}' font-size='11' font-weight='bold' text-anchor='middle'>SECTION - B</text>"));
             sb.AppendLine($"</g>");
 
             // The title block is pinned to the bottom-right inner corner of the border. It is 320
             // × 120, so its origin is at (845, 697).
             double tbX = svgW - margin - 320;
             double tbY = svgH - margin - 120;
-            sb.AppendLine($"<g transform='translate({tbX},{tbY})'>");
+            sb.AppendLine(Invariant($"<g transform='translate({tbX},{tbY})'>"));
             sb.AppendLine($"<rect x='0' y='0' width='320' height='120' fill='#ffffff' stroke='#000000' stroke-width='1.5'/>");
             sb.AppendLine($"<line x1='0' y1='30' x2='320' y2='30' stroke='#000000' stroke-width='1'/>");
             sb.AppendLine($"<line x1='0' y1='55' x2='320' y2='55' stroke='#000000' stroke-width='1'/>");
