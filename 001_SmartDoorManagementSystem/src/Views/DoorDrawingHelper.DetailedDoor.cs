@@ -1315,10 +1315,10 @@ namespace SmartDoorManagementSystem.Views
                                                                           (m.ModelName != null && m.ModelName.IndexOf("Flush", StringComparison.OrdinalIgnoreCase) >= 0))));
                         }
 
-                        // Flush bolts are drawn here only on the leaf of a pair that is not
-                        // active. Single doors and the active leaf never receive them in this
-                        // pass.
-                        if (!isSingle && li != activeLeafIndex)
+                        // Flush bolts are drawn here only when drawFlushBolt is set, and only on
+                        // the leaf of a pair that is not active. Single doors and the active leaf
+                        // never receive them in this pass.
+                        if (drawFlushBolt && !isSingle && li != activeLeafIndex)
                         {
                             foreach (var flModel in flModels)
                             {
