@@ -372,7 +372,13 @@ namespace SmartDoorManagementSystem
             btnSaveHwModel.Click += (s, e) =>
             {
                 // A category must be selected; the type falls back to an empty string, and the
-                // brand is trimmed, with an empty brand stopping creation with a warning.
+                // brand is trimmed. A missing category or an empty brand stops creation with a
+                // warning.
+                if (cbDlHwCategory.SelectedItem == null)
+                {
+                    MessageBox.Show("Please select a hardware category before training a hardware model.", "Category Required", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 string cat = cbDlHwCategory.SelectedItem.ToString();
                 string typeStr = cbDlHwType.SelectedItem != null ? cbDlHwType.SelectedItem.ToString() : "";
                 string brand = cbDlHwBrand.SelectedItem != null ? cbDlHwBrand.SelectedItem.ToString().Trim() : "";
