@@ -82,7 +82,7 @@ namespace SmartDoorManagementSystem
                     // 2. Hinges on the leaf edge, 102mm tall
                     double hingeWidth = 6 * scale;
                     // Hinge positions are fixed millimetre offsets, not spread by leaf height.
-                    // Four hinges are drawn whenever drawHinges is set on a swing leaf.
+                    // Up to hingeQty of the four are drawn: top, bottom, then hinges 2 and 4.
                     double hingeHeight = 102 * scale;
                     // The hinge straddles the leaf edge, half outside it: the left edge when
                     // isLeftHinged, otherwise the right edge.
@@ -100,7 +100,7 @@ namespace SmartDoorManagementSystem
                     };
                     Canvas.SetLeft(hinge1, hingeX);
                     Canvas.SetTop(hinge1, hinge1Y);
-                    doorCanvas.Children.Add(hinge1);
+                    if (hingeQty >= 1) doorCanvas.Children.Add(hinge1);
 
                     // Hinge 2, 250mm below hinge 1
                     double offsetPitch = 250.0;
@@ -118,7 +118,7 @@ namespace SmartDoorManagementSystem
                     };
                     Canvas.SetLeft(hinge2, hingeX);
                     Canvas.SetTop(hinge2, hinge2Y);
-                    doorCanvas.Children.Add(hinge2);
+                    if (hingeQty >= 3) doorCanvas.Children.Add(hinge2);
 
                     // Hinge 3 at 140mm from the bottom edge
                     double hinge3Y = y + h * scale - 140.0 * scale;
@@ -132,7 +132,7 @@ namespace SmartDoorManagementSystem
                     };
                     Canvas.SetLeft(hinge3, hingeX);
                     Canvas.SetTop(hinge3, hinge3Y);
-                    doorCanvas.Children.Add(hinge3);
+                    if (hingeQty >= 2) doorCanvas.Children.Add(hinge3);
 
                     // Hinge 4, 731mm above hinge 3
                     double hinge4Y = hinge3Y - 731.0 * scale;
@@ -146,7 +146,7 @@ namespace SmartDoorManagementSystem
                     };
                     Canvas.SetLeft(hinge4, hingeX);
                     Canvas.SetTop(hinge4, hinge4Y);
-                    doorCanvas.Children.Add(hinge4);
+                    if (hingeQty >= 4) doorCanvas.Children.Add(hinge4);
                 }
 
             }
