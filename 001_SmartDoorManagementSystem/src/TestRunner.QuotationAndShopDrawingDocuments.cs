@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -452,10 +453,10 @@ namespace SmartDoorManagementSystem
 
                 // The viewBox equals the pixel size, so one SVG unit is one pixel and all the
                 // scaled coordinates below are in pixels.
-                html.AppendLine(string.Format("<svg width='{0}' height='{1}' viewBox='0 0 {0} {1}' style='background:#0B0F19;'>", (int)svgW, (int)svgH));
+                html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<svg width='{0}' height='{1}' viewBox='0 0 {0} {1}' style='background:#0B0F19;'>", (int)svgW, (int)svgH));
 
                 // Outer door
-                html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#374151' stroke-dasharray='4,4' stroke-width='1'/>",
+                html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='none' stroke='#374151' stroke-dasharray='4,4' stroke-width='1'/>",
                     ox, oy, leafW * scale, leafH * scale));
 
                 // Frame (Left + Right + Top)
@@ -464,9 +465,9 @@ namespace SmartDoorManagementSystem
                 // bands overlap at the top corners. There is no bottom band.
                 if (!isLeafOnly)
                 {
-                    html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox, oy, frameW, leafH * scale));
-                    html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox + leafW * scale - frameW, oy, frameW, leafH * scale));
-                    html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox, oy, leafW * scale, frameW));
+                    html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox, oy, frameW, leafH * scale));
+                    html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox + leafW * scale - frameW, oy, frameW, leafH * scale));
+                    html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#1e293b' stroke='#6366f1' stroke-width='1.5'/>", ox, oy, leafW * scale, frameW));
                 }
 
                 // Door leaf panel(s)
@@ -482,7 +483,7 @@ namespace SmartDoorManagementSystem
                         // A single panel spans the leaf width minus 110 mm and starts at the inner
                         // edge of the left frame band, e.g. 890 gives 780 mm.
                         double panelW = (leafW - 110) * scale;
-                        html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
+                        html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
                             ox + frameW, oy + topYOffset, panelW, leafDrawH));
                     }
                     else
@@ -491,9 +492,9 @@ namespace SmartDoorManagementSystem
                         // / 2 = 387.5 mm. The second leaf is shifted right by the first leaf plus
                         // a 5 mm gap.
                         double panelW = (leafW - 115) / 2.0 * scale;
-                        html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
+                        html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
                             ox + frameW, oy + topYOffset, panelW, leafDrawH));
-                        html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
+                        html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='#334155' stroke='#94a3b8' stroke-width='1.2' rx='2'/>",
                             ox + frameW + panelW + 5 * scale, oy + topYOffset, panelW, leafDrawH));
                     }
 
@@ -504,17 +505,17 @@ namespace SmartDoorManagementSystem
                         // panel, so with two leaves it sits over the centre gap.
                         double vcx = ox + leafW * scale / 2 - visW * scale / 2;
                         double vcy = oy + leafH * scale / 2 - visH * scale / 2;
-                        html.AppendLine(string.Format("<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='rgba(56,189,248,0.25)' stroke='#38bdf8' stroke-width='1'/>",
+                        html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<rect x='{0}' y='{1}' width='{2}' height='{3}' fill='rgba(56,189,248,0.25)' stroke='#38bdf8' stroke-width='1'/>",
                             vcx, vcy, visW * scale, visH * scale));
                     }
                 }
 
                 // SVG labels
-                html.AppendLine(string.Format("<text x='{0}' y='{1}' fill='#94a3b8' font-size='10' text-anchor='middle'>W: {2} mm</text>",
+                html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' fill='#94a3b8' font-size='10' text-anchor='middle'>W: {2} mm</text>",
                     ox + leafW * scale / 2, oy - 10, leafW));
                 // The height label is rotated −90° about its own anchor point, so it reads
                 // vertically alongside the left edge.
-                html.AppendLine(string.Format("<text x='{0}' y='{1}' fill='#94a3b8' font-size='10' text-anchor='middle' transform='rotate(-90,{2},{3})'>H: {4} mm</text>",
+                html.AppendLine(string.Format(CultureInfo.InvariantCulture, "<text x='{0}' y='{1}' fill='#94a3b8' font-size='10' text-anchor='middle' transform='rotate(-90,{2},{3})'>H: {4} mm</text>",
                     ox - 10, oy + leafH * scale / 2, ox - 10, oy + leafH * scale / 2, leafH));
 
                 html.AppendLine("</svg>");
