@@ -1314,6 +1314,8 @@ namespace SmartDoorManagementSystem.Views
                                                                          (((m.Type != null && m.Type.Replace(" ", "").Equals("FlushBolt", StringComparison.OrdinalIgnoreCase)) ||
                                                                           (m.ModelName != null && m.ModelName.IndexOf("Flush", StringComparison.OrdinalIgnoreCase) >= 0))));
                         }
+                        // With no flush-bolt model a null entry stands in, as in the label pass.
+                        if (flModels.Count == 0) flModels.Add(null);
 
                         // Flush bolts are drawn here only when drawFlushBolt is set, and only on
                         // the leaf of a pair that is not active. Single doors and the active leaf
@@ -1323,8 +1325,8 @@ namespace SmartDoorManagementSystem.Views
                             foreach (var flModel in flModels)
                             {
                                 // Quantity is used as given, so a model with Quantity 0 draws
-                                // nothing. The value 2 applies only to a null entry, which FindAll
-                                // never produces.
+                                // nothing. The value 2 applies to the null entry that stands in
+                                // when there is no flush-bolt model.
                                 int flQty = flModel != null ? flModel.Quantity : 2;
                                 // Defaults are 200 mm for the bottom bolt and 2100 mm as the top
                                 // bolt limit. The last matching flush-bolt clearance overrides
@@ -1786,8 +1788,9 @@ namespace SmartDoorManagementSystem.Views
                     : (activeLeafIndex == 0 ? (leafXStarts[0] + leafWidths[0]) : (leafWidths.Count > 1 ? leafXStarts[1] : leafXStarts[0]));
                 // leftLineX and rightLineX sit 15 mm inside the meeting edges of leaf 0 and leaf
                 // 1. dimLineX is the active one and inactiveLineX the other. With a single leaf
-                // both equal leftLineX.
-                double leftLineX = leafXStarts[0] + leafWidths[0] - 15.0;
+                // both equal leftLineX, 15 mm inside its lock edge: the right edge under L
+                // handing and the left edge otherwise.
+                double leftLineX = (isSingle && !handing.StartsWith("L", StringComparison.OrdinalIgnoreCase)) ? leafXStarts[0] + 15.0 : leafXStarts[0] + leafWidths[0] - 15.0;
                 double rightLineX = leafWidths.Count > 1 ? leafXStarts[1] + 15.0 : leftLineX;
                 double dimLineX = activeLeafIndex == 0 ? leftLineX : rightLineX;
                 double inactiveLineX = activeLeafIndex == 0 ? rightLineX : leftLineX;
