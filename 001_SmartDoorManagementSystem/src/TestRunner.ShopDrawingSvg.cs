@@ -232,10 +232,11 @@ namespace SmartDoorManagementSystem
                 sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>D2</td>");
                 sb.AppendLine($"    <td style='border-right:1px solid #000;'>{floors[f]}</td>");
                 sb.AppendLine($"    <td style='border-right:1px solid #000;'>STAIRCASE</td>");
-                // F0 rounds to whole millimetres, so a width of 1199.6 shows as 1200. The frame
-                // size column adds a fixed x100 depth to the same two numbers.
-                sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>{doorW:F0}x{doorH:F0}</td>");
-                sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>{doorW:F0}x{doorH:F0}x100</td>");
+                // F0 rounds to whole millimetres, so a width of 1199.6 shows as 1200. The S/O
+                // column shows the opening as entered, falling back to the door size; the frame
+                // size column adds the jamb depth (100 when not set) to the door size.
+                sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>{(item.SoWidth > 0.0 ? item.SoWidth : doorW):F0}x{(item.SoHeight > 0.0 ? item.SoHeight : doorH):F0}</td>");
+                sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>{doorW:F0}x{doorH:F0}x{(item.Jamb > 0.0 ? item.Jamb : 100.0):F0}</td>");
                 sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>{descHanding}</td>");
                 sb.AppendLine($"    <td style='border-right:1px solid #000; text-align:center;'>2HR</td>");
                 sb.AppendLine($"    <td style='text-align:center;'>01</td>");
